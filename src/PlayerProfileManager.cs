@@ -36,7 +36,7 @@ public class PlayerProfileManager : MonoBehaviour
         m_playerProfileSaveFile.RegisterSerializable(m_playerProfile);
         SaveFileObject.EResultCode error = m_playerProfileSaveFile.Save(m_playerProfileName);
         m_playerProfileSaveFile.ClearSerializables();
-        if (error != SaveFileObject.EResultCode.OK)
+        if (error != SaveFileObject.EResultCode.Success)
         {
             HandleError(error);
         }

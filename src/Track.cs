@@ -1133,12 +1133,12 @@ public class Track : SaveDataContainer<Track.TrackSaveData> {
     void SpawnExtremityLines() {
 
         m_startLine = Instantiate<TrackOrnament_ExtremityLine>(m_startLinePrefab);
-        m_startLine.ComputeTransformAtDistance(this, m_trackSections[0], TrackSpline.Loop ? 0 : 10);
+        m_startLine.ComputeTransformAtDistance(this, m_trackSections[0], TrackSpline.Loop ? 0 : 10, TrackSectionMesh.ETrackSide.None, null);
         m_startLine.UpdateColliderSize();
 
         if (!TrackSpline.Loop) {
             m_finishLine = Instantiate<TrackOrnament_ExtremityLine>(m_finishLinePrefab);
-            m_finishLine.ComputeTransformAtTime(this, m_trackSections[m_trackSections.Count - 1], 1.0f);
+            m_finishLine.ComputeTransformAtTime(this, m_trackSections[m_trackSections.Count - 1], 1.0f, TrackSectionMesh.ETrackSide.None, null);
             m_finishLine.UpdateColliderSize();
         }
     }

@@ -245,6 +245,11 @@ public abstract class TrackEditorTool : MonoBehaviour
         Player.AddInputEventDelegate(action, UpdateLoopType.Update, inputType, inputId, args);
     }
 
+    protected void RegisterButtonInput(string inputName, InputActionEventType inputType, System.Action<InputActionEventData> action, params object[] args)
+    {
+        Player.AddInputEventDelegate(action, UpdateLoopType.Update, inputType, inputName, args);
+    }
+
     protected void UnregisterButtonInput(System.Action<InputActionEventData> action)
     {
         Player.RemoveInputEventDelegate(action);
@@ -472,7 +477,7 @@ public abstract class TrackEditorTool : MonoBehaviour
             switch (Camera.ViewType)
             {
                 case TrackEditorCamera.EViewType.Flat:
-                    Camera.MoveTo(m_currentCameraTarget.transform.position, Vector3.zero);
+                    Camera.MoveTo(m_currentCameraTarget.transform.position, Vector3.zero, false);
                     break;
                 case TrackEditorCamera.EViewType.Orthogonal:
                     {
@@ -481,7 +486,7 @@ public abstract class TrackEditorTool : MonoBehaviour
                         // orthogonal view looks along.
                         Vector3 viewDir = Vector3.ProjectOnPlane(m_gridPlaneNormal.y > 0.0f ? -m_gridPlaneNormal : m_gridPlaneNormal, new Vector3(1, 1.5f, 1));
 
-                        Camera.MoveTo(m_currentCameraTarget.transform.position, viewDir);
+                        Camera.MoveTo(m_currentCameraTarget.transform.position, viewDir, false);
                     }
                     break;
                 case TrackEditorCamera.EViewType.TrackFollow:
