@@ -199,6 +199,7 @@ public class Heightmap
 			}
 		}
 
+		m_cells = (SHeightmapCell[,])cells.Clone();
 		for (int y = 0; y < NumCellsY; y++)
 		{
 			for (int x = 0; x < NumCellsX; x++)
@@ -207,7 +208,7 @@ public class Heightmap
 				int curDepth = 0;
 				for (int y2 = Mathf.Max(0, y - blurDepth); y2 < Mathf.Min(NumCellsY - 1, y + blurDepth); y2++)
 				{
-					height += cells[x, y2].m_height;
+					height += m_cells[x, y2].m_height;
 					curDepth++;
 				}
 				cells[x, y].m_height = height / curDepth;

@@ -202,6 +202,7 @@ public class QuadraticBezier : Bezier
 
         int refIndex = data.RefIndex;
         float time = this.FindClosestTime( gameObject.transform.position, ref refIndex, maxDistance );
+        time = LocalToGlobalT( data.RefIndex, time );
         data.RefIndex = refIndex;
         data.Time = time;
 

@@ -271,7 +271,7 @@ public class TrackManager: MonoBehaviour
 	public void FindTrackData(GameObject gameObject, ref Vector3 point, ref Vector3 direction, ref Vector3 normal) {
 		// The closest spline time is looked up through a per-object cache, so the object is the
 		// key rather than its position.
-		float t = m_trackSpline.FindClosestTime_Cache(gameObject);
+		float t = m_trackSpline.FindClosestTime_Cache(gameObject, 0);
 
 		// Sample
 		TrackProceduralData.TrackData data = new TrackProceduralData.TrackData();
