@@ -662,37 +662,37 @@ public abstract class Bezier : SaveDataContainer<Bezier.BezierSaveData> {
 
 					j = 0;
 					bezier.m_normals = new Vector3[resultSize / (ControlPointsPerCurveCount - 1) + 1];
-					for (int i = startIndex / (ControlPointsPerCurveCount - 1) + 1; i < m_normals.Length; i++, j++) {
+					for (int i = startIndex / (ControlPointsPerCurveCount - 1); i < m_normals.Length; i++, j++) {
 						bezier.m_normals[j] = m_normals[i];
 					}
-                    for (int i = 0; i <= endIndex / (ControlPointsPerCurveCount - 1) + 1; i++, j++) {
+                    for (int i = 0; i <= endIndex / (ControlPointsPerCurveCount - 1); i++, j++) {
 						bezier.m_normals[j] = m_normals[i];
 					}
 
                     j = 0;
                     bezier.m_curvatures = new float[resultSize / (ControlPointsPerCurveCount - 1) + 1];
-                    for (int i = startIndex / (ControlPointsPerCurveCount - 1) + 1; i < m_curvatures.Length; i++, j++) {
+                    for (int i = startIndex / (ControlPointsPerCurveCount - 1); i < m_curvatures.Length; i++, j++) {
                         bezier.m_curvatures[j] = m_curvatures[i];
                     }
-                    for (int i = 0; i <= endIndex / (ControlPointsPerCurveCount - 1) + 1; i++, j++) {
+                    for (int i = 0; i <= endIndex / (ControlPointsPerCurveCount - 1); i++, j++) {
                         bezier.m_curvatures[j] = m_curvatures[i];
                     }
 
                     j = 0;
                     bezier.m_widths = new float[resultSize / (ControlPointsPerCurveCount - 1) + 1];
-                    for (int i = startIndex / (ControlPointsPerCurveCount - 1) + 1; i < m_widths.Length; i++, j++) {
+                    for (int i = startIndex / (ControlPointsPerCurveCount - 1); i < m_widths.Length; i++, j++) {
                         bezier.m_widths[j] = m_widths[i];
                     }
-                    for (int i = 0; i <= endIndex / (ControlPointsPerCurveCount - 1) + 1; i++, j++) {
+                    for (int i = 0; i <= endIndex / (ControlPointsPerCurveCount - 1); i++, j++) {
                         bezier.m_widths[j] = m_widths[i];
                     }
 
                     j = 0;
 					bezier.m_modes = new ControlPointMode[resultSize / (ControlPointsPerCurveCount - 1) + 1];
-					for (int i = startIndex / (ControlPointsPerCurveCount - 1) + 1; i < m_modes.Length; i++, j++) {
+					for (int i = startIndex / (ControlPointsPerCurveCount - 1); i < m_modes.Length; i++, j++) {
 						bezier.m_modes[j] = m_modes[i];
 					}
-					for (int i = 0; i <= endIndex / (ControlPointsPerCurveCount - 1) + 1; i++, j++) {
+					for (int i = 0; i <= endIndex / (ControlPointsPerCurveCount - 1); i++, j++) {
 						bezier.m_modes[j] = m_modes[i];
 					}
 					// A partial copy is always an open spline, even when the source is looped.

@@ -140,6 +140,7 @@ public class GymDirector : MonoBehaviour
         }
 
         m_shipRaceInfo.LapTimes.Add(m_shipRaceInfo.CurrentLapTime);
+        m_HUD.UpdateLaps(m_shipRaceInfo.LapTimes, 0);
         float relativeTime = 0.0f;
         // The first recorded lap becomes the best time and has no comparison to show.
         if(m_shipRaceInfo.LapTimes.Count == 1)

@@ -151,8 +151,9 @@ public class QuadraticBezier : Bezier
     public override float FindClosestSplineData( Vector3 point, ref int refIndex, ref Vector3 closestPoint, ref Vector3 closestDirection, ref Vector3 closestNormal, ref float closestCurvature, ref float closestWidth )
     {
         int grossRefIndex = refIndex;
-        // Passing direction -1 lets the search walk backwards along the spline.
-        float time = this.FindClosestTime( point, ref refIndex, -1 );
+        // Local time on the curve at refIndex, with no distance limit; refIndex moves to the
+        // neighbouring curve when the closest point is at a curve end.
+        float time = this.FindClosestTime( point, ref refIndex, -1f );
 
         closestPoint = transform.TransformPoint( GetPoint( grossRefIndex, time ) );
         // The derivative is a direction, so subtracting the transformed origin removes

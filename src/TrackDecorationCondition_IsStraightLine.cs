@@ -41,7 +41,7 @@ public class TrackDecorationCondition_IsStraightLine : ITrackDecorationCondition
             computedDistance += currentDistance;
             // Angles are measured on the horizontal plane, with the sign of the turn taken from
             // the vertical part of the cross product.
-            float newSectionAngle = Vector3.Angle(Vector3.ProjectOnPlane(startDirection, Vector3.up), Vector3.ProjectOnPlane(-endDirection, Vector3.up)) * Mathf.Sign(Vector3.Cross(-endDirection, startDirection).y);
+            float newSectionAngle = Vector3.Angle(Vector3.ProjectOnPlane(startDirection, Vector3.up), Vector3.ProjectOnPlane(endDirection, Vector3.up)) * Mathf.Sign(Vector3.Cross(endDirection, startDirection).y);
             // Damps turns that are small relative to length: a 10 degree bend over 100 units
             // becomes 10 * min(1, 10 / 100 * 0.35) = 0.35 degrees.
             newSectionAngle *= Mathf.Min(1.0f, Mathf.Abs(newSectionAngle) / currentDistance * m_angleOverLengthRatio); // control how much we take the spline's length into account to get detect a maximum angle

@@ -49,8 +49,8 @@ public class TrackDecorationCondition_IsTurn : ITrackDecorationCondition {
             // Compute angle
             float currentDistance = track.TrackSpline.GetCurvePointsDistance(currentSectionIndex);
             computedDistance += currentDistance;
-            float angleSign = Mathf.Sign(Vector3.Dot(Vector3.Cross(-endDirection, startDirection), projectionUp));
-            float newAngle = Vector3.Angle(Vector3.ProjectOnPlane(startDirection, projectionUp), Vector3.ProjectOnPlane(-endDirection, projectionUp)) * angleSign;
+            float angleSign = Mathf.Sign(Vector3.Dot(Vector3.Cross(endDirection, startDirection), projectionUp));
+            float newAngle = Vector3.Angle(Vector3.ProjectOnPlane(startDirection, projectionUp), Vector3.ProjectOnPlane(endDirection, projectionUp)) * angleSign;
             // Exactly opposite directions give a zero cross product and therefore no usable sign,
             // so the sign is taken from the chord instead.
             if (Mathf.Abs(newAngle) == 180) {

@@ -18,16 +18,16 @@ public class TrackOrnament_Overpass : ITrackOrnament
     public override bool ComputeTransformAtTime( Track track, TrackSection section, float t, TrackSectionMesh.ETrackSide trackSide, EnvironmentManager environmentManager )
     {
         TrackProceduralData.TrackData center = new TrackProceduralData.TrackData();
-        track.GetProceduralCenterData_Time( section.LocalToGlobalDistance( t ), ref center );
+        track.GetProceduralCenterData_Time( section.LocalToGlobalT( t ), ref center );
         // The root must be placed before the anchors, since the anchors are then set in world
         // space and would otherwise move with a later root change.
         TransformCenter( section, center.CenterPosition, center.CenterDirection, center.TrackNormal );
 
         TrackProceduralData.TrackData left = new TrackProceduralData.TrackData();
-        track.GetProceduralBorderData_Time( section.LocalToGlobalDistance( t ), TrackSectionMesh.ETrackSide.Left, ref left );
+        track.GetProceduralBorderData_Time( section.LocalToGlobalT( t ), TrackSectionMesh.ETrackSide.Left, ref left );
 
         TrackProceduralData.TrackData right = new TrackProceduralData.TrackData();
-        track.GetProceduralBorderData_Time( section.LocalToGlobalDistance( t ), TrackSectionMesh.ETrackSide.Right, ref right );
+        track.GetProceduralBorderData_Time( section.LocalToGlobalT( t ), TrackSectionMesh.ETrackSide.Right, ref right );
 
         TransformElements( left.ClosestBorderProjection, right.ClosestBorderProjection, center.CenterDirection, center.TrackNormal );
 

@@ -6,8 +6,6 @@ public class TrackOrnament_Simple : ITrackOrnament {
     public override bool ComputeTransformAtTime( Track track, TrackSection section, float t, TrackSectionMesh.ETrackSide trackSide, EnvironmentManager environmentManager )
     {
         TrackProceduralData.TrackData trackData = new TrackProceduralData.TrackData();
-        // Uses LocalToGlobalT here, while the overpass time path passes a time through
-        // LocalToGlobalDistance.
         track.GetProceduralBorderData_Time( section.LocalToGlobalT( t ), trackSide, ref trackData );
 
         Quaternion rot = new Quaternion();

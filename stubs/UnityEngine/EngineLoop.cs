@@ -35,6 +35,9 @@ namespace UnityEngine
             s_time += dt;
             s_unscaledTime += DeltaTime;
 
+            // A behaviour enabled during the frame (by an input event or another behaviour) gets
+            // its first Update on the next frame, as Unity adds it to its update list then.
+            MonoBehaviour[] updating = Array.FindAll(Lifecycle.Snapshot(), b => b.m_enableCalled);
             Action before = BeforeUpdate;
             if (before != null)
             {
@@ -49,7 +52,7 @@ namespace UnityEngine
                     Lifecycle.CallStart(b);
                 }
             }
-            SendToRunning("Update");
+            SendToRunning("Update", updating);
             Coroutines.RunFrame();
             Coroutines.RunInvokes();
 
@@ -83,7 +86,12 @@ namespace UnityEngine
 
         private static void SendToRunning(string message)
         {
-            foreach (MonoBehaviour b in Lifecycle.Snapshot())
+            SendToRunning(message, Lifecycle.Snapshot());
+        }
+
+        private static void SendToRunning(string message, MonoBehaviour[] behaviours)
+        {
+            foreach (MonoBehaviour b in behaviours)
             {
                 if (b.m_enableCalled && b.m_startCalled && !b.m_destroyed)
                 {

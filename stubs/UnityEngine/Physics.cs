@@ -490,6 +490,8 @@ namespace UnityEngine
         internal static void ProcessTriggers()
         {
             List<Collider> all = Candidates(AllLayers);
+            // A mesh collider without a mesh has no shape and touches nothing.
+            all.RemoveAll(c => c is MeshCollider m && (m.sharedMesh == null || m.sharedMesh.vertexCount == 0));
             if (s_overlaps.Count == 0 && !all.Exists(c => c.isTrigger))
             {
                 return;

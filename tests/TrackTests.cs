@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using LibNoise.Generator;
+using UnityEngine;
+using Xunit;
+
+public class TrackTests : EngineFixture
+{
+    private readonly List<string> m_errors = new List<string>();
+
+    public TrackTests()
+    {
+        Application.logMessageReceived += OnLog;
+    }
+
+    public override void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        base.Dispose();
+    }
+
+    private void OnLog(string text, string stackTrace, LogType type)
+    {
+        if (type == LogType.Exception || type == LogType.Error || type == LogType.Assert)
+        {
+            m_errors.Add(type + ": " + text);
+        }
+    }
+
+    private TrackManager StartTrackManager()
+    {
+        TrackManager manager = TrackPrefabs.CreateTrackManager();
+        EngineLoop.Step();
+        return manager;
+    }
+
+    /// <summary>
+    /// A closed circuit of four quarter turns around a 200 m square, built with the editor's spline
+    /// calls, with a boost pad in the middle of section 1.
+    /// </summary>
+    private static Bezier SetSquareCircuit(TrackManager manager)
+    {
+        QuadraticBezier spline = new GameObject("Square").AddComponent<QuadraticBezier>();
+        spline.SetInitialCurve(new[] { new Vector3(0, 0, -100), new Vector3(100, 0, -100), new Vector3(100, 0, 0) });
+        spline.AppendCurve(new[] { new Vector3(100, 0, 100), new Vector3(0, 0, 100) }, Vector3.up, 0f, 20f);
+        spline.AppendCurve(new[] { new Vector3(-100, 0, 100), new Vector3(-100, 0, 0) }, Vector3.up, 0f, 20f);
+        spline.Loop = true;
+        spline.SetControlPoint(7, new Vector3(-100, 0, -100));
+        for (int i = 0; i < spline.CurveCount; ++i)
+        {
+            spline.SetWidth(i, 20f);
+        }
+
+        manager.TrackSpline = spline;
+        manager.GenerateTrack(false);
+        manager.RegisterModifierSaveData(1, new[] { new TrackModifier.ModifierSaveData { m_type = TrackModifier.EModifierType.BoostPad, m_coordinates = new Vector2(0.5f, 0.5f) } });
+        return spline;
+    }
+
+    private static AssetBundle LoadDefaultTracks()
+    {
+        string path = Path.Combine(TrackPrefabs.StreamingAssetsPath, TrackPrefabs.DefaultTracksBundleName);
+        Assert.True(File.Exists(path), path);
+        return AssetBundle.LoadFromFile(path);
+    }
+
+    [Fact]
+    public void UserTrackSurvivesSaveAndLoadAndBadFilesAnswerTheirErrors()
+    {
+        TrackManager manager = StartTrackManager();
+        Bezier saved = SetSquareCircuit(manager);
+
+        Assert.Equal(SaveFileObject.EResultCode.Success, manager.SaveTrack("Square"));
+        Assert.True(File.Exists(Path.Combine(DataPath, "Tracks", "Square.trk")));
+        Assert.Equal(new[] { "Square" }, manager.ListTrackNames());
+
+        manager.ClearProcedural();
+        manager.ClearModifierSaveData();
+        manager.TrackSpline.ClearPoints();
+        Assert.Equal(SaveFileObject.EResultCode.Success, manager.LoadTrack("Square"));
+
+        Bezier loaded = manager.TrackSpline;
+        Assert.True(loaded.Loop);
+        Assert.Equal(saved.ControlPointCount, loaded.ControlPointCount);
+        for (int i = 0; i < saved.ControlPointCount; ++i)
+        {
+            Assert.Equal(saved.GetControlPoint(i), loaded.GetControlPoint(i));
+        }
+        for (int i = 0; i < saved.CurveCount; ++i)
+        {
+            Assert.Equal(saved.GetNormal(i), loaded.GetNormal(i));
+            Assert.Equal(saved.GetWidth(i), loaded.GetWidth(i));
+        }
+        manager.GetSectionSaveData(out Track.SectionSaveData[] sections);
+        Assert.Equal(4, sections.Length);
+        Assert.Equal(new[] { null, "BoostPad (0.5, 0.5)", null, null },
+            sections.Select(s => s.m_modifiers == null ? null : string.Join(" ", s.m_modifiers.Select(m => m.m_type + " " + m.m_coordinates))));
+
+        Assert.Equal(SaveFileObject.EResultCode.Error_FileNotFound, manager.LoadTrack("Missing"));
+        File.WriteAllBytes(Path.Combine(DataPath, "Tracks", "Damaged.trk"), new byte[] { 0, 1, 2, 3, 4, 5, 6, 7 });
+        Assert.Equal(SaveFileObject.EResultCode.Error_FileCorrupted, manager.LoadTrack("Damaged"));
+        Assert.Equal(SaveFileObject.EResultCode.Error_FileNotFound, manager.LoadTrack("Missing", LoadDefaultTracks()));
+        Assert.Empty(m_errors);
+    }
+
+    [Fact]
+    public void BundledTracksAreListedAndLoadByName()
+    {
+        TrackManager manager = StartTrackManager();
+        AssetBundle bundle = LoadDefaultTracks();
+
+        string[] names = manager.ListTrackNames(bundle);
+        Assert.Equal(new[] { "crazyloops1", "figure8", "oval" }, names.OrderBy(n => n).ToArray());
+        Assert.Empty(manager.ListTrackNames());
+
+        foreach (string name in new[] { "CrazyLoops1", "Figure8", "Oval" })
+        {
+            Assert.Equal(SaveFileObject.EResultCode.Success, manager.LoadTrack(name, bundle));
+            Assert.Equal(name, manager.TrackName);
+            Assert.True(manager.TrackSpline.Loop);
+            Assert.True(manager.TrackSpline.CurveCount >= 18);
+            manager.GetSectionSaveData(out Track.SectionSaveData[] sections);
+            Assert.Equal(2, sections.Count(s => s.m_modifiers != null && s.m_modifiers[0].m_type == TrackModifier.EModifierType.BoostPad));
+        }
+        Assert.Empty(m_errors);
+    }
+
+    [Fact]
+    public void GeneratedTrackFollowsTheSplineWithStartLineAndBoostPad()
+    {
+        TrackManager manager = StartTrackManager();
+        Bezier spline = SetSquareCircuit(manager);
+        manager.ClearProcedural();
+        EngineLoop.Step();
+        manager.GenerateTrack(false);
+
+        Track track = manager.Track;
+        Assert.Equal(4, track.Sections.Count);
+        float length = 0f;
+        foreach (TrackSection section in track.Sections)
+        {
+            Vector3[] vertices = section.SectionMesh.LODs[0].MeshVertices;
+            List<TrackSectionMesh.VertexGenerationInfo> rows = section.VerticesGenerationInfo;
+            // Rows of 3 top and 3 bottom vertices: the middle top one on the spline, the edges a
+            // track width apart.
+            Assert.Equal(rows.Count * 6, vertices.Length);
+            for (int r = 0; r < rows.Count; ++r)
+            {
+                Assert.True(Vector3.Distance(spline.GetPoint(rows[r].Time), vertices[r * 6 + 1]) < 0.01f, "section " + section.SectionIndex + " row " + r);
+                Assert.Equal(20f, Vector3.Distance(vertices[r * 6], vertices[r * 6 + 2]), 2);
+            }
+            Assert.NotNull(section.SectionLeftBorder);
+            Assert.NotNull(section.SectionRightBorder);
+            length += section.Length;
+        }
+        Assert.True(Mathf.Abs(length - manager.TrackLength) < 0.5f, length + " / " + manager.TrackLength);
+        Assert.InRange(length, 550f, 650f);
+
+        TrackOrnament_ExtremityLine[] lines = track.GetComponentsInChildren<TrackOrnament_ExtremityLine>();
+        Assert.Single(lines);
+        Assert.True(Vector3.Distance(spline.GetPoint(0f), lines[0].transform.position) < 0.01f);
+        Assert.Equal(20f, lines[0].GetComponent<BoxCollider>().size.x, 2);
+
+        TrackModifierBoostPad[] pads = track.GetComponentsInChildren<TrackModifierBoostPad>();
+        Assert.Single(pads);
+        Assert.Same(track.Sections[1].transform, pads[0].transform.parent);
+        Vector3 point = Vector3.zero, direction = Vector3.zero, normal = Vector3.zero;
+        manager.FindTrackDataAtDistance(track.Sections[0].Length + track.Sections[1].Length * 0.5f, ref point, ref direction, ref normal);
+        Assert.True(Vector3.Distance(point, pads[0].transform.position) < 0.01f);
+        Assert.True(pads[0].GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
+
+        // An object 4 m beside the first curve and 3 m above it projects onto the track surface.
+        manager.FindTrackDataAtDistance(20f, ref point, ref direction, ref normal);
+        Vector3 side = Vector3.Cross(direction, normal).normalized;
+        GameObject beside = new GameObject("Beside");
+        beside.transform.position = point + side * 4f + normal * 3f;
+        Vector3 projection = beside.transform.position, projectionDirection = Vector3.zero, projectionNormal = Vector3.zero;
+        manager.FindTrackData(beside, ref projection, ref projectionDirection, ref projectionNormal);
+        Assert.True(Vector3.Distance(point + side * 4f, projection) < 0.05f, projection.ToString());
+        Assert.True(Vector3.Angle(direction, projectionDirection) < 1f);
+        Assert.True(Vector3.Angle(Vector3.up, projectionNormal) < 1f);
+
+        // The start grid: one metre before the line, on the closing end of the loop.
+        manager.FindTrackData(-1f, 0.5f, ref point, ref direction, ref normal);
+        Assert.True(Vector3.Distance(spline.GetPoint(0f) - spline.GetDirection(0f), point) < 0.05f, point.ToString());
+        Assert.Empty(m_errors);
+    }
+
+    [Fact]
+    public void BundledTrackGetsItsEnvironmentAndDecorationThenClears()
+    {
+        TrackManager manager = StartTrackManager();
+        EnvironmentManager environment = TrackPrefabs.CreateEnvironmentManager(manager);
+        EngineLoop.Step();
+
+        // As SceneDirector.PlayTrack and ExitInGame do.
+        Assert.Equal(SaveFileObject.EResultCode.Success, manager.LoadTrack("CrazyLoops1", LoadDefaultTracks()));
+        manager.TrackSpline = manager.TrackSpline;
+        manager.GenerateTrack(false);
+        environment.Generate();
+        manager.DecorateTrack(environment);
+
+        float length = manager.TrackLength;
+        Assert.InRange(length, 1000f, 1600f);
+        TrackDecorator decorator = manager.GetComponentInChildren<TrackDecorator>();
+
+        // Terrain: 6 x 6 chunks of 256 m; away from the track the height is the noise, under the
+        // track it is cut down below the road wherever the noise is higher.
+        Terrain[] chunks = environment.GetComponentsInChildren<Terrain>();
+        Assert.Equal(36, chunks.Length);
+        NoiseProvider<Perlin> noise = new NoiseProvider<Perlin>();
+        Func<float, float, float> noiseHeight = (x, z) => -30f + 100f * noise.GetValue(0.73f * x / 256f, 0.73f * z / 256f);
+        Assert.Equal(noiseHeight(-704f, 640f), environment.GetTerrainHeight(-704f, 640f), 2);
+        Assert.Equal(noiseHeight(512f, -96f), environment.GetTerrainHeight(512f, -96f), 2);
+        int cut = 0;
+        for (float d = 0f; d < length; d += 10f)
+        {
+            Vector3 point = Vector3.zero, direction = Vector3.zero, normal = Vector3.zero;
+            manager.FindTrackDataAtDistance(d, ref point, ref direction, ref normal);
+            Assert.True(environment.GetTerrainHeight(point.x, point.z) < point.y, "terrain over the track at " + d);
+            cut += noiseHeight(point.x, point.z) > point.y ? 1 : 0;
+        }
+        Assert.True(cut > 10, cut.ToString());
+
+        // Props: terrain ones on the ground, floating ones 30 to 80 m above it.
+        TerrainObject[] props = environment.GetComponentsInChildren<TerrainObject>();
+        Assert.Contains(props, p => p.name == "Rock(Clone)");
+        Assert.Contains(props, p => p.name == "FloatingRock(Clone)");
+        foreach (TerrainObject prop in props)
+        {
+            Vector3 p = prop.transform.position;
+            float above = p.y - environment.GetTerrainHeight(p.x, p.z);
+            if (prop.name == "Rock(Clone)")
+            {
+                Assert.Equal(0f, above, 2);
+            }
+            else
+            {
+                Assert.InRange(above, 29.9f, 80.1f);
+            }
+        }
+
+        // Posts every 50 m on both borders, arches over the zigzag after the first turn (sections
+        // 4 to 10), signs at turns on a border, rocks beside straights on the terrain.
+        TrackOrnament_Simple[] ornaments = decorator.GetComponentsInChildren<TrackOrnament_Simple>();
+        TrackOrnament_Simple[] posts = ornaments.Where(o => o.name == "Post(Clone)").ToArray();
+        Assert.Equal(2 * Mathf.CeilToInt(length / 50f), posts.Length);
+        Assert.All(posts.Concat(ornaments.Where(o => o.name == "TurnSign(Clone)")), o => Assert.InRange(Mathf.Abs(Transversal(manager, o.transform.position) - 0.5f), 0.49f, 0.51f));
+        Assert.Contains(ornaments, o => o.name == "TurnSign(Clone)");
+        TrackOrnament_Simple[] rocks = ornaments.Where(o => o.name == "TrackRock(Clone)").ToArray();
+        Assert.NotEmpty(rocks);
+        Assert.All(rocks, r => Assert.Equal(environment.GetTerrainHeight(r.transform.position.x, r.transform.position.z), r.transform.position.y, 2));
+        TrackOrnament_Overpass[] arches = manager.Track.GetComponentsInChildren<TrackOrnament_Overpass>().Where(o => o.name == "Arch(Clone)").ToArray();
+        Assert.Contains(arches, a => a.GetComponentInParent<TrackSection>().SectionIndex >= 4 && a.GetComponentInParent<TrackSection>().SectionIndex <= 10);
+        Assert.All(arches, a => Assert.Equal(manager.TrackSpline.GetWidth(Time(manager, a.transform.position)), a.Span, 0));
+
+        manager.ClearProcedural();
+        environment.ClearProcedural();
+        EngineLoop.Step();
+        Assert.Equal(0, manager.Track.transform.childCount);
+        Assert.Equal(0, decorator.transform.childCount);
+        Assert.Equal(0, environment.transform.childCount);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<Terrain>());
+        Assert.Null(manager.TrackName);
+        Assert.Empty(m_errors);
+    }
+
+    private static float Time(TrackManager manager, Vector3 position)
+    {
+        int index = 0;
+        Vector3 point = Vector3.zero, direction = Vector3.zero, normal = Vector3.zero;
+        float curvature = 0f, width = 0f;
+        return manager.TrackSpline.FindClosestSplineData_Global(position, ref index, ref point, ref direction, ref normal, ref curvature, ref width, 100f);
+    }
+
+    private static float Transversal(TrackManager manager, Vector3 position)
+    {
+        TrackProceduralData.TrackData data = new TrackProceduralData.TrackData();
+        manager.Track.GetProceduralData(Time(manager, position), position, ref data);
+        return data.TransversalRatio;
+    }
+}
