@@ -24,6 +24,9 @@ public static class Scenes
             case "splash":
                 SplashScene.Build();
                 return true;
+            case "main":
+                MainScene.Build();
+                return true;
             case "gym":
                 GymScene.Build();
                 return true;
