@@ -15,7 +15,7 @@ public static class TrackPrefabs
     public const string DefaultTracksBundleName = "defaulttracks";
 
     /// <summary>
-    /// Layer of the track meshes, triggers and borders (TrackManager.m_trackMeshLayer).
+    /// Layer of the track geometry, triggers and borders (TrackManager.m_trackMeshLayer).
     /// </summary>
     public const int TrackMeshLayer = 8;
 
@@ -39,6 +39,10 @@ public static class TrackPrefabs
         }
     }
 
+    /// <summary>
+    /// The scene's TrackManager with its spline, track and decorator prefabs; its Start (first
+    /// frame) makes the instances.
+    /// </summary>
     public static TrackManager CreateTrackManager()
     {
         GameObject spline = GameObject.CreatePrefab("TrackSpline");
@@ -78,6 +82,9 @@ public static class TrackPrefabs
         return manager;
     }
 
+    /// <summary>
+    /// The boost pad modifier: its mesh is built on the track when the track is generated.
+    /// </summary>
     public static TrackModifier CreateBoostPadPrefab()
     {
         TrackModifierBoostPad pad = Prefab<TrackModifierBoostPad>("BoostPad");
@@ -119,7 +126,7 @@ public static class TrackPrefabs
     }
 
     /// <summary>
-    /// A line across the track: a trigger box stretched to the span, two anchors and a banner.
+    /// A line across the track: a trigger box stretched to the span, two anchors and a middle group.
     /// </summary>
     private static TrackOrnament_ExtremityLine CreateLinePrefab(string name)
     {
@@ -144,7 +151,8 @@ public static class TrackPrefabs
 
     /// <summary>
     /// Three passes: posts all along the bordered track; an arch over zigzags; then, first match
-    /// wins, a sign in turns and rocks beside straights.
+    /// wins, a sign in turns and rocks beside straights. The rule groups are prefabs of their own,
+    /// since the decorator's Clear destroys its children.
     /// </summary>
     private static TrackDecorator CreateDecoratorPrefab()
     {

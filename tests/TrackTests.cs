@@ -37,8 +37,8 @@ public class TrackTests : EngineFixture
     }
 
     /// <summary>
-    /// A closed circuit of four quarter turns around a 200 m square, built with the editor's spline
-    /// calls, with a boost pad in the middle of section 1.
+    /// A closed circuit of four quarter turns inside a 200 m square, generated, with a boost pad
+    /// registered in the middle of section 1 (as the editor hands its modifiers over).
     /// </summary>
     private static Bezier SetSquareCircuit(TrackManager manager)
     {
