@@ -33,7 +33,7 @@ public static class RacePrefabs
     /// PauseMenu template: a panel of labelled buttons, Continue first (the one selected when the
     /// menu opens), each calling its PauseMenu handler.
     /// </summary>
-    public static PauseMenu CreatePauseMenuPrefab()
+    private static PauseMenu CreatePauseMenuPrefab()
     {
         GameObject root = GameObject.CreatePrefab("PauseMenu");
         root.AddComponent<RectTransform>();

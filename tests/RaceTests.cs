@@ -48,6 +48,7 @@ public class RaceTests : EngineFixture
     public override void Dispose()
     {
         Application.logMessageReceived -= OnLog;
+        InputDevices.Reset();
         base.Dispose();
     }
 
@@ -73,6 +74,7 @@ public class RaceTests : EngineFixture
             Assert.True(EngineLoop.FrameCount < 200);
             EngineLoop.Step();
             string text = HudText(huds[1], "m_countdownText");
+            Assert.Equal(HudText(huds[0], "m_countdownText"), text);
             if (text != "" && (countdown.Count == 0 || countdown[countdown.Count - 1] != text))
             {
                 countdown.Add(text);
@@ -99,7 +101,7 @@ public class RaceTests : EngineFixture
             Steer(tracker, ships[1], 1);
             EngineLoop.Step();
             rankingsSeen.Add(HudText(huds[0], "m_rankingNumberText") + HudText(huds[0], "m_rankingTotalText"));
-            Assert.True(EngineLoop.FrameCount < 3000, "race not over: laps " + string.Join(", ", System.Array.ConvertAll(ships, ship => ship.LapCount)));
+            Assert.True(EngineLoop.FrameCount < 3000, "race not over: laps " + string.Join(", ", System.Array.ConvertAll(ships, ship => ship.LapCount)) + "\n" + string.Join("\n", m_problems));
         }
         Assert.Empty(m_problems);
         Assert.True(rankingsSeen.Count > 1 && rankingsSeen.IsSubsetOf(new[] { "1/4", "2/4", "3/4", "4/4" }), string.Join(" ", rankingsSeen));
