@@ -93,7 +93,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour b in behaviours)
             {
-                if (b.m_enableCalled && b.m_startCalled && !b.m_destroyed)
+                if (b.m_enableCalled && b.m_startCalled && !b.m_destroyed && !DestroyPending(b))
                 {
                     if (Lifecycle.HasMessage(b.GetType(), message, 0))
                     {
@@ -101,6 +101,26 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// True once the behaviour or an object above it is queued for destruction: it gets no more
+        /// messages, as the engine destroys it before the next frame's updates.
+        /// </summary>
+        private static bool DestroyPending(MonoBehaviour b)
+        {
+            if (b.m_destroyPending)
+            {
+                return true;
+            }
+            for (Transform t = b.transform; t != null; t = t.parent)
+            {
+                if (t.gameObject.m_destroyPending)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         internal static void QueueDestroy(Object obj)
