@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rewired;
@@ -18,12 +17,12 @@ public class EditorTests : EngineFixture
     private readonly List<string> m_errors = new List<string>();
     private readonly TrackManager m_trackManager;
     private readonly TrackEditor m_editor;
-    private int m_exits;
 
     public EditorTests()
     {
         Application.logMessageReceived += OnLog;
         Input.Reset();
+        Input.SetMousePosition(new Vector3(640, 360, 0));
         InputSetup.Configure(0);
         MenuPrefabs.CreateEventSystem();
         MenuPrefabs.CreateUiManager();
@@ -33,7 +32,6 @@ public class EditorTests : EngineFixture
         // As SceneDirector.StartEditor does.
         m_editor = UnityEngine.Object.Instantiate(EditorPrefabs.CreateTrackEditorPrefab());
         m_editor.TrackManager = m_trackManager;
-        m_editor.OnExit += () => m_exits++;
         Step(1);
         Settle();
     }
@@ -158,6 +156,12 @@ public class EditorTests : EngineFixture
         Settle();
     }
 
+    /// <summary>The legend lines shown on the canvas (the editor's own and the current tool's).</summary>
+    private static string[] LegendTexts(TrackEditorMainCanvas canvas)
+    {
+        return canvas.GetComponentsInChildren<TrackEditorLegendItem>().Select(item => item.GetComponentInChildren<Text>().text).ToArray();
+    }
+
     private static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.5f)
     {
         Assert.True(Vector3.Distance(expected, actual) < tolerance, "expected " + expected + ", got " + actual);
@@ -217,7 +221,7 @@ public class EditorTests : EngineFixture
         Assert.IsType<TrackEditorMoveTool>(m_editor.CurrentTool);
         Assert.True(m_editor.CurrentToolGroup.AllowPlay);
         Assert.True(Spline.Loop);
-        Step(20);
+        Step(3);
         AssertPreviewFollowsSpline();
     }
 
@@ -248,7 +252,7 @@ public class EditorTests : EngineFixture
         Assert.IsType<TrackEditorMoveTool>(m_editor.CurrentTool);
         Assert.True(Spline.Loop);
         Assert.Equal(18, Spline.CurveCount);
-        Step(20);
+        Step(3);
         AssertPreviewFollowsSpline();
     }
 
@@ -259,9 +263,13 @@ public class EditorTests : EngineFixture
         Toggle[] buttons = canvas.GetComponentsInChildren<TrackEditorToolButton>().Select(button => button.GetComponent<Toggle>()).ToArray();
         Assert.Equal(new[] { true, false, false }, buttons.Select(toggle => toggle.isOn));
 
+        Assert.Contains("Snap to start plane", LegendTexts(canvas));
+
         Key(RewiredActions.TrackEditorNextTool);
         Assert.IsType<TrackEditorPresetTool>(m_editor.CurrentTool);
         Assert.True(canvas.IsPresetBrowserActive);
+        Assert.Contains("Mirror", LegendTexts(canvas));
+        Assert.DoesNotContain("Snap to start plane", LegendTexts(canvas));
         Key(RewiredActions.TrackEditorNextTool);
         Assert.IsType<TrackEditorOptionsTool>(m_editor.CurrentTool);
         Assert.False(canvas.IsPresetBrowserActive);
@@ -310,6 +318,22 @@ public class EditorTests : EngineFixture
     }
 
     // ---- sample tool rules ----
+
+    [Fact]
+    public void SampleTool_TheStickMovesTheBrushOverTheGrid()
+    {
+        // The brush starts four grid cells right of the origin; the stick moves it a unit a frame.
+        InputDevices.Axis(RewiredActions.TrackEditorBrushVertical, 1.0f);
+        Step(60);
+        InputDevices.Axis(RewiredActions.TrackEditorBrushVertical, 0.0f);
+        Step(2);
+        Near(new Vector3(40, H, 60), LastPoint, 1.5f);
+
+        Key(RewiredActions.TrackEditorSelect);
+        Settle();
+        Assert.Equal(4, Spline.CurveCount);
+        Near(new Vector3(40, H, 60), Spline.PrevPoint.transform.position, 1.5f);
+    }
 
     [Fact]
     public void SampleTool_UndoRemovesTheLastPointButNeverTheFirst()
@@ -418,6 +442,24 @@ public class EditorTests : EngineFixture
         Assert.Contains("Hairpin", Items());
         Click(RewiredActions.TrackEditorPromptExit);
         Assert.Equal(new[] { "Straights", "Turns", "Loops" }, Items());
+    }
+
+    [Fact]
+    public void PresetBrowser_WithKeysTheSelectedRowIsPreviewedAndSubmitOpensOrAppends()
+    {
+        Key(RewiredActions.TrackEditorNextTool);
+        Step(1);
+        Assert.Equal("Straights", EventSystem.current.currentSelectedGameObject.GetComponentInChildren<Text>().text);
+
+        EventSystem.current.Submit();
+        Step(2);
+        Assert.Equal("Straight", EventSystem.current.currentSelectedGameObject.GetComponentInChildren<Text>().text);
+        Near(new Vector3(0, H, 60), LastPoint);
+
+        EventSystem.current.Submit();
+        Settle();
+        Assert.Equal(4, Spline.CurveCount);
+        Near(new Vector3(0, H, 60), Spline.PrevPoint.transform.position);
     }
 
     [Fact]

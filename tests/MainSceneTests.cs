@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Rewired;
 using UnityEngine;
 using Xunit;
 
@@ -14,7 +15,7 @@ public class MainSceneTests : EngineFixture
     public MainSceneTests()
     {
         Application.SetStreamingAssetsPath(TrackPrefabs.StreamingAssetsPath);
-        InputSetup.Configure(0);
+        InputSetup.Configure(1);
         ShipAnimator.ClearCollisionSparksPool();
     }
 
@@ -62,6 +63,34 @@ public class MainSceneTests : EngineFixture
         Run("press UISubmit", "wait 5", "press Start", "click MainMenu", "wait 1");
         Assert.Null(Object.FindObjectOfType<RaceManager>());
         Assert.Equal("StartPage", Page());
+        AssertNoProblems();
+    }
+
+    [Fact]
+    public void AFinishedRaceLeadsOnToPilotSelectionWithTheRecordSaved()
+    {
+        Scenes.Load("main");
+        Run("wait 1", "click Play", "click QuickRace", "press Join joy0", "press UISubmit joy0",
+            "click LapsPrevious", "click LapsPrevious", "click CPUsPrevious", "click CPUsPrevious", "click CPUsPrevious",
+            "press UISubmit joy0", "press UISubmit joy0", "wait 5");
+        ShipBehavior ship = Object.FindObjectOfType<ShipBehavior>();
+        GameObjectTracker tracker = Object.FindObjectOfType<GameObjectTracker>();
+        InputDevices.SetButton(ControllerType.Joystick, 0, RewiredActions.Accelerate, true);
+        for (int frame = 0; frame < 6000 && !ship.Finished; ++frame)
+        {
+            Steer(tracker, ship, 0);
+            EngineLoop.Step();
+        }
+        Assert.True(ship.Finished);
+
+        Run("wait 60", "press Start joy0", "wait 1");
+        Assert.Null(Object.FindObjectOfType<RaceManager>());
+        Assert.Equal("PilotSelection", Page());
+        PlayerProfile profile = Object.FindObjectOfType<PlayerProfileManager>().PlayerProfile;
+        Assert.Equal(SaveFileObject.EResultCode.Success, Object.FindObjectOfType<PlayerProfileManager>().LoadPlayerProfile());
+        bool lap = false, race = false, speed = false;
+        profile.SubmitRaceRecords("oval", float.MaxValue, float.MaxValue, 0, ref lap, ref race, ref speed);
+        Assert.False(lap || race || speed);
         AssertNoProblems();
     }
 }

@@ -261,21 +261,6 @@ public class RaceTests : EngineFixture
         EventSystem.current.Click(pauseMenu.transform.Find("Panel/" + button).gameObject);
     }
 
-    /// <summary>
-    /// The turn axis of a player's joystick set towards the track centre a little ahead; the
-    /// respawn button tapped while crashed.
-    /// </summary>
-    private static void Steer(GameObjectTracker tracker, ShipBehavior ship, int joystick)
-    {
-        InputDevices.SetButton(ControllerType.Joystick, joystick, RewiredActions.Respawn, ship.IsState(ShipBehavior.EShipState.Crashed) && EngineLoop.FrameCount % 2 == 0);
-        TrackProceduralData.TrackData target;
-        if (!ship.Finished && tracker.GetOffsetTrackingData(ship.gameObject, 10, 0.5f, out target))
-        {
-            float angle = VectorHelper.SignedAngle(ship.transform.forward, target.TrackProjection - ship.transform.position, ship.transform.up);
-            InputDevices.SetAxis(ControllerType.Joystick, joystick, RewiredActions.Turn, Mathf.Clamp(angle / 15f, -1f, 1f));
-        }
-    }
-
     private void OnLog(string message, string stackTrace, LogType type)
     {
         if (type == LogType.Exception || type == LogType.Error || type == LogType.Assert)
