@@ -27,32 +27,32 @@ public static class EditorPrefabs
         TrackEditorToolGroup select = GameObject.CreatePrefab("SelectToolGroup").AddComponent<TrackEditorToolGroup>();
         TrackEditorToolGroup subSpline = GameObject.CreatePrefab("SubSplineToolGroup").AddComponent<TrackEditorToolGroup_SubSpline>();
 
-        TrackEditorTool options = Tool<TrackEditorOptionsTool>("OptionsTool", "Options", "Load, save, new track, exit");
-        TrackEditorTool preset = Tool<TrackEditorPresetTool>("PresetTool", "Append (69)", "Scale (64/83)", "Mirror (66)", "Undo (71)", "Back (72)");
+        TrackEditorTool options = Tool<TrackEditorOptionsTool>("OptionsTool", "Load, save, new track, exit");
+        TrackEditorTool preset = Tool<TrackEditorPresetTool>("PresetTool", "Append", "Scale", "Mirror", "Undo", "Back");
 
         // Drawing: the sample tool starts the track; closing the loop hands over to the select tools.
         SetupGroup(draw, true, select, false, true, true,
-            Tool<TrackEditorSplineSampleTool>("SampleTool", "Add point (29)", "Raise/lower (30/32)", "Snap to start plane (38)", "Undo (71)"), preset, options);
+            Tool<TrackEditorSplineSampleTool>("SampleTool", "Add point", "Raise / lower", "Snap to start plane", "Undo"), preset, options);
         ButtonOn(draw);
 
-        TrackEditorModifiersTool modifiers = Tool<TrackEditorModifiersTool>("ModifiersTool", "Select (29)", "Add boost pad", "Move boost pad", "Delete boost pad");
+        TrackEditorModifiersTool modifiers = Tool<TrackEditorModifiersTool>("ModifiersTool", "Select", "Add boost pad", "Move boost pad", "Delete boost pad");
         Fields.Set(modifiers, "m_modifiersLayerMask", (LayerMask)(1 << ModifiersLayer));
         Fields.Set(modifiers, "m_modifierEditorPrefab", modifier);
         Fields.Set(modifiers, "m_boostPadPrefab", TrackPrefabs.CreateBoostPadPrefab());
-        TrackEditorEditTool edit = Tool<TrackEditorEditTool>("EditTool", "Select (29)", "Delete point", "Split section", "Break section");
+        TrackEditorEditTool edit = Tool<TrackEditorEditTool>("EditTool", "Select", "Delete point", "Split section", "Break section");
         Fields.Set(edit, "m_breakToolGroupPrefab", subSpline);
         SetupGroup(select, false, draw, true, true, true,
-            Tool<TrackEditorMoveTool>("MoveTool", "Select (29)", "Move", "Raise/lower"),
-            Tool<TrackEditorRotateTool>("RotateTool", "Select (29)", "Turn", "Slope"),
-            Tool<TrackEditorWidthTool>("WidthTool", "Select (29)", "Wider/narrower (93/94)"),
-            Tool<TrackEditorDistortTool>("DistortTool", "Select (29)", "Curve", "Twist"),
+            Tool<TrackEditorMoveTool>("MoveTool", "Select", "Move", "Raise / lower"),
+            Tool<TrackEditorRotateTool>("RotateTool", "Select", "Turn", "Slope"),
+            Tool<TrackEditorWidthTool>("WidthTool", "Select", "Wider / narrower"),
+            Tool<TrackEditorDistortTool>("DistortTool", "Select", "Curve", "Twist"),
             edit, modifiers,
-            Tool<TrackEditorPlayTool>("PlayTool", "Play (Submit2)"), options);
+            Tool<TrackEditorPlayTool>("PlayTool", "Play"), options);
         ButtonOn(select);
 
         // Redrawing a broken section: sampled up to the section's end, or with presets.
         SetupGroup(subSpline, false, select, false, false, false,
-            Tool<TrackEditorSectionSampleTool>("SectionSampleTool", "Add point (29)", "Raise/lower (30/32)", "Undo (71)"), preset);
+            Tool<TrackEditorSectionSampleTool>("SectionSampleTool", "Add point", "Raise / lower", "Undo"), preset);
         ButtonOn(subSpline);
 
         GameObject root = GameObject.CreatePrefab("TrackEditor");
@@ -127,7 +127,7 @@ public static class EditorPrefabs
         Fields.Set(camera, "m_defaultTarget", target);
         Fields.Set(camera, "m_defaultNormal", normal);
         Fields.Set(camera, "m_viewType", viewType);
-        Fields.Set(camera, "m_viewTransitionLength", 0.5f);
+        Fields.Set(camera, "m_viewTransitionLength", 0.25f);
         Fields.Set(camera, "m_viewTransitionCurve", AnimationCurve.EaseInOut(0, 0, 1, 1));
         Fields.Set(camera, "m_gridMaterial", new Material(Shader.Find("Standard")));
         Fields.Set(camera, "m_gridSide", 1000);
@@ -135,7 +135,7 @@ public static class EditorPrefabs
         return camera;
     }
 
-    /// <summary>A tool prefab with its brush or cursor and the legend it shows while active.</summary>
+    /// <summary>A tool prefab with its brush or cursor and the legend block it shows while active.</summary>
     private static T Tool<T>(string name, params string[] legend) where T : TrackEditorTool
     {
         GameObject go = GameObject.CreatePrefab(name);
@@ -146,9 +146,18 @@ public static class EditorPrefabs
         }
         if (tool is TrackEditorCursorTool)
         {
-            Fields.Set(tool, "m_cursorPrefab", GameObject.CreatePrefab("Cursor").AddComponent<Image>().gameObject);
+            Image cursor = GameObject.CreatePrefab("Cursor").AddComponent<Image>();
+            cursor.raycastTarget = false;
+            Fields.Set(tool, "m_cursorPrefab", cursor.gameObject);
         }
-        Fields.Set(go.AddComponent<TrackEditorGlobalLegend>(), "m_items", Legend(legend));
+        GameObject block = GameObject.CreatePrefab(name + "Legend");
+        Place(block.AddComponent<RectTransform>(), 1120, 300, 300, 120);
+        block.AddComponent<TrackEditorLegendBlock>();
+        foreach (string text in legend)
+        {
+            LegendItem(Child(block, text)).Setup(null, null, "", null, null, text);
+        }
+        Fields.Set(tool, "m_legendPrefab", block.GetComponent<TrackEditorLegendBlock>());
         return tool;
     }
 
@@ -159,7 +168,7 @@ public static class EditorPrefabs
         for (int i = 0; i < tools.Length; ++i)
         {
             GameObject go = GameObject.CreatePrefab(tools[i].name + "Button");
-            go.AddComponent<Image>();
+            Place(go.AddComponent<Image>(), 70 + 110 * i, 680, 100, 40);
             Toggle toggle = go.AddComponent<Toggle>();
             buttons[i] = go.AddComponent<TrackEditorToolButton>();
             toggle.onValueChanged.AddPersistentListener(buttons[i], "OnToggleChanged");
@@ -184,6 +193,27 @@ public static class EditorPrefabs
         Fields.Set(buttons[0].GetComponent<Toggle>(), "m_isOn", true);
     }
 
+    /// <summary>Screen place of a UI element (pixels of the 1280 x 720 screen; no layout engine).</summary>
+    private static void Place(Component ui, float x, float y, float width, float height)
+    {
+        ui.transform.localPosition = new Vector3(x, y, 0);
+        ui.GetComponent<RectTransform>().sizeDelta = new Vector2(width, height);
+    }
+
+    /// <summary>A legend line: its text, the mouse and pad icons and their alternates.</summary>
+    private static TrackEditorLegendItem LegendItem(GameObject go)
+    {
+        go.AddComponent<RectTransform>();
+        TrackEditorLegendItem item = Menu(go.AddComponent<TrackEditorLegendItem>());
+        Fields.Set(item, "m_text", Child<Text>(go, "Text"));
+        Fields.Set(item, "m_mouseImage", Child<Image>(go, "MouseIcon"));
+        Fields.Set(item, "m_gamepadImage", Child<Image>(go, "GamepadIcon"));
+        Fields.Set(item, "m_separatorText", Child<Text>(go, "Separator"));
+        Fields.Set(item, "m_altMouseImage", Child<Image>(go, "AltMouseIcon"));
+        Fields.Set(item, "m_altGamepadImage", Child<Image>(go, "AltGamepadIcon"));
+        return item;
+    }
+
     private static TrackEditorMainCanvas CreateCanvas(TrackEditorPresetDatabase presets)
     {
         GameObject root = GameObject.CreatePrefab("TrackEditorCanvas");
@@ -191,41 +221,47 @@ public static class EditorPrefabs
         root.AddComponent<Canvas>();
         TrackEditorMainCanvas canvas = root.AddComponent<TrackEditorMainCanvas>();
         GameObject editorPanel = Child<RectTransform>(Child<RectTransform>(root, "Panel").gameObject, "EditorPanel").gameObject;
-        Fields.Set(editorPanel.AddComponent<TrackEditorGlobalLegend>(), "m_items", Legend(new string[] { "Rotate camera (75/76)", "Zoom (78/79/81)", "Previous/next tool (51/52)" }));
+        Fields.Set(editorPanel.AddComponent<TrackEditorGlobalLegend>(), "m_items", Legend(new string[] { "Rotate camera", "Zoom", "Previous / next tool" }));
         Fields.Set(canvas, "m_editorPanel", editorPanel);
 
         TrackEditorLegendBlock legend = Child<TrackEditorLegendBlock>(editorPanel, "Legend");
-        GameObject itemRoot = GameObject.CreatePrefab("LegendItem");
-        itemRoot.AddComponent<RectTransform>();
-        TrackEditorLegendItem item = Menu(itemRoot.AddComponent<TrackEditorLegendItem>());
-        Fields.Set(item, "m_text", Child<Text>(itemRoot, "Text"));
-        Fields.Set(item, "m_mouseImage", Child<Image>(itemRoot, "MouseIcon"));
-        Fields.Set(item, "m_gamepadImage", Child<Image>(itemRoot, "GamepadIcon"));
-        Fields.Set(item, "m_separatorText", Child<Text>(itemRoot, "Separator"));
-        Fields.Set(item, "m_altMouseImage", Child<Image>(itemRoot, "AltMouseIcon"));
-        Fields.Set(item, "m_altGamepadImage", Child<Image>(itemRoot, "AltGamepadIcon"));
-        Fields.Set(legend, "m_legendItemPrefab", item);
+        Place(legend, 1120, 150, 300, 120);
+        TrackEditorLegendItem legendItem = LegendItem(GameObject.CreatePrefab("LegendItem"));
+        Place(legendItem, 1120, 150, 300, 20);
+        Fields.Set(legend, "m_legendItemPrefab", legendItem);
         Fields.Set(canvas, "m_legendPanel", legend);
 
         Fields.Set(canvas, "m_toolButtonsPanel", Child<ToggleGroup>(editorPanel, "ToolButtons").gameObject);
-        Fields.Set(canvas, "m_tooltipText", Child<Text>(editorPanel, "Tooltip"));
+        Text tooltip = Child<Text>(editorPanel, "Tooltip");
+        Place(tooltip, 640, 630, 600, 30);
+        Fields.Set(canvas, "m_tooltipText", tooltip);
 
         // Both panels wait hidden until their tool shows them.
         TrackEditorPresetBrowser browser = Menu(Child<TrackEditorPresetBrowser>(editorPanel, "PresetBrowser"));
         browser.gameObject.SetActive(false);
-        Fields.Set(browser, "m_hierarchyText", Child<Text>(browser.gameObject, "Hierarchy"));
-        Fields.Set(browser, "m_listPanel", Child<RectTransform>(browser.gameObject, "List").gameObject);
+        Place(browser, 1120, 450, 300, 300);
+        Text hierarchy = Child<Text>(browser.gameObject, "Hierarchy");
+        Place(hierarchy, 0, 130, 300, 30);
+        Fields.Set(browser, "m_hierarchyText", hierarchy);
+        RectTransform list = Child<RectTransform>(browser.gameObject, "List");
+        Place(list, 0, 0, 300, 200);
+        Fields.Set(browser, "m_listPanel", list.gameObject);
         Fields.Set(browser, "m_itemPrefab", CreateListItem());
         Fields.Set(browser, "m_presetDatabase", presets);
         Fields.Set(canvas, "m_presetBrowser", browser);
 
         TrackEditorOptionsPanel optionsPanel = Menu(Child<TrackEditorOptionsPanel>(editorPanel, "OptionsPanel"));
         optionsPanel.gameObject.SetActive(false);
+        Place(optionsPanel, 1120, 450, 300, 300);
+        float y = 100;
         Fields.Set(optionsPanel, "m_loadIcon", new Sprite());
         Fields.Set(optionsPanel, "m_saveIcon", new Sprite());
         foreach (string action in new string[] { "Play", "Load", "Save", "New", "Exit" })
         {
-            Button button = Child<Button>(optionsPanel.gameObject, action + "Button");
+            Image image = Child<Image>(optionsPanel.gameObject, action + "Button");
+            Place(image, 0, y, 200, 40);
+            y -= 50;
+            Button button = image.gameObject.AddComponent<Button>();
             button.onClick.AddPersistentListener(optionsPanel, action == "New" ? "OnClick_Clear" : "OnClick_" + action);
             Child<Text>(button.gameObject, "Label").text = action;
             Fields.Set(optionsPanel, "m_" + action.ToLowerInvariant() + "Button", button);
@@ -241,7 +277,7 @@ public static class EditorPrefabs
     private static ItemListButton CreateListItem()
     {
         GameObject go = GameObject.CreatePrefab("PresetListItem");
-        go.AddComponent<Image>();
+        go.AddComponent<Image>().GetComponent<RectTransform>().sizeDelta = new Vector2(280, 30);
         Button button = go.AddComponent<Button>();
         ItemListButton item = go.AddComponent<ItemListButton>();
         button.onClick.AddPersistentListener(item, "OnClick");
