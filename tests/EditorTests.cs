@@ -14,13 +14,11 @@ public class EditorTests : EngineFixture
 {
     private const float H = EditorPrefabs.TrackHeight;
 
-    private readonly List<string> m_errors = new List<string>();
     private readonly TrackManager m_trackManager;
     private readonly TrackEditor m_editor;
 
     public EditorTests()
     {
-        Application.logMessageReceived += OnLog;
         Input.Reset();
         Input.SetMousePosition(new Vector3(640, 360, 0));
         InputSetup.Configure(0);
@@ -34,20 +32,6 @@ public class EditorTests : EngineFixture
         m_editor.TrackManager = m_trackManager;
         Step(1);
         Settle();
-    }
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        base.Dispose();
-    }
-
-    private void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception || type == LogType.Error)
-        {
-            m_errors.Add(condition + "\n" + stackTrace);
-        }
     }
 
     // ---- driving ----
@@ -65,7 +49,7 @@ public class EditorTests : EngineFixture
     private void Step(int frames)
     {
         EngineLoop.Step(frames);
-        Assert.True(m_errors.Count == 0, string.Join("\n", m_errors));
+        AssertNoProblems();
     }
 
     /// <summary>Waits for the camera glide to end (the tool is suspended meanwhile).</summary>

@@ -12,7 +12,6 @@ using Xunit;
 /// </summary>
 public class GymTests : EngineFixture
 {
-    private readonly List<string> m_logged = new List<string>();
     private readonly StringWriter m_output = new StringWriter();
     private readonly GymDirector m_director;
     private readonly ShipBehavior m_ship;
@@ -22,7 +21,6 @@ public class GymTests : EngineFixture
     public GymTests()
     {
         Debug.EchoToConsole = false;
-        Application.logMessageReceived += OnLog;
         Application.SetStreamingAssetsPath(TrackPrefabs.StreamingAssetsPath);
         InputSetup.Configure(0);
         // The game's spark pool is static: emitters of the previous test's scene are gone.
@@ -37,7 +35,6 @@ public class GymTests : EngineFixture
 
     public override void Dispose()
     {
-        Application.logMessageReceived -= OnLog;
         Debug.EchoToConsole = true;
         base.Dispose();
     }
@@ -63,7 +60,7 @@ public class GymTests : EngineFixture
         Assert.InRange(laps[0], played - 0.2f, played + 0.01f);
         Assert.Equal(Utils.TextHelper.FormatTime(laps[0], "h ", "' ", "\"", "---"), Text("BestLap").text);
         Assert.StartsWith("0.", Hud("LapTime"));
-        Assert.Empty(m_logged);
+        AssertNoProblems();
     }
 
     [Fact]
@@ -88,7 +85,7 @@ public class GymTests : EngineFixture
         Assert.InRange(TrackData().TransversalRatio, 0.45f, 0.55f);
         Run("wait 60");
         Assert.NotEqual("0", Hud("Speed"));
-        Assert.Empty(m_logged);
+        AssertNoProblems();
     }
 
     [Fact]
@@ -113,7 +110,7 @@ public class GymTests : EngineFixture
         Assert.InRange(m_ship.Energy, 0.8f, 0.9f);
         Assert.True(m_ship.DisplaySpeed > speed);
         Assert.Null(Hud("BoostUnlocked"));
-        Assert.Empty(m_logged);
+        AssertNoProblems();
     }
 
     [Fact]
@@ -138,18 +135,10 @@ public class GymTests : EngineFixture
         Run("release Brake", "hold Accelerate");
         DriveUntil(() => m_ship.LapCount == 1, 0.5f, 15f, 600);
         Assert.Empty(LapTimes());
-        Assert.Empty(m_logged);
+        AssertNoProblems();
     }
 
     // -------------------------------------------------------------
-
-    private void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception || type == LogType.Error)
-        {
-            m_logged.Add(type + ": " + condition + "\n" + stackTrace);
-        }
-    }
 
     private void Run(params string[] commands)
     {

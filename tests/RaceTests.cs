@@ -17,7 +17,6 @@ public class RaceTests : EngineFixture
 {
     private const string TrackName = "Oval";
 
-    private readonly List<string> m_problems = new List<string>();
     private readonly List<string> m_exits = new List<string>();
     private readonly PlayerProfileManager m_profileManager;
     private readonly TrackManager m_trackManager;
@@ -25,7 +24,6 @@ public class RaceTests : EngineFixture
 
     public RaceTests()
     {
-        Application.logMessageReceived += OnLog;
         Application.SetStreamingAssetsPath(TrackPrefabs.StreamingAssetsPath);
         // One joystick per player; 30 frames a second keep the races short.
         InputSetup.Configure(2);
@@ -47,7 +45,6 @@ public class RaceTests : EngineFixture
 
     public override void Dispose()
     {
-        Application.logMessageReceived -= OnLog;
         InputDevices.Reset();
         base.Dispose();
     }
@@ -101,9 +98,9 @@ public class RaceTests : EngineFixture
             Steer(tracker, ships[1], 1);
             EngineLoop.Step();
             rankingsSeen.Add(HudText(huds[0], "m_rankingNumberText") + HudText(huds[0], "m_rankingTotalText"));
-            Assert.True(EngineLoop.FrameCount < 3000, "race not over: laps " + string.Join(", ", System.Array.ConvertAll(ships, ship => ship.LapCount)) + "\n" + string.Join("\n", m_problems));
+            Assert.True(EngineLoop.FrameCount < 3000, "race not over: laps " + string.Join(", ", System.Array.ConvertAll(ships, ship => ship.LapCount)) + "\n" + string.Join("\n", Problems));
         }
-        Assert.Empty(m_problems);
+        AssertNoProblems();
         Assert.True(rankingsSeen.Count > 1 && rankingsSeen.IsSubsetOf(new[] { "1/4", "2/4", "3/4", "4/4" }), string.Join(" ", rankingsSeen));
 
         // Each finisher was handed to the AI; the players' HUDs show their finishing positions.
@@ -123,7 +120,7 @@ public class RaceTests : EngineFixture
         InputDevices.SetButton(ControllerType.Joystick, 0, RewiredActions.Start, true);
         EngineLoop.Step(2);
         Assert.Equal(new[] { "PilotSelection" }, m_exits);
-        Assert.Empty(m_problems);
+        AssertNoProblems();
     }
 
     [Fact]
@@ -182,7 +179,7 @@ public class RaceTests : EngineFixture
         PressStart();
         Click(race.GetComponentInChildren<PauseMenu>(), "BackToEditor");
         Assert.Equal(new[] { "MainMenu", "TrackSelection", "Editor" }, m_exits);
-        Assert.Empty(m_problems);
+        AssertNoProblems();
     }
 
     // -------------------------------------------------------------
@@ -261,11 +258,4 @@ public class RaceTests : EngineFixture
         EventSystem.current.Click(pauseMenu.transform.Find("Panel/" + button).gameObject);
     }
 
-    private void OnLog(string message, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception || type == LogType.Error || type == LogType.Assert)
-        {
-            m_problems.Add(type + ": " + message + "\n" + stackTrace);
-        }
-    }
 }

@@ -8,27 +8,6 @@ using Xunit;
 
 public class TrackTests : EngineFixture
 {
-    private readonly List<string> m_errors = new List<string>();
-
-    public TrackTests()
-    {
-        Application.logMessageReceived += OnLog;
-    }
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        base.Dispose();
-    }
-
-    private void OnLog(string text, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception || type == LogType.Error || type == LogType.Assert)
-        {
-            m_errors.Add(type + ": " + text);
-        }
-    }
-
     private TrackManager StartTrackManager()
     {
         TrackManager manager = TrackPrefabs.CreateTrackManager();
@@ -102,7 +81,7 @@ public class TrackTests : EngineFixture
         File.WriteAllBytes(Path.Combine(DataPath, "Tracks", "Damaged.trk"), new byte[] { 0, 1, 2, 3, 4, 5, 6, 7 });
         Assert.Equal(SaveFileObject.EResultCode.Error_FileCorrupted, manager.LoadTrack("Damaged"));
         Assert.Equal(SaveFileObject.EResultCode.Error_FileNotFound, manager.LoadTrack("Missing", LoadDefaultTracks()));
-        Assert.Empty(m_errors);
+        AssertNoProblems();
     }
 
     [Fact]
@@ -124,7 +103,7 @@ public class TrackTests : EngineFixture
             manager.GetSectionSaveData(out Track.SectionSaveData[] sections);
             Assert.Equal(2, sections.Count(s => s.m_modifiers != null && s.m_modifiers[0].m_type == TrackModifier.EModifierType.BoostPad));
         }
-        Assert.Empty(m_errors);
+        AssertNoProblems();
     }
 
     [Fact]
@@ -185,7 +164,7 @@ public class TrackTests : EngineFixture
         // The start grid: one metre before the line, on the closing end of the loop.
         manager.FindTrackData(-1f, 0.5f, ref point, ref direction, ref normal);
         Assert.True(Vector3.Distance(spline.GetPoint(0f) - spline.GetDirection(0f), point) < 0.05f, point.ToString());
-        Assert.Empty(m_errors);
+        AssertNoProblems();
     }
 
     [Fact]
@@ -264,7 +243,7 @@ public class TrackTests : EngineFixture
         Assert.Equal(0, environment.transform.childCount);
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<Terrain>());
         Assert.Null(manager.TrackName);
-        Assert.Empty(m_errors);
+        AssertNoProblems();
     }
 
     private static float Time(TrackManager manager, Vector3 position)
