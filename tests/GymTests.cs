@@ -58,7 +58,8 @@ public class GymTests : EngineFixture
         // The lap ran from the start of play (frame 6) to the second crossing of the line.
         float played = (EngineLoop.FrameCount - 5) * EngineLoop.DeltaTime;
         Assert.InRange(laps[0], played - 0.2f, played + 0.01f);
-        Assert.Equal(Utils.TextHelper.FormatTime(laps[0], "h ", "' ", "\"", "---"), Text("BestLap").text);
+        Assert.Equal(Utils.TextHelper.FormatTime(laps[0], "h ", "' ", "\"", "---"), Hud("BestLap"));
+        Assert.Equal("2", Hud("Lap"));
         Assert.StartsWith("0.", Hud("LapTime"));
         AssertNoProblems();
     }
