@@ -144,13 +144,25 @@ public static class HostConsole
         return EventSystem.current;
     }
 
+    /// <summary>
+    /// The active object of that name, else the button (or object) whose shown text it is: the
+    /// rows of a dialog's list share one name and differ by their text.
+    /// </summary>
     private static GameObject FindObject(string name)
     {
         GameObject found = GameObject.Find(name);
-        if (found == null)
+        if (found != null)
         {
-            throw new ArgumentException("no active object named " + name);
+            return found;
         }
-        return found;
+        foreach (UnityEngine.UI.Text text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
+        {
+            if (text.IsActive() && text.text == name)
+            {
+                UnityEngine.UI.Selectable selectable = text.GetComponentInParent<UnityEngine.UI.Selectable>();
+                return selectable != null ? selectable.gameObject : text.gameObject;
+            }
+        }
+        throw new ArgumentException("no active object named or showing " + name);
     }
 }

@@ -270,12 +270,11 @@ public class TrackEditorOptionsPanel : MenuBase
     }
 
     /// <summary>
-    /// The returned box is not stored, so m_textInputBox still refers to the earlier box when
-    /// validation runs again.
+    /// The reopened box is stored, so validation reads the name typed in it.
     /// </summary>
     void OnCancelOverwriteSave()
     {
-        UiManager.Instance.ShowTextInputBox(
+        m_textInputBox = UiManager.Instance.ShowTextInputBox(
             Player, 
             "Enter a name for your track:", 
             m_saveIcon,
