@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -75,14 +77,105 @@ public static class EditorPrefabs
         Fields.Set(editor, "m_drawToolGroupPrefab", draw);
         Fields.Set(editor, "m_selectToolGroupPrefab", select);
         TrackValidator validator = GameObject.CreatePrefab("TrackValidator").AddComponent<TrackValidator>();
-        Fields.Set(validator, "m_warningIconMenu", GameObject.CreatePrefab("WarningIcon").AddComponent<Image>());
+        // The warning icon over an invalid section, with a caption so that the screen shows it.
+        Image warningIcon = GameObject.CreatePrefab("WarningIcon").AddComponent<Image>();
+        Child<Text>(warningIcon.gameObject, "Caption").text = "Invalid section";
+        Fields.Set(validator, "m_warningIconMenu", warningIcon);
         Fields.Set(validator, "m_outOfBoundsIconMenu", GameObject.CreatePrefab("OutOfBoundsIcon").AddComponent<Image>());
         Fields.Set(editor, "m_trackValidatorPrefab", validator);
         Fields.Set(editor, "m_presetDatabase", presets);
         Fields.Set(editor, "m_editorSelectablesLayerMask", (LayerMask)(1 << SelectablesLayer));
         Fields.Set(editor, "m_gridPlaneLayerMask", (LayerMask)(1 << GridPlaneLayer));
         Fields.Set(editor, "m_defaultTrackHeight", TrackHeight);
+
+        // The views button (inspector-wired in a scene): a canvas of the editor's own, so the
+        // listener reaches the live editor once the prefab is instantiated.
+        GameObject viewCanvas = Child<RectTransform>(root, "ViewCanvas").gameObject;
+        viewCanvas.AddComponent<Canvas>();
+        Image viewImage = Child<Image>(viewCanvas, "ViewButton");
+        Place(viewImage, 1220, 680, 100, 40);
+        viewImage.gameObject.AddComponent<Button>().onClick.AddPersistentListener(editor, "ChangeCamera");
+        Child<Text>(viewImage.gameObject, "Label").text = "View";
         return editor;
+    }
+
+    /// <summary>
+    /// The editor as the screen shows it: view, tool, spline (user points with their screen place),
+    /// selected and highlighted points and sections, boost pads.
+    /// </summary>
+    public static string Describe(TrackEditor editor)
+    {
+        TrackEditorSpline spline = Object.FindObjectOfType<TrackEditorSpline>();
+        TrackEditorTool tool = editor.CurrentTool;
+        if (spline == null || tool == null || editor.CurrentCamera == null)
+        {
+            return "editor";
+        }
+        List<string> points = new List<string>();
+        List<string> sections = new List<string>();
+        List<string> selected = new List<string>();
+        List<string> highlighted = new List<string>();
+        for (int k = 0; k < spline.ControlPoints.Count; ++k)
+        {
+            if (!spline.ControlPoints[k].IsHelper)
+            {
+                points.Add(Name(spline.ControlPoints[k]) + " " + OnScreen(editor, spline.ControlPoints[k].transform.position));
+            }
+            if (k < spline.Sections.Count)
+            {
+                sections.Add(Name(spline.Sections[k]) + " " + OnScreen(editor, spline.BezierSpline.transform.TransformPoint(spline.BezierSpline.GetPoint(2 * k, 0.5f))));
+            }
+        }
+        foreach (TrackEditorSelectable item in spline.ControlPoints.Concat(spline.Sections))
+        {
+            if (item.Selected)
+            {
+                selected.Add(Name(item) + (item is TrackEditorSplinePoint && !item.IsHelper ? Shape(spline, (TrackEditorSplinePoint)item) : ""));
+            }
+            if (item.Highlighted)
+            {
+                highlighted.Add(Name(item));
+            }
+        }
+        List<string> frozen = new List<string>();
+        foreach (TrackEditorSelectable point in spline.BackgroundSelectables)
+        {
+            if (point is TrackEditorSplinePoint && !point.IsHelper && point.GetComponent<Collider>().enabled)
+            {
+                frozen.Add(Name(point) + " " + OnScreen(editor, point.transform.position));
+            }
+        }
+        List<string> pads = new List<string>();
+        foreach (TrackEditorTrackModifier pad in Object.FindObjectsOfType<TrackEditorTrackModifier>())
+        {
+            pads.Add((pad.Section != null ? "section " + pad.Section.SectionIndex : "off track") + " at " + pad.Coordinates.x.ToString("0.00", CultureInfo.InvariantCulture) + " across " + pad.Coordinates.y.ToString("0.00", CultureInfo.InvariantCulture) + (pad.Invalid ? " (invalid)" : ""));
+        }
+        return "editor: " + editor.CurrentCamera.ViewType + " view, " + tool.ToolName + " | " + points.Count + " points, " + spline.Sections.Count + " sections" + (spline.Loop ? ", closed" : "")
+            + " | selected: " + string.Join(", ", selected) + " | highlighted: " + string.Join(", ", highlighted)
+            + (pads.Count > 0 ? " | boost pads: " + string.Join(", ", pads) : "") + " | on screen: " + string.Join(", ", points) + " | " + string.Join(", ", sections) + (frozen.Count > 0 ? " | frozen track: " + string.Join(", ", frozen) : "");
+    }
+
+    /// <summary>Width and heading, slope and bank (degrees) of the track at a point.</summary>
+    private static string Shape(TrackEditorSpline spline, TrackEditorSplinePoint point)
+    {
+        Vector3 dir = point.Direction;
+        float bank = Utils.VectorHelper.SignedAngle(Vector3.ProjectOnPlane(Vector3.up, dir), point.Normal, dir);
+        return " (width " + spline.BezierSpline.GetWidth(point.PointIndex / 2).ToString("0.0", CultureInfo.InvariantCulture) + ", heading " + Mathf.RoundToInt(Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg)
+            + ", slope " + Mathf.RoundToInt(Mathf.Asin(Mathf.Clamp(dir.y, -1, 1)) * Mathf.Rad2Deg) + ", bank " + Mathf.RoundToInt(bank) + ")";
+    }
+
+    private static string OnScreen(TrackEditor editor, Vector3 world)
+    {
+        Vector3 screen = editor.CurrentCamera.Camera.WorldToScreenPoint(world);
+        bool seen = screen.z > 0 && screen.x >= 0 && screen.x <= Screen.width && screen.y >= 0 && screen.y <= Screen.height;
+        return seen ? Mathf.RoundToInt(screen.x) + "," + Mathf.RoundToInt(screen.y) : "off screen";
+    }
+
+    private static string Name(TrackEditorSelectable item)
+    {
+        TrackEditorSplineSection section = item as TrackEditorSplineSection;
+        TrackEditorSplinePoint point = item as TrackEditorSplinePoint;
+        return section != null ? "section " + section.SectionIndex : point != null ? (point.IsHelper ? "helper " : "point ") + point.PointIndex / 2 : item.name;
     }
 
     private static GameObject Child(GameObject parent, string name)

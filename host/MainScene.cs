@@ -49,6 +49,6 @@ public static class MainScene
             return "race: " + string.Join(" | ", System.Array.ConvertAll(Object.FindObjectsOfType<ShipBehavior>(), s => s.name + " lap " + s.LapCount + " speed " + s.DisplaySpeed));
         }
         TrackEditor editor = Object.FindObjectOfType<TrackEditor>();
-        return editor != null ? "editor" : "";
+        return editor != null ? EditorPrefabs.Describe(editor) : "";
     }
 }

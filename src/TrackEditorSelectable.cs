@@ -83,6 +83,15 @@ public class TrackEditorSelectable : MonoBehaviour
     /// <summary>True while it belongs to the frozen background spline.</summary>
     internal bool IsBackground { get; set; }
 
+    /// <summary>True once the spline dropped it (a tool may still hold it in its selection).</summary>
+    internal bool IsRemoved { get; set; }
+
+    /// <summary>Part of the edited spline: neither background nor removed.</summary>
+    internal bool IsEditable
+    {
+        get { return !IsBackground && !IsRemoved; }
+    }
+
     /// <summary>
     /// Start of a move, rotation, width change or curve.
     /// </summary>
@@ -178,12 +187,16 @@ public class TrackEditorSelectable : MonoBehaviour
     {
     }
 
-    private void RefreshCollider()
+    /// <summary>
+    /// The tools pick it through its collider: on while enabled and visible; never for a helper,
+    /// which only follows the user points around it (a click there picks the sections).
+    /// </summary>
+    protected void RefreshCollider()
     {
         Collider pickCollider = GetComponent<Collider>();
         if (pickCollider != null)
         {
-            pickCollider.enabled = m_enabled && m_visible;
+            pickCollider.enabled = m_enabled && m_visible && !IsHelper;
         }
     }
 }

@@ -1380,6 +1380,7 @@ public class TrackEditorSpline : MonoBehaviour
     {
         if (selectable != null)
         {
+            selectable.IsRemoved = true;
             Destroy(selectable.gameObject);
         }
     }

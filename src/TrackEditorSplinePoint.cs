@@ -64,6 +64,7 @@ public class TrackEditorSplinePoint : TrackEditorSelectable
     {
         m_isHelper = isHelper;
         gameObject.name = isHelper ? "HelperPoint" : "SplinePoint";
+        RefreshCollider();
     }
 
     /// <summary>
@@ -73,7 +74,7 @@ public class TrackEditorSplinePoint : TrackEditorSelectable
     /// </summary>
     public void MoveForSampling(Vector3 delta, Vector3 direction, Vector3 normal)
     {
-        if (!IsBackground)
+        if (IsEditable)
         {
             Spline.MovePointForSampling(Index, delta, direction, normal);
         }
@@ -95,7 +96,7 @@ public class TrackEditorSplinePoint : TrackEditorSelectable
     /// </summary>
     public override void Move(Vector3 delta)
     {
-        if (!IsBackground && !IsHelper)
+        if (IsEditable && !IsHelper)
         {
             Spline.MovePoint(Index, delta);
         }
@@ -119,7 +120,7 @@ public class TrackEditorSplinePoint : TrackEditorSelectable
     /// </summary>
     public override void Rotate(float angle, ERotationAxis axis, bool refresh)
     {
-        if (!IsBackground && !IsHelper)
+        if (IsEditable && !IsHelper)
         {
             Spline.RotatePoint(Index, angle, axis, refresh);
         }
@@ -130,7 +131,7 @@ public class TrackEditorSplinePoint : TrackEditorSelectable
     /// </summary>
     public override bool CanBeDeleted()
     {
-        return !IsBackground && !IsHelper && Spline.CanDeletePoint(Index);
+        return IsEditable && !IsHelper && Spline.CanDeletePoint(Index);
     }
 
     /// <summary>
@@ -149,7 +150,7 @@ public class TrackEditorSplinePoint : TrackEditorSelectable
     /// </summary>
     public override void ChangeWidth(float step)
     {
-        if (!IsBackground && !IsHelper)
+        if (IsEditable && !IsHelper)
         {
             Spline.ChangePointWidth(Index, step);
         }
@@ -160,7 +161,7 @@ public class TrackEditorSplinePoint : TrackEditorSelectable
     /// </summary>
     public override void RefreshRenderPointsAround(bool prioritize = false, bool updateColliders = false, bool skipPreview = false)
     {
-        if (!IsBackground)
+        if (IsEditable)
         {
             Spline.RefreshSectionsAround(Index, prioritize, updateColliders, skipPreview);
         }

@@ -35,6 +35,7 @@ public class TrackEditorSplinePointSelectTool : TrackEditorCursorTool
     {
         base.DoOnEnter(firstTool, isFirstToolWithinGroup);
 
+        m_currentCameraTarget = TrackSpline.ControlPoints[0] as TrackEditorSplinePoint;
         if (isFirstToolWithinGroup)
         {
             // Highlight the first point to make shure the user knows the tool move the ring around and dont enter in panic mode
@@ -48,7 +49,6 @@ public class TrackEditorSplinePointSelectTool : TrackEditorCursorTool
             }
 
             // Force an initial cursor position and selection
-            m_currentCameraTarget = TrackSpline.ControlPoints[0] as TrackEditorSplinePoint;
             switch (Camera.ViewType)
             {
                 case TrackEditorCamera.EViewType.Flat:

@@ -66,7 +66,7 @@ public class TrackEditorSplineSection : TrackEditorSelectable
     /// </summary>
     public void Split()
     {
-        if (!IsBackground)
+        if (IsEditable)
         {
             Spline.SplitPair(Index);
         }
@@ -97,7 +97,7 @@ public class TrackEditorSplineSection : TrackEditorSelectable
             RebuildCollider();
         }
 
-        if (!skipPreview && !IsBackground)
+        if (!skipPreview && IsEditable)
         {
             RequestPreviewIfChanged(bezier, start, prioritize);
         }
@@ -245,7 +245,7 @@ public class TrackEditorSplineSection : TrackEditorSelectable
     /// </summary>
     public override bool CanBeCurved()
     {
-        return !IsBackground && !FirstPoint.IsHelper && LastPoint.IsHelper && RightNeighbour != null;
+        return IsEditable && !FirstPoint.IsHelper && LastPoint.IsHelper && RightNeighbour != null;
     }
 
     /// <summary>
@@ -264,7 +264,7 @@ public class TrackEditorSplineSection : TrackEditorSelectable
     /// </summary>
     public override void RefreshRenderPointsAround(bool prioritize = false, bool updateColliders = false, bool skipPreview = false)
     {
-        if (!IsBackground)
+        if (IsEditable)
         {
             Spline.RefreshSectionsAround(Index, prioritize, updateColliders, skipPreview);
         }
