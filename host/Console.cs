@@ -105,6 +105,11 @@ public static class HostConsole
         {
             output.WriteLine("bad command: " + line.Trim() + " (" + exception.Message + ")");
         }
+        catch (Exception exception)
+        {
+            // A listener's exception is logged and the game goes on, as in the engine's loop.
+            Debug.LogException(exception);
+        }
         return true;
     }
 
