@@ -16,7 +16,7 @@ public static class ScreenText
         Dictionary<string, List<string>> texts = new Dictionary<string, List<string>>();
         foreach (Text text in Object.FindObjectsOfType<Text>())
         {
-            if (!text.IsActive() || string.IsNullOrEmpty(text.text) || text.GetComponentInParent<Canvas>() == null)
+            if (!text.IsActive() || string.IsNullOrEmpty(text.text))
             {
                 continue;
             }
