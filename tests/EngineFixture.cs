@@ -19,6 +19,8 @@ public abstract class EngineFixture : IDisposable
     protected EngineFixture()
     {
         EngineLoop.Reset();
+        // The same random draws every run (CPU ships, AI, props).
+        UnityEngine.Random.InitState(1);
         DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataPath);
         Application.SetPersistentDataPath(DataPath);
