@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Utils;
@@ -17,8 +16,6 @@ public class EditorEditTests : EngineFixture
     // The circuit: four user points clicked at (0, 0), (80, 80), (160, 0), (80, -80), closed; where
     // they landed (the mouse goes by whole pixels).
     private readonly Vector3 m_p0, m_p2, m_p4, m_p6;
-
-    private readonly StringWriter m_output = new StringWriter();
 
     public EditorEditTests()
     {
@@ -63,15 +60,6 @@ public class EditorEditTests : EngineFixture
         return Spline.BezierSpline.GetPoint(2 * s, 0.5f);
     }
 
-    private void Run(params string[] lines)
-    {
-        foreach (string line in lines)
-        {
-            HostConsole.Execute(line, m_output);
-        }
-        Assert.DoesNotContain("bad command", m_output.ToString());
-    }
-
     /// <summary>The mouse command onto a world point, as the current camera shows it.</summary>
     private static string MouseAt(Vector3 world)
     {
@@ -99,14 +87,6 @@ public class EditorEditTests : EngineFixture
     private void Hold(string action, int frames)
     {
         Run("hold " + action, "wait " + frames, "release " + action);
-    }
-
-    /// <summary>What the screen command prints now.</summary>
-    private string Screen()
-    {
-        m_output.GetStringBuilder().Clear();
-        Run("screen");
-        return m_output.ToString();
     }
 
     private static void Near(Vector3 expected, Vector3 actual, float tolerance = 1.0f)

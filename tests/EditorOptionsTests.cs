@@ -18,8 +18,6 @@ public class EditorOptionsTests : EngineFixture
     /// <summary>A circuit whose loop crosses its first straight (invalid there).</summary>
     private static readonly Vector2[] s_crossed = { new Vector2(0, 100), new Vector2(0, 200), new Vector2(-100, 200), new Vector2(-100, 150), new Vector2(0, 150), new Vector2(100, 150), new Vector2(100, 50), Vector2.zero };
 
-    private readonly StringWriter m_output = new StringWriter();
-
     public EditorOptionsTests()
     {
         Application.SetStreamingAssetsPath(TrackPrefabs.StreamingAssetsPath);
@@ -28,22 +26,6 @@ public class EditorOptionsTests : EngineFixture
         ShipAnimator.ClearCollisionSparksPool();
         Scenes.Load("main");
         Run("wait 1");
-    }
-
-    private void Run(params string[] lines)
-    {
-        foreach (string line in lines)
-        {
-            HostConsole.Execute(line, m_output);
-        }
-    }
-
-    /// <summary>What the `screen` command prints now.</summary>
-    private string Screen()
-    {
-        m_output.GetStringBuilder().Clear();
-        Run("screen");
-        return m_output.ToString();
     }
 
     private static TrackEditor Editor

@@ -16,6 +16,8 @@ public abstract class EngineFixture : IDisposable
     /// <summary>Exceptions, errors and failed asserts logged during the test.</summary>
     protected readonly List<string> Problems = new List<string>();
 
+    private readonly StringWriter m_output = new StringWriter();
+
     protected EngineFixture()
     {
         EngineLoop.Reset();
@@ -25,6 +27,25 @@ public abstract class EngineFixture : IDisposable
         Directory.CreateDirectory(DataPath);
         Application.SetPersistentDataPath(DataPath);
         Application.logMessageReceived += OnLog;
+    }
+
+    /// <summary>Runs the start's typed commands, as a player types them; none may be refused.</summary>
+    protected void Run(params string[] lines)
+    {
+        foreach (string line in lines)
+        {
+            int start = m_output.GetStringBuilder().Length;
+            Assert.True(HostConsole.Execute(line, m_output));
+            Assert.DoesNotContain("bad command", m_output.ToString().Substring(start));
+        }
+    }
+
+    /// <summary>What the `screen` command prints now.</summary>
+    protected string Screen()
+    {
+        m_output.GetStringBuilder().Clear();
+        Run("screen");
+        return m_output.ToString();
     }
 
     protected void AssertNoProblems()
@@ -57,8 +78,8 @@ public abstract class EngineFixture : IDisposable
 
     public virtual void Dispose()
     {
-        Application.logMessageReceived -= OnLog;
         EngineLoop.Reset();
+        Application.logMessageReceived -= OnLog;
         Directory.Delete(DataPath, true);
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -12,7 +11,6 @@ using Xunit;
 /// </summary>
 public class GymTests : EngineFixture
 {
-    private readonly StringWriter m_output = new StringWriter();
     private readonly GymDirector m_director;
     private readonly ShipBehavior m_ship;
     private readonly TrackManager m_track;
@@ -140,14 +138,6 @@ public class GymTests : EngineFixture
     }
 
     // -------------------------------------------------------------
-
-    private void Run(params string[] commands)
-    {
-        foreach (string command in commands)
-        {
-            Assert.True(HostConsole.Execute(command, m_output));
-        }
-    }
 
     /// <summary>
     /// Steers every 5 frames for the track point `ahead` along the track at the transversal

@@ -10,21 +10,12 @@ using Xunit;
 /// </summary>
 public class MainSceneTests : EngineFixture
 {
-    private readonly StringWriter m_output = new StringWriter();
 
     public MainSceneTests()
     {
         Application.SetStreamingAssetsPath(TrackPrefabs.StreamingAssetsPath);
         InputSetup.Configure(1);
         ShipAnimator.ClearCollisionSparksPool();
-    }
-
-    private void Run(params string[] lines)
-    {
-        foreach (string line in lines)
-        {
-            HostConsole.Execute(line, m_output);
-        }
     }
 
     private static string Page()

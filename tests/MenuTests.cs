@@ -16,7 +16,6 @@ using Xunit;
 public class MenuTests : EngineFixture
 {
     private readonly List<string> m_logs = new List<string>();
-    private readonly List<string> m_exceptions = new List<string>();
     private readonly List<object[]> m_played = new List<object[]>();
     private int m_editorStarts;
     private MainMenuManager m_menu;
@@ -35,16 +34,12 @@ public class MenuTests : EngineFixture
         SceneManager.SceneLoader = null;
         base.Dispose();
         Application.logMessageReceived -= OnLog;
-        Assert.Empty(m_exceptions);
+        Assert.DoesNotContain(Problems, problem => problem.StartsWith("Exception"));
     }
 
     private void OnLog(string condition, string stackTrace, LogType type)
     {
         m_logs.Add(condition);
-        if (type == LogType.Exception)
-        {
-            m_exceptions.Add(condition + "\n" + stackTrace);
-        }
     }
 
     // ---- the main menu ----
