@@ -388,7 +388,7 @@ public class MenuPilotSelection : MonoBehaviour
     }
 
     /// <summary>
-    /// Next ship is bound to the press of action 10 and previous ship to its release. Removal must
+    /// Next ship is bound to the positive press of action 10 and previous ship to its negative press. Removal must
     /// use the same arguments to match these bindings.
     /// </summary>
     void SetupPlayerShipSelection(Player player, bool activate)
@@ -396,12 +396,12 @@ public class MenuPilotSelection : MonoBehaviour
         if (activate)
         {
             player.AddInputEventDelegate(OnPlayerNextShip, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 10);
-            player.AddInputEventDelegate(OnPlayerPreviousShip, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, 10);
+            player.AddInputEventDelegate(OnPlayerPreviousShip, UpdateLoopType.Update, InputActionEventType.NegativeButtonJustPressed, 10);
         }
         else
         {
             player.RemoveInputEventDelegate(OnPlayerNextShip, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 10);
-            player.RemoveInputEventDelegate(OnPlayerPreviousShip, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased, 10);
+            player.RemoveInputEventDelegate(OnPlayerPreviousShip, UpdateLoopType.Update, InputActionEventType.NegativeButtonJustPressed, 10);
         }
     }
 }

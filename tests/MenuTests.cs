@@ -130,11 +130,9 @@ public class MenuTests : EngineFixture
 
         Press(RewiredActions.Join, ControllerType.Joystick, 0);
         Assert.Equal("Player 2", Label("PilotSelection/Player2/Title"));
-        // The press of 10 shows the next ship and its release the previous one: ready while holding.
-        Hold(RewiredActions.ChangeShip, true, ControllerType.Joystick, 0);
+        Press(RewiredActions.ChangeShip, ControllerType.Joystick, 0);
         Assert.Equal("Arrow", Label("PilotSelection/Player2/ShipSelection/ShipName"));
         Press(RewiredActions.UISubmit, ControllerType.Joystick, 0);
-        Hold(RewiredActions.ChangeShip, false, ControllerType.Joystick, 0);
         Assert.True(Find("PilotSelection/Player2/Ready").activeSelf);
         Press(RewiredActions.UISubmit);
 
@@ -226,15 +224,26 @@ public class MenuTests : EngineFixture
         Assert.Equal("Comet", Label("PilotSelection/Player1/ShipSelection/ShipName"));
         Assert.Equal(ships[0].speed, LitDots("Player1/ShipSelection/Speed"));
 
-        Hold(RewiredActions.ChangeShip, true);
+        Press(RewiredActions.ChangeShip);
         Assert.Equal("Arrow", Label("PilotSelection/Player1/ShipSelection/ShipName"));
         Assert.Equal(new[] { ships[1].speed, ships[1].accel, ships[1].body, ships[1].grip },
             new[] { "Speed", "Accel", "Body", "Grip" }.Select(g => LitDots("Player1/ShipSelection/" + g)).ToArray());
         Sprite icon = Find("PilotSelection/Player1/ShipSelection/ShipIcon").GetComponent<Image>().sprite;
 
-        Hold(RewiredActions.ChangeShip, false);
-        Assert.Equal("Comet", Label("PilotSelection/Player1/ShipSelection/ShipName"));
+        // The positive direction of 10 steps on (and stays after release), the negative one back.
+        Press(RewiredActions.ChangeShip);
+        Assert.Equal("Viper", Label("PilotSelection/Player1/ShipSelection/ShipName"));
         Assert.NotSame(icon, Find("PilotSelection/Player1/ShipSelection/ShipIcon").GetComponent<Image>().sprite);
+        InputDevices.SetAxis(ControllerType.Keyboard, 0, RewiredActions.ChangeShip, -1f);
+        EngineLoop.Step();
+        InputDevices.SetAxis(ControllerType.Keyboard, 0, RewiredActions.ChangeShip, 0f);
+        EngineLoop.Step();
+        Assert.Equal("Arrow", Label("PilotSelection/Player1/ShipSelection/ShipName"));
+
+        Press(RewiredActions.UISubmit);
+        Press(RewiredActions.UISubmit);
+        Press(RewiredActions.UISubmit);
+        Assert.Equal(new[] { 1 }, (int[])Assert.Single(m_played)[2]);
     }
 
     private int LitDots(string gauge)

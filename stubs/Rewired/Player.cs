@@ -196,16 +196,18 @@ namespace Rewired
             bool now = s.value != 0f;
             bool was = s.previous != 0f;
             const float epsilon = 1e-4f;
+            // The button events follow the positive direction of an axis, the negative ones its negative direction.
             switch (r.eventType)
             {
                 case InputActionEventType.Update: return true;
-                case InputActionEventType.ButtonPressed: return now;
-                case InputActionEventType.ButtonJustPressed: return now && !was;
+                case InputActionEventType.ButtonPressed: return s.value > 0f;
+                case InputActionEventType.ButtonJustPressed: return s.value > 0f && s.previous <= 0f;
                 case InputActionEventType.ButtonUnpressed: return !now;
-                case InputActionEventType.ButtonJustReleased: return !now && was;
+                case InputActionEventType.ButtonJustReleased: return s.value <= 0f && s.previous > 0f;
                 case InputActionEventType.ButtonPressedForTime: return now && s.held + epsilon >= r.time;
                 case InputActionEventType.ButtonPressedForTimeJustReleased: return !now && was && s.releasedHeld + epsilon >= r.time;
                 case InputActionEventType.AxisActive: return now;
+                case InputActionEventType.NegativeButtonJustPressed: return s.value < 0f && s.previous >= 0f;
             }
             return false;
         }

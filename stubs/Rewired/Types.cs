@@ -29,7 +29,8 @@ namespace Rewired
         ButtonJustReleased = 4,
         ButtonPressedForTime = 5,
         ButtonPressedForTimeJustReleased = 6,
-        AxisActive = 7
+        AxisActive = 7,
+        NegativeButtonJustPressed = 8
     }
 
     /// <summary>What a delegate receives: the player and action it was registered for.</summary>
