@@ -16,7 +16,7 @@ public static class InputSetup
     /// menu axes),
     /// 2 driving (accelerate, brake, turn, slide, boost, camera, respawn; on while racing),
     /// 3 menu submit and cancel on the driving keys (on by default, off while racing),
-    /// 4 track editor (system player), 5 ItemListBox (cancel), 6 TextInputBox (47, 48),
+    /// 4 track editor (system player), 5 ItemListBox (cancel, list moves), 6 TextInputBox (47, 48),
     /// 7 MessageBox (47, 48, 49), 10 joining (57, system player), 13 preset browser.
     /// </summary>
     private static readonly int[][] s_categories =
@@ -32,7 +32,7 @@ public static class InputSetup
                 GamepadActions.MenuMoveHorizontal, GamepadActions.MenuMoveVertical, GamepadActions.TrackEditorDistortCurveUp, GamepadActions.TrackEditorDistortCurveDown, GamepadActions.TrackEditorDistortTwistLeft, GamepadActions.TrackEditorDistortTwistRight,
                 GamepadActions.TrackEditorDeletePoint, GamepadActions.TrackEditorSplitSection, GamepadActions.TrackEditorBreakSection, GamepadActions.TrackEditorMoveModifierUp, GamepadActions.TrackEditorMoveModifierDown,
                 GamepadActions.TrackEditorMoveModifierLeft, GamepadActions.TrackEditorMoveModifierRight, GamepadActions.TrackEditorAddBoostPad },
-        new[] { 5, RewiredActions.DialogCancel },
+        new[] { 5, RewiredActions.DialogCancel, GamepadActions.MenuMoveVertical },
         new[] { 6, RewiredActions.DialogSubmit, RewiredActions.DialogCancel },
         new[] { 7, RewiredActions.DialogSubmit, RewiredActions.DialogCancel, RewiredActions.DialogX },
         new[] { 10, RewiredActions.Join },

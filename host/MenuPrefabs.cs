@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Rewired.Integration.UnityUI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -11,10 +12,12 @@ using UnityEngine.UI;
 /// </summary>
 public static class MenuPrefabs
 {
-    /// <summary>The scene's EventSystem (selection, pointer raycasts).</summary>
+    /// <summary>The scene's EventSystem (selection, pointer raycasts) and its input module, which moves the selection on the menu's vertical action.</summary>
     public static EventSystem CreateEventSystem()
     {
-        return new GameObject("EventSystem").AddComponent<EventSystem>();
+        GameObject go = new GameObject("EventSystem");
+        go.AddComponent<RewiredStandaloneInputModule>().verticalActionId = GamepadActions.MenuMoveVertical;
+        return go.AddComponent<EventSystem>();
     }
 
     /// <summary>

@@ -6,7 +6,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// What a screen would show, as text: the active Text components grouped by the panel (parent
-/// path) that holds them, the selected object, and the scene's own state line (Scenes.State).
+/// path) that holds them, how far each shown scroll view's list is scrolled, the selected object,
+/// and the scene's own state line (Scenes.State).
 /// </summary>
 public static class ScreenText
 {
@@ -32,6 +33,13 @@ public static class ScreenText
         foreach (string panel in panels)
         {
             output.WriteLine("[" + panel + "] " + string.Join(" | ", texts[panel]));
+        }
+        foreach (ScrollRect view in Object.FindObjectsOfType<ScrollRect>())
+        {
+            foreach (Transform list in view.transform)
+            {
+                output.WriteLine("scrolled: " + PathOf(list) + " " + ((RectTransform)list).anchoredPosition.y);
+            }
         }
         GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
         if (selected != null)

@@ -124,10 +124,10 @@ public class MenuTrackSelection : MonoBehaviour
                 if (downward)
                 {
                     // Moving down past the bottom edge scrolls so the selection becomes the last
-                    // visible row. Example: index 8 with 5 rows puts row 3 at the top, offset 150.
+                    // visible row. Example: index 8 with 5 rows puts row 4 at the top, offset 200.
                     if (Mathf.Abs(selectedRectTtransform.anchoredPosition.y + listRectTransform.anchoredPosition.y) > scrollViewRectTransform.sizeDelta.y)
                     {
-                        int topIndex = m_selectedItemIndex - visibleItemCount;
+                        int topIndex = m_selectedItemIndex + 1 - visibleItemCount;
                         listRectTransform.anchoredPosition = new Vector2(listRectTransform.anchoredPosition.x, topIndex * itemHeight);
                     }
                 }

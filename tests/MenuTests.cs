@@ -329,6 +329,42 @@ public class MenuTests : EngineFixture
         Assert.Equal(m_trackManager.ListTrackNames(m_bundle), ListedTracks());
     }
 
+    [Fact]
+    public void TheMenusDownActionScrollsTheTrackListToKeepTheSelectionInView()
+    {
+        ShowMainMenu();
+        for (int i = 0; i < 12; i++)
+        {
+            m_trackManager.SaveTrack("Track" + i.ToString("00"));
+        }
+        ToPilotSelection("TimeAttack");
+        Press(RewiredActions.UISubmit);
+        Press(RewiredActions.UITabNext);
+        RectTransform list = Find("TrackSelection/ScrollView/List").GetComponent<RectTransform>();
+
+        // 8 rows of 40 + 10 fit the 400 high view: the 9th row scrolls the list by one row.
+        Move(-1f, 8);
+        Assert.Equal(ListedTracks()[8], EventSystem.current.currentSelectedGameObject.name);
+        Assert.Equal(50f, list.anchoredPosition.y);
+        Move(-1f, 3);
+        Assert.Equal((11 + 1 - 8) * 50f, list.anchoredPosition.y);
+        Move(1f, 8);
+        Assert.Equal(ListedTracks()[3], EventSystem.current.currentSelectedGameObject.name);
+        Assert.Equal(3 * 50f, list.anchoredPosition.y);
+    }
+
+    /// <summary>The menu's vertical action pressed up (1) or down (-1) the given number of times.</summary>
+    private static void Move(float direction, int times)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            InputDevices.SetAxis(ControllerType.Keyboard, 0, GamepadActions.MenuMoveVertical, direction);
+            EngineLoop.Step();
+            InputDevices.SetAxis(ControllerType.Keyboard, 0, GamepadActions.MenuMoveVertical, 0f);
+            EngineLoop.Step();
+        }
+    }
+
     // ---- the dialogs ----
 
     private static Player SystemPlayer

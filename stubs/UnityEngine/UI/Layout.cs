@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.UI ScrollRect and the layout groups (UI): no layout engine, the values
-// are only kept as set.
+// Stand-in for UnityEngine.UI ScrollRect and the layout groups (UI): the values are kept as set;
+// of the layout engine, only a vertical group places its rows, on the layout pass after LateUpdate.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -32,6 +32,24 @@ namespace UnityEngine.UI
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
+        /// <summary>
+        /// Places the active children top-down, as the engine does from the top edge: row i at
+        /// y = -(padding.top + the heights and spacings above it + its height * (1 - pivot.y)).
+        /// Children queued for destruction are gone before the engine's layout pass.
+        /// </summary>
+        private void LateUpdate()
+        {
+            float top = padding.top;
+            foreach (Transform child in transform)
+            {
+                RectTransform row = child as RectTransform;
+                if (row != null && row.gameObject.activeSelf && !row.gameObject.m_destroyPending)
+                {
+                    row.anchoredPosition = new Vector2(row.anchoredPosition.x, -(top + row.sizeDelta.y * (1f - row.pivot.y)));
+                    top += row.sizeDelta.y + spacing;
+                }
+            }
+        }
     }
 
     public class GridLayoutGroup : LayoutGroup

@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.UI Selectable and Navigation (UI): selection through the EventSystem,
-// interactable (with the CanvasGroup chain), explicit navigation kept as set. Hover and selection
+// interactable (with the CanvasGroup chain), explicit navigation kept as set; automatic navigation
+// up and down goes to the previous and next sibling, as in a vertical list. Hover and selection
 // have no visual state here: those handlers only exist to be called.
 using System;
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -101,6 +103,39 @@ namespace UnityEngine.UI
                 return;
             }
             EventSystem.current.SetSelectedGameObject(gameObject);
+        }
+
+        public virtual Selectable FindSelectableOnUp()
+        {
+            return FindSelectableVertical(-1, m_navigation.selectOnUp);
+        }
+
+        public virtual Selectable FindSelectableOnDown()
+        {
+            return FindSelectableVertical(1, m_navigation.selectOnDown);
+        }
+
+        /// <summary>Explicit: the target set; automatic or vertical: the nearest active, interactable sibling that way.</summary>
+        private Selectable FindSelectableVertical(int step, Selectable explicitTarget)
+        {
+            if (m_navigation.mode == Navigation.Mode.Explicit)
+            {
+                return explicitTarget;
+            }
+            if (m_navigation.mode != Navigation.Mode.Automatic && m_navigation.mode != Navigation.Mode.Vertical || transform.parent == null)
+            {
+                return null;
+            }
+            List<Transform> siblings = transform.parent.m_children;
+            for (int i = siblings.IndexOf(transform) + step; i >= 0 && i < siblings.Count; i += step)
+            {
+                Selectable selectable = siblings[i].GetComponent<Selectable>();
+                if (selectable != null && selectable.IsActive() && selectable.IsInteractable())
+                {
+                    return selectable;
+                }
+            }
+            return null;
         }
 
         /// <summary>A press selects the object when it is interactable and navigable.</summary>
