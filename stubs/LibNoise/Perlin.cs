@@ -21,40 +21,6 @@ namespace LibNoise.Generator
         private int m_octaveCount = 6;
         private int m_seed;
 
-        public Perlin()
-        {
-        }
-
-        public double Frequency
-        {
-            get { return m_frequency; }
-            set { m_frequency = value; }
-        }
-
-        public double Lacunarity
-        {
-            get { return m_lacunarity; }
-            set { m_lacunarity = value; }
-        }
-
-        public double Persistence
-        {
-            get { return m_persistence; }
-            set { m_persistence = value; }
-        }
-
-        public int OctaveCount
-        {
-            get { return m_octaveCount; }
-            set { m_octaveCount = value; }
-        }
-
-        public int Seed
-        {
-            get { return m_seed; }
-            set { m_seed = value; }
-        }
-
         public override double GetValue(double x, double y, double z)
         {
             double value = 0.0;

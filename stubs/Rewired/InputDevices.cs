@@ -173,11 +173,6 @@ namespace Rewired
             SetAxis(controllerType, controllerId, actionId, pressed ? 1f : 0f);
         }
 
-        public static void SetButton(ControllerType controllerType, int controllerId, string actionName, bool pressed)
-        {
-            SetButton(controllerType, controllerId, ActionId(actionName), pressed);
-        }
-
         /// <summary>Sets an action's value on a controller; a non-zero value makes it the last active controller.</summary>
         public static void SetAxis(ControllerType controllerType, int controllerId, int actionId, float value)
         {
@@ -188,11 +183,6 @@ namespace Rewired
             }
             s_actions.Add(actionId);
             s_pending.Add(new Change { controller = controller, actionId = actionId, value = value });
-        }
-
-        public static void SetAxis(ControllerType controllerType, int controllerId, string actionName, float value)
-        {
-            SetAxis(controllerType, controllerId, ActionId(actionName), value);
         }
 
         /// <summary>Makes a controller the last active one without touching any action (e.g. the mouse moved).</summary>
@@ -207,11 +197,8 @@ namespace Rewired
 
         /// <summary>Keyboard shortcuts.</summary>
         public static void Press(int actionId) { SetButton(ControllerType.Keyboard, 0, actionId, true); }
-        public static void Press(string actionName) { Press(ActionId(actionName)); }
         public static void Release(int actionId) { SetButton(ControllerType.Keyboard, 0, actionId, false); }
-        public static void Release(string actionName) { Release(ActionId(actionName)); }
         public static void Axis(int actionId, float value) { SetAxis(ControllerType.Keyboard, 0, actionId, value); }
-        public static void Axis(string actionName, float value) { Axis(ActionId(actionName), value); }
 
         internal static Controller Find(ControllerType controllerType, int controllerId)
         {

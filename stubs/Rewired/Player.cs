@@ -44,7 +44,6 @@ namespace Rewired
             m_controllers = new ControllerHelper(this);
         }
 
-        public bool GetButton(int actionId) { return Value(actionId) != 0f; }
         public bool GetButtonDown(int actionId) { ActionState s = State(actionId, false); return s != null && s.value != 0f && s.previous == 0f; }
         public float GetAxis(int actionId) { return Value(actionId); }
         public Vector2 GetAxis2D(int xAxisActionId, int yAxisActionId) { return new Vector2(Value(xAxisActionId), Value(yAxisActionId)); }

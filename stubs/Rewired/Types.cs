@@ -15,9 +15,7 @@ namespace Rewired
     /// <summary>Only Update registrations are dispatched (the game registers no others).</summary>
     public enum UpdateLoopType
     {
-        Update = 0,
-        FixedUpdate = 1,
-        OnGUI = 2
+        Update = 0
     }
 
     public enum InputActionEventType

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.AnimationCurve and Keyframe (engine): cubic Hermite evaluation between keys
 // using their tangents, constant (clamped) outside the key range.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -13,14 +12,6 @@ namespace UnityEngine
         private float m_InTangent;
         private float m_OutTangent;
 
-        public Keyframe(float time, float value)
-        {
-            m_Time = time;
-            m_Value = value;
-            m_InTangent = 0f;
-            m_OutTangent = 0f;
-        }
-
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             m_Time = time;
@@ -29,20 +20,10 @@ namespace UnityEngine
             m_OutTangent = outTangent;
         }
 
-        public float time { get { return m_Time; } set { m_Time = value; } }
-        public float value { get { return m_Value; } set { m_Value = value; } }
-        public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
-        public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
-    }
-
-    public enum WrapMode
-    {
-        Default = 0,
-        Once = 1,
-        Clamp = 1,
-        Loop = 2,
-        PingPong = 4,
-        ClampForever = 8
+        public float time { get { return m_Time; } }
+        public float value { get { return m_Value; } }
+        public float inTangent { get { return m_InTangent; } }
+        public float outTangent { get { return m_OutTangent; } }
     }
 
     [Serializable]
@@ -56,65 +37,9 @@ namespace UnityEngine
             Sort();
         }
 
-        public AnimationCurve()
-        {
-            m_keys = new Keyframe[0];
-        }
-
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
-
-        public Keyframe[] keys
-        {
-            get { return (Keyframe[])m_keys.Clone(); }
-            set
-            {
-                m_keys = value != null ? (Keyframe[])value.Clone() : new Keyframe[0];
-                Sort();
-            }
-        }
-
-        public int length { get { return m_keys.Length; } }
-
-        public Keyframe this[int index] { get { return m_keys[index]; } }
-
         private void Sort()
         {
             Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time));
-        }
-
-        public int AddKey(float time, float value)
-        {
-            return AddKey(new Keyframe(time, value));
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            foreach (Keyframe k in m_keys)
-            {
-                if (k.time == key.time)
-                {
-                    return -1;
-                }
-            }
-            List<Keyframe> list = new List<Keyframe>(m_keys);
-            list.Add(key);
-            m_keys = list.ToArray();
-            Sort();
-            return Array.FindIndex(m_keys, k => k.time == key.time);
-        }
-
-        public void MoveKey(int index, Keyframe key)
-        {
-            m_keys[index] = key;
-            Sort();
-        }
-
-        public void RemoveKey(int index)
-        {
-            List<Keyframe> list = new List<Keyframe>(m_keys);
-            list.RemoveAt(index);
-            m_keys = list.ToArray();
         }
 
         public float Evaluate(float time)
@@ -169,11 +94,6 @@ namespace UnityEngine
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
         }
     }
 }

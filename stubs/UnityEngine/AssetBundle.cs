@@ -12,16 +12,6 @@ namespace UnityEngine
     {
         private readonly byte[] m_bytes;
 
-        public TextAsset()
-            : this("")
-        {
-        }
-
-        public TextAsset(string text)
-        {
-            m_bytes = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
         internal TextAsset(byte[] bytes)
         {
             m_bytes = bytes;
@@ -86,11 +76,6 @@ namespace UnityEngine
             return new List<string>(m_entries.Keys).ToArray();
         }
 
-        public bool Contains(string name)
-        {
-            return Find(name) != null;
-        }
-
         /// <summary>Matches the full entry name, the file name, or the file name without extension (case-insensitive).</summary>
         private string Find(string name)
         {
@@ -119,11 +104,6 @@ namespace UnityEngine
             return LoadAsset(name, typeof(T)) as T;
         }
 
-        public Object LoadAsset(string name)
-        {
-            return LoadAsset(name, typeof(TextAsset));
-        }
-
         public Object LoadAsset(string name, Type type)
         {
             string key = Find(name);
@@ -134,12 +114,6 @@ namespace UnityEngine
             TextAsset asset = new TextAsset(m_entries[key]);
             asset.name = Path.GetFileNameWithoutExtension(key);
             return asset;
-        }
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            m_entries.Clear();
-            m_destroyed = true;
         }
     }
 }

@@ -18,27 +18,6 @@ namespace UnityEngine
             get { return m_length; }
             set { m_length = value; }
         }
-
-        public int frequency { get; private set; } = 44100;
-        public int channels { get; private set; } = 1;
-        public int samples { get { return (int)(m_length * frequency); } }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            AudioClip clip = new AudioClip();
-            clip.name = name;
-            clip.channels = channels;
-            clip.frequency = frequency;
-            clip.m_length = frequency > 0 ? (float)lengthSamples / frequency : 0f;
-            return clip;
-        }
-    }
-
-    public enum AudioRolloffMode
-    {
-        Logarithmic = 0,
-        Linear = 1,
-        Custom = 2
     }
 
     public sealed class AudioSource : Behaviour
@@ -52,14 +31,9 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public float dopplerLevel { get; set; } = 1f;
-        public float spatialBlend { get; set; }
-        public int priority { get; set; } = 128;
-        public AudioRolloffMode rolloffMode { get; set; }
 
         /// <summary>Playback position in seconds.</summary>
         public float time
@@ -138,14 +112,6 @@ namespace UnityEngine
                 m_startedAt = EngineLoop.s_time;
             }
         }
-
-        public void PlayOneShot(AudioClip clip)
-        {
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-        }
     }
 
     public sealed class ParticleSystem : Component
@@ -159,11 +125,8 @@ namespace UnityEngine
         public float startSpeed { get; set; } = 5f;
         public float startSize { get; set; } = 1f;
         public float startLifetime { get; set; } = 5f;
-        public float duration { get; set; } = 5f;
         public bool isPlaying { get { return m_playing && !m_paused; } }
-        public bool isPaused { get { return m_paused; } }
         public bool isStopped { get { return !m_playing && !m_paused; } }
-        public bool isEmitting { get { return isPlaying; } }
         public int particleCount { get { return 0; } }
 
         public void Play()
@@ -172,32 +135,10 @@ namespace UnityEngine
             m_paused = false;
         }
 
-        public void Play(bool withChildren)
-        {
-            Play();
-        }
-
         public void Stop()
         {
             m_playing = false;
             m_paused = false;
-        }
-
-        public void Stop(bool withChildren)
-        {
-            Stop();
-        }
-
-        public void Pause()
-        {
-            if (m_playing)
-            {
-                m_paused = true;
-            }
-        }
-
-        public void Clear()
-        {
         }
 
         public void Emit(int count)

@@ -9,13 +9,11 @@ namespace UnityEngine
     {
         private float m_aspect = -1f;
 
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
+        public float fieldOfView { get; } = 60f;
+        public float nearClipPlane { get; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
+        public bool orthographic { get; }
+        public float orthographicSize { get; } = 5f;
 
         /// <summary>Normalized viewport rectangle (default the whole screen).</summary>
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
@@ -27,14 +25,7 @@ namespace UnityEngine
                 Rect r = rect;
                 return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height);
             }
-            set
-            {
-                rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height);
-            }
         }
-
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
 
         public float aspect
         {
@@ -47,12 +38,6 @@ namespace UnityEngine
                 Rect r = pixelRect;
                 return r.height > 0f ? r.width / r.height : 1f;
             }
-            set { m_aspect = value; }
-        }
-
-        public void ResetAspect()
-        {
-            m_aspect = -1f;
         }
 
         /// <summary>The first enabled camera tagged MainCamera, else the first enabled camera.</summary>

@@ -239,11 +239,6 @@ namespace UnityEngine
             s_invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_invokes.Exists(i => i.owner == (object)owner && (method == null || i.method == method));
-        }
-
         internal static void RunInvokes()
         {
             foreach (Invocation inv in s_invokes.ToArray())

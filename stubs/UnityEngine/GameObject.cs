@@ -30,15 +30,6 @@ namespace UnityEngine
             m_components.Add(t);
         }
 
-        public GameObject(string name, params Type[] components)
-            : this(name)
-        {
-            foreach (Type type in components)
-            {
-                AddComponent(type);
-            }
-        }
-
         /// <summary>Stand-in: creates a prefab template root. Objects under a template get no messages;
         /// Object.Instantiate of it gives a live copy.</summary>
         public static GameObject CreatePrefab(string name)
@@ -47,9 +38,6 @@ namespace UnityEngine
             go.m_isTemplate = true;
             return go;
         }
-
-        /// <summary>Stand-in: true when this object belongs to a prefab template.</summary>
-        public bool isPrefabTemplate { get { return transform.root.gameObject.m_isTemplate; } }
 
         internal bool IsLive { get { return !m_destroyed && !transform.root.gameObject.m_isTemplate; } }
 
@@ -200,35 +188,10 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_components)
-            {
-                if (!c.m_destroyed && c.GetType().Name == type)
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> result = new List<T>();
             CollectComponents(typeof(T), result);
-            return result.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            CollectComponents(typeof(T), results);
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> result = new List<Component>();
-            CollectComponents(type, result);
             return result.ToArray();
         }
 
@@ -251,11 +214,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
         }
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
@@ -288,24 +246,6 @@ namespace UnityEngine
         {
             List<T> result = new List<T>();
             CollectInChildren(typeof(T), includeInactive, result);
-            return result.ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            CollectInChildren(typeof(T), includeInactive, results);
-        }
-
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            GetComponentsInChildren(false, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            List<Component> result = new List<Component>();
-            CollectInChildren(type, includeInactive, result);
             return result.ToArray();
         }
 
@@ -343,19 +283,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            List<T> result = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    t.gameObject.CollectComponents(typeof(T), result);
-                }
-            }
-            return result.ToArray();
-        }
-
         // ---- find ----
 
         public static GameObject Find(string name)
@@ -363,18 +290,6 @@ namespace UnityEngine
             foreach (GameObject go in s_all)
             {
                 if (!go.m_destroyed && go.IsLive && go.activeInHierarchy && go.name == name)
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in s_all)
-            {
-                if (!go.m_destroyed && go.IsLive && go.activeInHierarchy && go.m_tag == tag)
                 {
                     return go;
                 }

@@ -27,21 +27,13 @@ namespace UnityEngine
             }
         }
 
-        public Vector3[] normals
-        {
-            get { return (Vector3[])m_normals.Clone(); }
-            set { m_normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
-        }
-
         public Vector2[] uv
         {
-            get { return (Vector2[])m_uv.Clone(); }
             set { m_uv = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
         }
 
         public int[] triangles
         {
-            get { return (int[])m_triangles.Clone(); }
             set
             {
                 int[] tris = value ?? new int[0];
@@ -63,7 +55,6 @@ namespace UnityEngine
         public Bounds bounds
         {
             get { return m_bounds; }
-            set { m_bounds = value; }
         }
 
         /// <summary>Internal read-only access for physics (no copy).</summary>
@@ -126,10 +117,6 @@ namespace UnityEngine
         {
         }
 
-        public void MarkDynamic()
-        {
-        }
-
         /// <summary>World-space bounds of local bounds under a transform (AABB of the 8 corners).</summary>
         internal static Bounds TransformBounds(Bounds local, Transform t)
         {
@@ -148,26 +135,12 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         private Mesh m_mesh;
-        [NonSerialized] private bool m_ownsMesh;
 
-        /// <summary>Like the engine: the first read duplicates a shared mesh so that this filter owns it.</summary>
         public Mesh mesh
         {
-            get
-            {
-                if (!m_ownsMesh && m_mesh != null)
-                {
-                    Mesh copy = Instantiate(m_mesh);
-                    copy.name = m_mesh.name + " Instance";
-                    m_mesh = copy;
-                }
-                m_ownsMesh = true;
-                return m_mesh;
-            }
             set
             {
                 m_mesh = value;
-                m_ownsMesh = true;
             }
         }
 
@@ -177,7 +150,6 @@ namespace UnityEngine
             set
             {
                 m_mesh = value;
-                m_ownsMesh = false;
             }
         }
     }
@@ -186,13 +158,6 @@ namespace UnityEngine
     {
         private Material[] m_materials = new Material[0];
         [NonSerialized] private bool m_ownsMaterial;
-
-        public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; }
 
         public Material sharedMaterial
         {
@@ -222,26 +187,6 @@ namespace UnityEngine
             set
             {
                 SetFirst(value);
-                m_ownsMaterial = true;
-            }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_materials.Clone(); }
-            set { m_materials = value != null ? (Material[])value.Clone() : new Material[0]; }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                Material first = material;
-                return (Material[])m_materials.Clone();
-            }
-            set
-            {
-                m_materials = value != null ? (Material[])value.Clone() : new Material[0];
                 m_ownsMaterial = true;
             }
         }
@@ -290,32 +235,16 @@ namespace UnityEngine
         }
     }
 
-    public enum LODFadeMode
-    {
-        None = 0,
-        CrossFade = 1,
-        SpeedTree = 2
-    }
-
     public class LODGroup : Component
     {
         private LOD[] m_lods = new LOD[0];
 
-        public bool enabled { get; set; } = true;
         public float size { get; set; } = 1f;
         public Vector3 localReferencePoint { get; set; }
-        public LODFadeMode fadeMode { get; set; }
-        public bool animateCrossFading { get; set; }
-        public int lodCount { get { return m_lods.Length; } }
 
         public void SetLODs(LOD[] lods)
         {
             m_lods = lods != null ? (LOD[])lods.Clone() : new LOD[0];
-        }
-
-        public LOD[] GetLODs()
-        {
-            return (LOD[])m_lods.Clone();
         }
 
         /// <summary>Fits size and reference point to the renderers' world bounds, in local space.</summary>
@@ -353,18 +282,10 @@ namespace UnityEngine
                 size = Math.Max(s.x, Math.Max(s.y, s.z));
             }
         }
-
-        public void ForceLOD(int index)
-        {
-        }
     }
 
     public static class StaticBatchingUtility
     {
-        public static void Combine(GameObject staticBatchRoot)
-        {
-        }
-
         public static void Combine(GameObject[] gos, GameObject staticBatchRoot)
         {
         }
@@ -372,32 +293,13 @@ namespace UnityEngine
 
     public sealed class Projector : Behaviour
     {
-        public float nearClipPlane { get; set; } = 0.1f;
-        public float farClipPlane { get; set; } = 100f;
-        public float fieldOfView { get; set; } = 60f;
-        public float aspectRatio { get; set; } = 1f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 10f;
-        public int ignoreLayers { get; set; }
-        public Material material { get; set; }
     }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode
-    {
-        Off = 0,
-        On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3
-    }
-
     public enum ReflectionProbeUsage
     {
-        Off = 0,
-        BlendProbes = 1,
-        BlendProbesAndSkybox = 2,
-        Simple = 3
+        Off = 0
     }
 }

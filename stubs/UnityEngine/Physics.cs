@@ -125,7 +125,6 @@ namespace UnityEngine
     public sealed class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
 
         public override Bounds bounds
         {
@@ -239,25 +238,16 @@ namespace UnityEngine
             m_TriangleIndex = triangleIndex;
         }
 
-        public Vector3 point { get { return m_Point; } set { m_Point = value; } }
-        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
-        public Collider collider { get { return m_Collider; } }
+        public Vector3 point { get { return m_Point; } }
+        public Vector3 normal { get { return m_Normal; } }
+        public float distance { get { return m_Distance; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-        public int triangleIndex { get { return m_TriangleIndex; } }
     }
 
     [Serializable]
     public struct LayerMask
     {
-        private static readonly string[] s_names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         private int m_Mask;
-
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
 
         public static implicit operator int(LayerMask mask)
         {
@@ -268,30 +258,6 @@ namespace UnityEngine
         {
             LayerMask mask;
             mask.m_Mask = intVal;
-            return mask;
-        }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < s_names.Length ? s_names[layer] : "";
-        }
-
-        public static int NameToLayer(string layerName)
-        {
-            return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(s_names, layerName);
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer >= 0)
-                {
-                    mask |= 1 << layer;
-                }
-            }
             return mask;
         }
     }
@@ -306,8 +272,7 @@ namespace UnityEngine
         private static readonly Dictionary<(int, int), (Collider, Collider)> s_overlaps = new Dictionary<(int, int), (Collider, Collider)>();
         private static readonly Dictionary<Type, bool> s_listens = new Dictionary<Type, bool>();
 
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
+        public static bool queriesHitTriggers { get; } = true;
 
         private static List<Collider> Candidates(int layerMask)
         {
@@ -337,11 +302,6 @@ namespace UnityEngine
             return hits.ToArray();
         }
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            return RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
-        }
-
         /// <summary>Nearest hit along the ray.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
@@ -356,23 +316,6 @@ namespace UnityEngine
                 }
             }
             return found;
-        }
-
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return Raycast(ray, out hit, maxDistance, layerMask);
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask);
         }
 
         /// <summary>True when the oriented box overlaps a collider in the mask (mesh colliders by their bounds).</summary>
@@ -409,11 +352,6 @@ namespace UnityEngine
             {
                 s_ignoredLayers.Remove(key);
             }
-        }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            return s_ignoredLayers.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
         }
 
         /// <summary>Separating-axis test of two oriented boxes (strict overlap).</summary>

@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Random (engine): seeded pseudo-random numbers; Range(int, int) excludes max.
-using System;
-
 namespace UnityEngine
 {
     public static class Random
@@ -10,11 +8,6 @@ namespace UnityEngine
         public static void InitState(int seed)
         {
             s_random = new System.Random(seed);
-        }
-
-        public static int seed
-        {
-            set { InitState(value); }
         }
 
         /// <summary>Random float in [0, 1] inclusive.</summary>
@@ -36,32 +29,6 @@ namespace UnityEngine
         public static float Range(float min, float max)
         {
             return min + (max - min) * value;
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double angle = s_random.NextDouble() * Math.PI * 2.0;
-                double r = Math.Sqrt(s_random.NextDouble());
-                return new Vector2((float)(Math.Cos(angle) * r), (float)(Math.Sin(angle) * r));
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                double z = s_random.NextDouble() * 2.0 - 1.0;
-                double angle = s_random.NextDouble() * Math.PI * 2.0;
-                double r = Math.Sqrt(1.0 - z * z);
-                return new Vector3((float)(Math.Cos(angle) * r), (float)(Math.Sin(angle) * r), (float)z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { return onUnitSphere * (float)Math.Pow(s_random.NextDouble(), 1.0 / 3.0); }
         }
     }
 }

@@ -16,9 +16,7 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; } = 1f / 60f;
         public static float unscaledDeltaTime { get; internal set; } = 1f / 60f;
         public static float time { get { return (float)EngineLoop.s_time; } }
-        public static float unscaledTime { get { return (float)EngineLoop.s_unscaledTime; } }
         public static float fixedTime { get { return (float)EngineLoop.s_fixedTime; } }
-        public static int frameCount { get { return EngineLoop.FrameCount; } }
         public static float realtimeSinceStartup { get { return (float)s_clock.Elapsed.TotalSeconds; } }
 
         public static float fixedDeltaTime
@@ -51,40 +49,9 @@ namespace UnityEngine
         public static bool isDebugBuild { get { return false; } }
 
         public static void Log(object message) { Write(LogType.Log, message); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
         public static void LogError(object message) { Write(LogType.Error, message); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
-        public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, "Assertion failed");
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, message);
-            }
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void Break() { }
 
         private static void Write(LogType type, object message)
         {
@@ -104,15 +71,12 @@ namespace UnityEngine
 
         private static string s_persistentDataPath = Path.Combine(Path.GetTempPath(), "unity-standin", "persistent");
         private static string s_streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        private static string s_dataPath = AppContext.BaseDirectory;
 
         /// <summary>Raised for every Debug.Log* line (Unity's API; tests capture logs here).</summary>
         public static event LogCallback logMessageReceived;
 
         public static string persistentDataPath { get { return s_persistentDataPath; } }
         public static string streamingAssetsPath { get { return s_streamingAssetsPath; } }
-        public static string dataPath { get { return s_dataPath; } }
-        public static bool isPlaying { get { return true; } }
 
         /// <summary>Stand-in: sets the save root returned by persistentDataPath.</summary>
         public static void SetPersistentDataPath(string path)
@@ -124,12 +88,6 @@ namespace UnityEngine
         public static void SetStreamingAssetsPath(string path)
         {
             s_streamingAssetsPath = path;
-        }
-
-        /// <summary>Stand-in: sets the folder returned by dataPath.</summary>
-        public static void SetDataPath(string path)
-        {
-            s_dataPath = path;
         }
 
         public static void OpenURL(string url)

@@ -19,7 +19,6 @@ namespace UnityEngine
         /// <summary>Samples per side of the heightmap (kept as set; resets the heights).</summary>
         public int heightmapResolution
         {
-            get { return m_heightmapResolution; }
             set
             {
                 m_heightmapResolution = Math.Max(2, value);
@@ -27,25 +26,16 @@ namespace UnityEngine
             }
         }
 
-        public int heightmapWidth { get { return m_heightmapResolution; } }
-        public int heightmapHeight { get { return m_heightmapResolution; } }
-
         public Vector3 size
         {
             get { return m_size; }
             set { m_size = value; }
         }
 
-        public Vector3 heightmapScale
-        {
-            get { return new Vector3(m_size.x / (m_heightmapResolution - 1), m_size.y, m_size.z / (m_heightmapResolution - 1)); }
-        }
-
         public int baseMapResolution { get; set; } = 1024;
 
         public int alphamapResolution
         {
-            get { return m_alphamapResolution; }
             set
             {
                 m_alphamapResolution = Math.Max(1, value);
@@ -55,7 +45,6 @@ namespace UnityEngine
 
         public int alphamapWidth { get { return m_alphamapResolution; } }
         public int alphamapHeight { get { return m_alphamapResolution; } }
-        public int alphamapLayers { get { return m_alphamaps.GetLength(2); } }
 
         public SplatPrototype[] splatPrototypes { get; set; } = new SplatPrototype[0];
 
@@ -80,27 +69,6 @@ namespace UnityEngine
                     }
                 }
             }
-        }
-
-        public float[,] GetHeights(int xBase, int yBase, int width, int height)
-        {
-            float[,] result = new float[height, width];
-            for (int z = 0; z < height; z++)
-            {
-                for (int x = 0; x < width; x++)
-                {
-                    result[z, x] = m_heights[yBase + z, xBase + x];
-                }
-            }
-            return result;
-        }
-
-        /// <summary>Height in world units of the sample (x, y).</summary>
-        public float GetHeight(int x, int y)
-        {
-            x = Math.Max(0, Math.Min(m_heightmapResolution - 1, x));
-            y = Math.Max(0, Math.Min(m_heightmapResolution - 1, y));
-            return m_heights[y, x] * m_size.y;
         }
 
         /// <summary>Bilinear height in world units at normalized coordinates (0..1).</summary>
@@ -139,50 +107,25 @@ namespace UnityEngine
                 }
             }
         }
-
-        public float[,,] GetAlphamaps(int x, int y, int width, int height)
-        {
-            int layers = m_alphamaps.GetLength(2);
-            float[,,] result = new float[height, width, layers];
-            for (int j = 0; j < height; j++)
-            {
-                for (int i = 0; i < width; i++)
-                {
-                    for (int l = 0; l < layers; l++)
-                    {
-                        result[j, i, l] = m_alphamaps[y + j, x + i, l];
-                    }
-                }
-            }
-            return result;
-        }
     }
 
     public sealed class SplatPrototype
     {
         public Texture2D texture { get; set; }
-        public Texture2D normalMap { get; set; }
-        public Vector2 tileSize { get; set; } = new Vector2(15f, 15f);
-        public Vector2 tileOffset { get; set; }
     }
 
     public sealed class Terrain : Behaviour
     {
         public enum MaterialType
         {
-            BuiltInStandard = 0,
-            BuiltInLegacyDiffuse = 1,
-            BuiltInLegacySpecular = 2,
             Custom = 3
         }
 
         public TerrainData terrainData { get; set; }
         public float heightmapPixelError { get; set; } = 5f;
         public MaterialType materialType { get; set; }
-        public Material materialTemplate { get; set; }
         public bool drawTreesAndFoliage { get; set; } = true;
         public bool castShadows { get; set; } = true;
-        public float basemapDistance { get; set; } = 1000f;
         public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; }
 
         public Terrain leftNeighbor { get; private set; }

@@ -32,31 +32,6 @@ namespace UnityEngine
             }
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            x = Math.Max(0, Math.Min(width - 1, x));
-            y = Math.Max(0, Math.Min(height - 1, y));
-            return m_pixels[y * width + x];
-        }
-
-        public Color[] GetPixels()
-        {
-            return (Color[])m_pixels.Clone();
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length));
-        }
-
-        public void Apply()
-        {
-        }
-
-        public void Apply(bool updateMipmaps)
-        {
-        }
-
         /// <summary>Encodes the pixels as an RGBA PNG (rows bottom-up like the engine, written top-down).</summary>
         public byte[] EncodeToPNG()
         {
@@ -123,19 +98,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Placeholder art: a sprite keeps its texture and rect only.</summary>
+    /// <summary>Placeholder art: a sprite keeps no data.</summary>
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; set; }
-        public Rect rect { get; set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            Sprite s = new Sprite();
-            s.texture = texture;
-            s.rect = rect;
-            return s;
-        }
     }
 
     public sealed class Shader : Object
@@ -171,10 +136,6 @@ namespace UnityEngine
             renderQueue = source.renderQueue;
         }
 
-        private Material()
-        {
-        }
-
         public Shader shader { get; set; }
         public Texture mainTexture { get; set; }
         public Vector2 mainTextureOffset { get; set; }
@@ -183,7 +144,6 @@ namespace UnityEngine
 
         public Color color
         {
-            get { return GetColor("_Color"); }
             set { SetColor("_Color", value); }
         }
 
@@ -198,25 +158,9 @@ namespace UnityEngine
             return m_floats.TryGetValue(name, out v) ? v : 0f;
         }
 
-        public void SetInt(string name, int value)
-        {
-            SetFloat(name, value);
-        }
-
-        public int GetInt(string name)
-        {
-            return (int)GetFloat(name);
-        }
-
         public void SetColor(string name, Color value)
         {
             m_colors[name] = value;
-        }
-
-        public Color GetColor(string name)
-        {
-            Color c;
-            return m_colors.TryGetValue(name, out c) ? c : Color.white;
         }
 
         /// <summary>True for the properties that were set on this material (or the one it was copied from).</summary>

@@ -46,7 +46,6 @@ namespace UnityEngine.EventSystems
                 }
                 return m_delegates;
             }
-            set { m_delegates = value; }
         }
 
         private void Execute(EventTriggerType id, BaseEventData eventData)

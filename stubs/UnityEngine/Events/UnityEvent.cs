@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Events (engine): UnityAction, UnityEvent and UnityEvent<T0> with runtime
-// listeners (AddListener/RemoveListener/RemoveAllListeners) and persistent listeners, the ones an
+// listeners (AddListener/RemoveAllListeners) and persistent listeners, the ones an
 // inspector would wire. Scene code adds persistent listeners with AddPersistentListener (stand-in
 // API). A persistent call stores (target UnityEngine.Object, method name, optional argument) in
 // serialized fields, so Instantiate copies it and points its target at the copy; it is invoked
@@ -147,23 +147,6 @@ namespace UnityEngine.Events
             AddPersistent(new PersistentCall(target, methodName, true, argument));
         }
 
-        /// <summary>Stand-in API: wires a method of a UnityEngine.Object (e.g. menu.OnValidate) as a
-        /// persistent listener.</summary>
-        public void AddPersistentListener(UnityAction call)
-        {
-            AddPersistentDelegate(call);
-        }
-
-        protected void AddPersistentDelegate(Delegate call)
-        {
-            Object target = call.Target as Object;
-            if (ReferenceEquals(target, null))
-            {
-                throw new ArgumentException("A persistent listener must be a method of a UnityEngine.Object.");
-            }
-            AddPersistentListener(target, call.Method.Name);
-        }
-
         private void AddPersistent(PersistentCall call)
         {
             if (call.Resolve(DynamicArgumentType) == null)
@@ -218,11 +201,6 @@ namespace UnityEngine.Events
             RuntimeCalls.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            RuntimeCalls.Remove(call);
-        }
-
         public void Invoke()
         {
             foreach (Delegate d in PrepareInvoke(null))
@@ -239,18 +217,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             RuntimeCalls.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            RuntimeCalls.Remove(call);
-        }
-
-        /// <summary>Stand-in API: wires a method of a UnityEngine.Object taking T0 as a persistent
-        /// listener that receives the event's argument.</summary>
-        public void AddPersistentListener(UnityAction<T0> call)
-        {
-            AddPersistentDelegate(call);
         }
 
         public void Invoke(T0 arg0)

@@ -15,7 +15,6 @@ namespace UnityEngine.UI
         public RectOffset padding
         {
             get { return m_padding; }
-            set { m_padding = value; }
         }
     }
 

@@ -12,8 +12,6 @@ namespace UnityEngine.UI
         public enum Mode
         {
             None = 0,
-            Horizontal = 1,
-            Vertical = 2,
             Automatic = 3,
             Explicit = 4
         }
@@ -30,13 +28,11 @@ namespace UnityEngine.UI
 
         public Selectable selectOnUp
         {
-            get { return m_selectOnUp; }
             set { m_selectOnUp = value; }
         }
 
         public Selectable selectOnDown
         {
-            get { return m_selectOnDown; }
             set { m_selectOnDown = value; }
         }
     }
@@ -56,7 +52,6 @@ namespace UnityEngine.UI
         /// <summary>Turning it off deselects the object if it is the EventSystem's selection.</summary>
         public bool interactable
         {
-            get { return m_interactable; }
             set
             {
                 m_interactable = value;

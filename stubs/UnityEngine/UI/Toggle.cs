@@ -22,7 +22,6 @@ namespace UnityEngine.UI
 
         public ToggleGroup group
         {
-            get { return m_group; }
             set
             {
                 SetToggleGroup(value, true);
@@ -111,7 +110,6 @@ namespace UnityEngine.UI
         public bool allowSwitchOff
         {
             get { return m_allowSwitchOff; }
-            set { m_allowSwitchOff = value; }
         }
 
         /// <summary>Turns every other registered toggle off.</summary>
