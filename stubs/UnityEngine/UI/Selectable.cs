@@ -14,8 +14,6 @@ namespace UnityEngine.UI
         public enum Mode
         {
             None = 0,
-            Horizontal = 1,
-            Vertical = 2,
             Automatic = 3,
             Explicit = 4
         }
@@ -58,7 +56,6 @@ namespace UnityEngine.UI
         /// <summary>Turning it off deselects the object if it is the EventSystem's selection.</summary>
         public bool interactable
         {
-            get { return m_interactable; }
             set
             {
                 m_interactable = value;
@@ -115,14 +112,14 @@ namespace UnityEngine.UI
             return FindSelectableVertical(1, m_navigation.selectOnDown);
         }
 
-        /// <summary>Explicit: the target set; automatic or vertical: the nearest active, interactable sibling that way.</summary>
+        /// <summary>Explicit: the target set; automatic: the nearest active, interactable sibling that way.</summary>
         private Selectable FindSelectableVertical(int step, Selectable explicitTarget)
         {
             if (m_navigation.mode == Navigation.Mode.Explicit)
             {
                 return explicitTarget;
             }
-            if (m_navigation.mode != Navigation.Mode.Automatic && m_navigation.mode != Navigation.Mode.Vertical || transform.parent == null)
+            if (m_navigation.mode != Navigation.Mode.Automatic || transform.parent == null)
             {
                 return null;
             }
