@@ -38,7 +38,7 @@ public static class ScreenText
         {
             foreach (Transform list in view.transform)
             {
-                output.WriteLine("scrolled: " + PathOf(list) + " " + ((RectTransform)list).anchoredPosition.y);
+                output.WriteLine("scrolled: " + PathOf(list) + " " + ((RectTransform)list).anchoredPosition.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
         }
         GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI ScrollRect and the layout groups (UI): the values are kept as set;
-// of the layout engine, only a vertical group places its rows, on the layout pass after LateUpdate.
+// of the layout engine, only a vertical group places its rows, in LateUpdate as its layout pass.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
