@@ -97,6 +97,18 @@ public class MenuTests : EngineFixture
         EngineLoop.Step();
     }
 
+    /// <summary>A keyboard axis pushed one way (1 or -1) one frame and back to 0 the next, the given number of times.</summary>
+    private static void PressAxis(int action, float direction, int times)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            InputDevices.SetAxis(ControllerType.Keyboard, 0, action, direction);
+            EngineLoop.Step();
+            InputDevices.SetAxis(ControllerType.Keyboard, 0, action, 0f);
+            EngineLoop.Step();
+        }
+    }
+
     private static void Click(string name)
     {
         InputDevices.MarkActive(ControllerType.Mouse);
@@ -234,10 +246,7 @@ public class MenuTests : EngineFixture
         Press(RewiredActions.ChangeShip);
         Assert.Equal("Viper", Label("PilotSelection/Player1/ShipSelection/ShipName"));
         Assert.NotSame(icon, Find("PilotSelection/Player1/ShipSelection/ShipIcon").GetComponent<Image>().sprite);
-        InputDevices.SetAxis(ControllerType.Keyboard, 0, RewiredActions.ChangeShip, -1f);
-        EngineLoop.Step();
-        InputDevices.SetAxis(ControllerType.Keyboard, 0, RewiredActions.ChangeShip, 0f);
-        EngineLoop.Step();
+        PressAxis(RewiredActions.ChangeShip, -1f, 1);
         Assert.Equal("Arrow", Label("PilotSelection/Player1/ShipSelection/ShipName"));
 
         Press(RewiredActions.UISubmit);
@@ -343,26 +352,14 @@ public class MenuTests : EngineFixture
         RectTransform list = Find("TrackSelection/ScrollView/List").GetComponent<RectTransform>();
 
         // 8 rows of 40 + 10 fit the 400 high view: the 9th row scrolls the list by one row.
-        Move(-1f, 8);
+        PressAxis(GamepadActions.MenuMoveVertical, -1f, 8);
         Assert.Equal(ListedTracks()[8], EventSystem.current.currentSelectedGameObject.name);
         Assert.Equal(50f, list.anchoredPosition.y);
-        Move(-1f, 3);
+        PressAxis(GamepadActions.MenuMoveVertical, -1f, 3);
         Assert.Equal((11 + 1 - 8) * 50f, list.anchoredPosition.y);
-        Move(1f, 8);
+        PressAxis(GamepadActions.MenuMoveVertical, 1f, 8);
         Assert.Equal(ListedTracks()[3], EventSystem.current.currentSelectedGameObject.name);
         Assert.Equal(3 * 50f, list.anchoredPosition.y);
-    }
-
-    /// <summary>The menu's vertical action pressed up (1) or down (-1) the given number of times.</summary>
-    private static void Move(float direction, int times)
-    {
-        for (int i = 0; i < times; i++)
-        {
-            InputDevices.SetAxis(ControllerType.Keyboard, 0, GamepadActions.MenuMoveVertical, direction);
-            EngineLoop.Step();
-            InputDevices.SetAxis(ControllerType.Keyboard, 0, GamepadActions.MenuMoveVertical, 0f);
-            EngineLoop.Step();
-        }
     }
 
     // ---- the dialogs ----

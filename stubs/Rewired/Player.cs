@@ -201,13 +201,13 @@ namespace Rewired
             {
                 case InputActionEventType.Update: return true;
                 case InputActionEventType.ButtonPressed: return s.value > 0f;
-                case InputActionEventType.ButtonJustPressed: return s.value > 0f && s.previous <= 0f;
+                case InputActionEventType.ButtonJustPressed: return GetButtonDown(r.actionId);
                 case InputActionEventType.ButtonUnpressed: return !now;
                 case InputActionEventType.ButtonJustReleased: return s.value <= 0f && s.previous > 0f;
                 case InputActionEventType.ButtonPressedForTime: return now && s.held + epsilon >= r.time;
                 case InputActionEventType.ButtonPressedForTimeJustReleased: return !now && was && s.releasedHeld + epsilon >= r.time;
                 case InputActionEventType.AxisActive: return now;
-                case InputActionEventType.NegativeButtonJustPressed: return s.value < 0f && s.previous >= 0f;
+                case InputActionEventType.NegativeButtonJustPressed: return GetNegativeButtonDown(r.actionId);
             }
             return false;
         }
