@@ -150,7 +150,10 @@ public static class EditorPrefabs
         {
             pads.Add((pad.Section != null ? "section " + pad.Section.SectionIndex : "off track") + " at " + pad.Coordinates.x.ToString("0.00", CultureInfo.InvariantCulture) + " across " + pad.Coordinates.y.ToString("0.00", CultureInfo.InvariantCulture) + (pad.Invalid ? " (invalid)" : ""));
         }
+        TrackEditorCursorTool cursorTool = tool as TrackEditorCursorTool;
+        GameObject cursor = cursorTool != null ? (GameObject)Fields.Get(cursorTool, "m_cursor") : null;
         return "editor: " + editor.CurrentCamera.ViewType + " view, " + tool.ToolName + " | " + points.Count + " points, " + spline.Sections.Count + " sections" + (spline.Loop ? ", closed" : "")
+            + (cursor != null && cursor.activeSelf ? " | pad cursor " + Mathf.RoundToInt(cursor.transform.position.x) + "," + Mathf.RoundToInt(cursor.transform.position.y) : "")
             + " | selected: " + string.Join(", ", selected) + " | highlighted: " + string.Join(", ", highlighted)
             + (pads.Count > 0 ? " | boost pads: " + string.Join(", ", pads) : "") + " | on screen: " + string.Join(", ", points) + " | " + string.Join(", ", sections) + (frozen.Count > 0 ? " | frozen track: " + string.Join(", ", frozen) : "");
     }

@@ -111,10 +111,12 @@ public abstract class TrackEditorCursorTool : TrackEditorTool
     protected override void RegisterInputs()
     {
         base.RegisterInputs();
-        // ButtonPressed fires every frame while held, so the screen offset builds up until
-        // DoUpdate clears it.
+        // ButtonPressed (up, right) and NegativeButtonPressed (down, left) fire every frame while
+        // held, so the screen offset builds up until DoUpdate clears it.
         RegisterButtonInput( GamepadActions.MenuMoveVertical, InputActionEventType.ButtonPressed, OnGamepadMoveVertical );
+        RegisterButtonInput( GamepadActions.MenuMoveVertical, InputActionEventType.NegativeButtonPressed, OnGamepadMoveVertical );
         RegisterButtonInput( GamepadActions.MenuMoveHorizontal, InputActionEventType.ButtonPressed, OnGamepadMoveHorizontal );
+        RegisterButtonInput( GamepadActions.MenuMoveHorizontal, InputActionEventType.NegativeButtonPressed, OnGamepadMoveHorizontal );
     }
 
     protected override void UnregisterInputs()

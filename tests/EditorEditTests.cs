@@ -20,7 +20,8 @@ public class EditorEditTests : EngineFixture
     public EditorEditTests()
     {
         Application.SetStreamingAssetsPath(TrackPrefabs.StreamingAssetsPath);
-        InputSetup.Configure(0);
+        // One pad beside the keyboard and the mouse, idle unless a test moves it.
+        InputSetup.Configure(1);
         Input.SetMousePosition(new Vector3(640, 360, 0));
         Scenes.Load("main");
         Run("wait 1", "click Create", "wait 1");
@@ -324,6 +325,28 @@ public class EditorEditTests : EngineFixture
         Run("click View");
         Settle();
         Click(m_p4);
+        Assert.True(Point(4).Selected);
+        AssertNoProblems();
+    }
+
+    [Fact]
+    public void GamepadCursor_MovesAllFourWays_AndSelectsThePointUnderIt()
+    {
+        // A pad touch shows the cursor; the mouse then moving onto point 4 brings it there.
+        Run("axis MenuMoveHorizontal 1 joy0", "axis MenuMoveHorizontal 0 joy0", MouseAt(m_p4), "wait 1");
+        TrackEditorCursorTool tool = (TrackEditorCursorTool)Editor.CurrentTool;
+        Vector3 start = tool.CursorPosition;
+
+        Run("axis MenuMoveHorizontal 1 joy0", "wait 20", "axis MenuMoveHorizontal 0 joy0");
+        Assert.InRange(tool.CursorPosition.x, start.x + 90, start.x + 120);
+        Run("axis MenuMoveVertical 1 joy0", "wait 20", "axis MenuMoveVertical 0 joy0");
+        Assert.InRange(tool.CursorPosition.y, start.y + 90, start.y + 120);
+        Assert.DoesNotContain("highlighted: point 4", Screen());
+
+        Run("axis MenuMoveHorizontal -1 joy0", "wait 20", "axis MenuMoveHorizontal 0 joy0", "axis MenuMoveVertical -1 joy0", "wait 20", "axis MenuMoveVertical 0 joy0");
+        Near(start, tool.CursorPosition);
+        Assert.Contains("highlighted: point 4", Screen());
+        Run("press TrackEditorSelect joy0");
         Assert.True(Point(4).Selected);
         AssertNoProblems();
     }

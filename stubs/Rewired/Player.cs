@@ -208,6 +208,7 @@ namespace Rewired
                 case InputActionEventType.ButtonPressedForTimeJustReleased: return !now && was && s.releasedHeld + epsilon >= r.time;
                 case InputActionEventType.AxisActive: return now;
                 case InputActionEventType.NegativeButtonJustPressed: return GetNegativeButtonDown(r.actionId);
+                case InputActionEventType.NegativeButtonPressed: return s.value < 0f;
             }
             return false;
         }

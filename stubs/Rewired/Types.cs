@@ -28,7 +28,8 @@ namespace Rewired
         ButtonPressedForTime = 5,
         ButtonPressedForTimeJustReleased = 6,
         AxisActive = 7,
-        NegativeButtonJustPressed = 8
+        NegativeButtonJustPressed = 8,
+        NegativeButtonPressed = 9
     }
 
     /// <summary>What a delegate receives: the player and action it was registered for.</summary>
