@@ -80,9 +80,9 @@ public class QuadraticBezier : Bezier
         }
         else
         {
-            // On an open spline a cached index at either end returns the cached time without
-            // searching again.
-            if ( data.RefIndex == 0 || data.RefIndex == ControlPointCount - 1 )
+            // On an open spline a cached index past either end (the search left the first or the
+            // last curve) returns the cached time without searching again.
+            if ( data.RefIndex < 0 || data.RefIndex == ControlPointCount - 1 )
             {
                 return data.Time;
             }
@@ -114,9 +114,9 @@ public class QuadraticBezier : Bezier
             // previous one.
             int index = i * ( m_controlPointsPerCurveCount - 1 );
 
-            Vector3 p0 = GetControlPoint(index);
-            Vector3 p1 = GetControlPoint(index + 1);
-            Vector3 p2 = GetControlPoint(index + 2);
+            Vector3 p0 = transform.TransformPoint( GetControlPoint(index) );
+            Vector3 p1 = transform.TransformPoint( GetControlPoint(index + 1) );
+            Vector3 p2 = transform.TransformPoint( GetControlPoint(index + 2) );
 
             Vector3 pMean1 = p0 + Vector3.Project( ( point - p0 ), ( p1 - p0 ) );
             Vector3 pMean2 = p1 + Vector3.Project( ( point - p1 ), ( p2 - p1 ) );
@@ -195,7 +195,7 @@ public class QuadraticBezier : Bezier
         }
         else
         {
-            if ( data.RefIndex == 0 || data.RefIndex == ControlPointCount - 1 )
+            if ( data.RefIndex < 0 || data.RefIndex == ControlPointCount - 1 )
             {
                 return data.Time;
             }
