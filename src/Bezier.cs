@@ -572,7 +572,7 @@ public abstract class Bezier : SaveDataContainer<Bezier.BezierSaveData> {
 		if (forceAscending || (!forceDescending && index <= middleIndex)) {
 			fixedIndex = middleIndex - 1;
 			if (fixedIndex < 0) {
-				fixedIndex = m_points.Length - 2;
+				fixedIndex = m_points.Length - 1;
 			}
 			enforcedIndex = middleIndex + 1;
 			if (enforcedIndex >= m_points.Length) {
@@ -580,7 +580,7 @@ public abstract class Bezier : SaveDataContainer<Bezier.BezierSaveData> {
 			}
 			tanThirdIndex = middleIndex + 2;
 			if (tanThirdIndex >= m_points.Length) {
-				fixedIndex = 1;
+				tanThirdIndex -= m_points.Length;
 			}
 		} else {
 			fixedIndex = middleIndex + 1;
@@ -589,10 +589,10 @@ public abstract class Bezier : SaveDataContainer<Bezier.BezierSaveData> {
 			}
 			enforcedIndex = middleIndex - 1;
 			if (enforcedIndex < 0) {
-				enforcedIndex = m_points.Length - 2;
+				enforcedIndex = m_points.Length - 1;
 			}
 			tanThirdIndex = middleIndex - 2;
-			if (fixedIndex < 0) {
+			if (tanThirdIndex < 0) {
 				tanThirdIndex = m_points.Length - 2;
 			}
 		}
@@ -991,15 +991,15 @@ public abstract class Bezier : SaveDataContainer<Bezier.BezierSaveData> {
 			// the next one goes after it.
 			for (int i = 0; i <= spline.ControlPointCount - ControlPointsPerCurveCount; i += ControlPointsPerCurveCount - 1) {
 				int ii = i / (ControlPointsPerCurveCount - 1);
-				InsertCurve(curveIndex, new Vector3[] { spline.m_points[i + 0], spline.m_points[i + 1], spline.m_points[i + 2] }, spline.m_normals[ii], spline.m_curvatures[ii], spline.m_widths[ii]);
+				InsertCurve(curveIndex, spline.m_points[i..(i + ControlPointsPerCurveCount)], spline.m_normals[ii], spline.m_curvatures[ii], spline.m_widths[ii]);
 				curveIndex++;
 			}
 		} else {
-			// Past the last curve, the source curves are appended. Each append takes points per
-			// curve - 1 points because the start is shared.
+			// Past the last curve, the source curves are appended. Each append takes the points per
+			// curve - 1 points after the curve's start, which is shared, and the values of its end.
 			for (int i = 0; i <= spline.ControlPointCount - ControlPointsPerCurveCount; i += ControlPointsPerCurveCount - 1) {
-                int ii = i / (ControlPointsPerCurveCount - 1);
-                AppendCurve(new Vector3[] { spline.m_points[i + 0], spline.m_points[i + 1] }, spline.m_normals[ii], spline.m_curvatures[ii], spline.m_widths[ii]);
+                int ii = i / (ControlPointsPerCurveCount - 1) + 1;
+                AppendCurve(spline.m_points[(i + 1)..(i + ControlPointsPerCurveCount)], spline.m_normals[ii], spline.m_curvatures[ii], spline.m_widths[ii]);
 				curveIndex++;
 			}
 		}
@@ -1112,12 +1112,11 @@ public abstract class Bezier : SaveDataContainer<Bezier.BezierSaveData> {
         for (int i = 0; i < m_controlPointsPerCurveCount - 1; ++i) {
             RemovePoint(refPoint + 1);
         }
-        // The normal, curvature and width of the removed end (index + 1) go away, while the mode
-        // at this index is dropped.
+        // The normal, curvature, width and mode of the removed end (index + 1) go away.
         RemoveNormal(index + 1);
         RemoveCurvature(index + 1);
         RemoveWidth(index + 1);
-        RemoveMode(index);
+        RemoveMode(index + 1);
     }
 
     /// <summary>
