@@ -52,12 +52,12 @@ public class Heightmap
 		SHeightmapCell cell = m_cells[x, y];
 		// The first sample always sets the cell. A later sample replaces it only when it is closer
 		// and lower.
-		if (!cell.m_isSet || (Vector2.Distance(pos, StartPoint + cell.m_gridPos) < cell.m_sampleDistance &&
+		if (!cell.m_isSet || (Vector2.Distance(new Vector2(pos.x, pos.z), StartPoint + cell.m_gridPos) < cell.m_sampleDistance &&
 			cell.m_height > pos.y + YOffset))
 		{
 			m_cells[x, y].m_isSet = true;
 			m_cells[x, y].m_height = pos.y + YOffset;
-			m_cells[x, y].m_sampleDistance = Vector2.Distance(pos, cell.m_gridPos);
+			m_cells[x, y].m_sampleDistance = Vector2.Distance(new Vector2(pos.x, pos.z), StartPoint + cell.m_gridPos);
 		}
 	}
 
@@ -145,9 +145,9 @@ public class Heightmap
 			{
 				if (!m_cells[x, y].m_isSet)
 					continue;
-				for (int x2 = Mathf.Max(0, x - dilateSize); x2 < Mathf.Min(NumCellsX - 1, x + dilateSize); x2++)
+				for (int x2 = Mathf.Max(0, x - dilateSize); x2 <= Mathf.Min(NumCellsX - 1, x + dilateSize); x2++)
 				{
-					for (int y2 = Mathf.Max(0, y - dilateSize); y2 < Mathf.Min(NumCellsY - 1, y + dilateSize); y2++)
+					for (int y2 = Mathf.Max(0, y - dilateSize); y2 <= Mathf.Min(NumCellsY - 1, y + dilateSize); y2++)
 					{
 						if (!m_cells[x2, y2].m_isSet)
 						{
@@ -190,7 +190,7 @@ public class Heightmap
 			{
 				float height = 0.0f;
 				int curDepth = 0;
-				for (int x2 = Mathf.Max(0, x - blurDepth); x2 < Mathf.Min(NumCellsX - 1, x + blurDepth); x2++)
+				for (int x2 = Mathf.Max(0, x - blurDepth); x2 <= Mathf.Min(NumCellsX - 1, x + blurDepth); x2++)
 				{
 					height += m_cells[x2, y].m_height;
 					curDepth++;
@@ -206,7 +206,7 @@ public class Heightmap
 			{
 				float height = 0.0f;
 				int curDepth = 0;
-				for (int y2 = Mathf.Max(0, y - blurDepth); y2 < Mathf.Min(NumCellsY - 1, y + blurDepth); y2++)
+				for (int y2 = Mathf.Max(0, y - blurDepth); y2 <= Mathf.Min(NumCellsY - 1, y + blurDepth); y2++)
 				{
 					height += m_cells[x, y2].m_height;
 					curDepth++;
@@ -234,10 +234,12 @@ public class Heightmap
             }
 
             var bytes = tex.EncodeToPNG();
-            var file = System.IO.File.Open("C:/Users/DevUser/Dev/Heightmap.png", System.IO.FileMode.Create);
-            var binary = new System.IO.BinaryWriter(file);
-            binary.Write(bytes);
-            file.Close();
+            Object.Destroy(tex);
+            using (var file = System.IO.File.Open("C:/Users/DevUser/Dev/Heightmap.png", System.IO.FileMode.Create))
+            {
+                var binary = new System.IO.BinaryWriter(file);
+                binary.Write(bytes);
+            }
         }
     }
 
