@@ -21,12 +21,7 @@ public class TrackTests : EngineFixture
     /// </summary>
     private static Bezier SetSquareCircuit(TrackManager manager)
     {
-        QuadraticBezier spline = new GameObject("Square").AddComponent<QuadraticBezier>();
-        spline.SetInitialCurve(new[] { new Vector3(0, 0, -100), new Vector3(100, 0, -100), new Vector3(100, 0, 0) });
-        spline.AppendCurve(new[] { new Vector3(100, 0, 100), new Vector3(0, 0, 100) }, Vector3.up, 0f, 20f);
-        spline.AppendCurve(new[] { new Vector3(-100, 0, 100), new Vector3(-100, 0, 0) }, Vector3.up, 0f, 20f);
-        spline.Loop = true;
-        spline.SetControlPoint(7, new Vector3(-100, 0, -100));
+        QuadraticBezier spline = SquareSpline(true);
         for (int i = 0; i < spline.CurveCount; ++i)
         {
             spline.SetWidth(i, 20f);
@@ -35,6 +30,23 @@ public class TrackTests : EngineFixture
         manager.TrackSpline = spline;
         manager.GenerateTrack(false);
         manager.RegisterModifierSaveData(1, new[] { new TrackModifier.ModifierSaveData { m_type = TrackModifier.EModifierType.BoostPad, m_coordinates = new Vector2(0.5f, 0.5f) } });
+        return spline;
+    }
+
+    /// <summary>
+    /// Four quarter turns inside a 200 m square, closed; open, the first three of them.
+    /// </summary>
+    private static QuadraticBezier SquareSpline(bool loop)
+    {
+        QuadraticBezier spline = new GameObject("Square").AddComponent<QuadraticBezier>();
+        spline.SetInitialCurve(new[] { new Vector3(0, 0, -100), new Vector3(100, 0, -100), new Vector3(100, 0, 0) });
+        spline.AppendCurve(new[] { new Vector3(100, 0, 100), new Vector3(0, 0, 100) }, Vector3.up, 0f, 20f);
+        spline.AppendCurve(new[] { new Vector3(-100, 0, 100), new Vector3(-100, 0, 0) }, Vector3.up, 0f, 20f);
+        if (loop)
+        {
+            spline.Loop = true;
+            spline.SetControlPoint(7, new Vector3(-100, 0, -100));
+        }
         return spline;
     }
 
@@ -244,6 +256,105 @@ public class TrackTests : EngineFixture
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<Terrain>());
         Assert.Null(manager.TrackName);
         AssertNoProblems();
+    }
+
+    [Fact]
+    public void ClosestTrackPointIsFoundOnAnOpenTrackAndOnAMovedOne()
+    {
+        TrackManager manager = StartTrackManager();
+        manager.TrackSpline = SquareSpline(false);
+        manager.GenerateTrack(false);
+
+        // An object 4 m beside the open track, 20 m after its start, looked up for the first time.
+        Vector3 point = Vector3.zero, direction = Vector3.zero, normal = Vector3.zero;
+        manager.FindTrackDataAtDistance(20f, ref point, ref direction, ref normal);
+        Vector3 side = Vector3.Cross(direction, normal).normalized;
+        GameObject beside = new GameObject("Beside");
+        beside.transform.position = point + side * 4f;
+        Vector3 projection = beside.transform.position;
+        manager.FindTrackData(beside, ref projection, ref direction, ref normal);
+        Assert.True(Vector3.Distance(point + side * 4f, projection) < 0.05f, projection.ToString());
+
+        // The track moved away from the origin: the search over every curve still finds a point
+        // above it.
+        manager.transform.position = new Vector3(500f, 0f, 300f);
+        Assert.Equal(0.3f, Time(manager, manager.TrackSpline.GetPoint(0.3f) + Vector3.up), 3);
+        AssertNoProblems();
+    }
+
+    [Fact]
+    public void SplineEditsKeepEachCurvesPointsAndJunctionValues()
+    {
+        // A spline appended past the last curve: its curves follow the shared start, with the
+        // values of their ends.
+        QuadraticBezier spline = new GameObject("Spline").AddComponent<QuadraticBezier>();
+        spline.SetInitialCurve(new[] { new Vector3(0, 0, 0), new Vector3(10, 0, 0), new Vector3(20, 0, 0) });
+        QuadraticBezier added = new GameObject("Added").AddComponent<QuadraticBezier>();
+        added.SetInitialCurve(new[] { new Vector3(20, 0, 0), new Vector3(30, 0, 10), new Vector3(40, 0, 0) });
+        added.AppendCurve(new[] { new Vector3(50, 0, -10), new Vector3(60, 0, 0) }, Vector3.up, 0f, 30f);
+        spline.InsertSpline(spline.CurveCount, added);
+        Assert.Equal(new[] { new Vector3(0, 0, 0), new Vector3(10, 0, 0), new Vector3(20, 0, 0), new Vector3(30, 0, 10), new Vector3(40, 0, 0), new Vector3(50, 0, -10), new Vector3(60, 0, 0) },
+            Enumerable.Range(0, spline.ControlPointCount).Select(i => spline.GetControlPoint(i)).ToArray());
+        Assert.Equal(30f, spline.GetWidth(3));
+
+        // Merging the first two curves drops the junction between them with its mode.
+        spline.SetControlPointMode(1, Bezier.ControlPointMode.Free);
+        spline.SetControlPointMode(3, Bezier.ControlPointMode.Mirrored);
+        Assert.True(spline.MergeCurves(0, 1));
+        Assert.Equal(Bezier.ControlPointMode.Aligned, spline.GetControlPointMode(0));
+        Assert.Equal(Bezier.ControlPointMode.Mirrored, spline.GetControlPointMode(1));
+
+        // Projected junctions on a loop: moving the first point, then the first tangent,
+        // re-enforces every junction, the seam's too; the other end points stay and each
+        // junction's tangents stay in line.
+        QuadraticBezier square = SquareSpline(true);
+        square.AutoEnforce = true;
+        square.ChangeGlobalMode(Bezier.ControlPointMode.Projected);
+        void AssertTangentsInLine()
+        {
+            for (int i = 0; i < 8; i += 2)
+            {
+                Vector3 middle = square.GetControlPoint(i);
+                Assert.True(Vector3.Angle(middle - square.GetControlPoint(i - 1), square.GetControlPoint(i + 1) - middle) < 0.1f, "junction " + i);
+            }
+        }
+        square.SetControlPoint(0, new Vector3(0, 0, -90), false, true);
+        AssertTangentsInLine();
+        square.SetControlPoint(1, new Vector3(80, 0, -110), false, true);
+        AssertTangentsInLine();
+        Assert.Equal(new[] { new Vector3(0, 0, -90), new Vector3(100, 0, 0), new Vector3(0, 0, 100), new Vector3(-100, 0, 0) },
+            new[] { 0, 2, 4, 6 }.Select(i => square.GetControlPoint(i)).ToArray());
+        AssertNoProblems();
+    }
+
+    [Fact]
+    public void TrackMaskKeepsTheNearestLowerSampleAndWidensAndBlursEvenly()
+    {
+        // 2 m cells from -10 to 10 m on X and Z; cell (5, 5) covers 0 to 2 m on both.
+        Heightmap mask = new Heightmap(20f, 20f, 10, 10, 0f);
+        mask.AddPosition(new Vector3(1f, 0f, 1f));
+        // Lower, but farther over the ground from the cell's corner: the first sample stays.
+        mask.AddPosition(new Vector3(0.1f, -0.1f, 1.9f));
+        Assert.Equal(0f, mask.GetHeight(new Vector2(1f, 1f)));
+        // Lower and nearer: it takes the cell.
+        mask.AddPosition(new Vector3(0.5f, -3f, 0.5f));
+        Assert.Equal(-3f, mask.GetHeight(new Vector2(1f, 1f)));
+
+        // One cell each way, up as well as down.
+        mask.DilateOccupied(1);
+        Assert.True(mask.IsOccupied(new Vector2(-1f, -1f)));
+        Assert.True(mask.IsOccupied(new Vector2(3f, 3f)));
+        Assert.False(mask.IsOccupied(new Vector2(5f, 5f)));
+        Assert.Equal(-3f, mask.GetHeight(new Vector2(3f, 3f)));
+
+        // A box of one cell each way: the 3 x 3 block at -3 gives -1 two cells off its centre on
+        // every side.
+        mask.LinearBlur(1);
+        Assert.Equal(-3f, mask.GetHeight(new Vector2(1f, 1f)), 4);
+        foreach (Vector2 cell in new[] { new Vector2(5f, 1f), new Vector2(-3f, 1f), new Vector2(1f, 5f), new Vector2(1f, -3f) })
+        {
+            Assert.Equal(-1f, mask.GetHeight(cell), 4);
+        }
     }
 
     private static float Time(TrackManager manager, Vector3 position)
