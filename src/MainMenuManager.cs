@@ -142,13 +142,13 @@ public class MainMenuManager : StateBehaviour
 
     private void Start_Update()
     {
-        // Re-adds joysticks by index when the counts differ, picking up controllers connected
-        // while on the start page.
+        // Re-adds the joysticks by their ids when the counts differ, picking up controllers
+        // connected while on the start page.
         if (ReInput.players.GetSystemPlayer().controllers.joystickCount != ReInput.controllers.Joysticks.Count)
         {
             for (int i = 0; i < ReInput.controllers.Joysticks.Count; ++i)
             {
-                ReInput.players.GetSystemPlayer().controllers.AddController<Joystick>(i, true);
+                ReInput.players.GetSystemPlayer().controllers.AddController<Joystick>(ReInput.controllers.Joysticks[i].id, true);
             }
         }
     }

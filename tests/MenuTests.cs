@@ -303,6 +303,16 @@ public class MenuTests : EngineFixture
     }
 
     [Fact]
+    public void StartPageHandsAPadPluggedInWithAnotherIdToTheSystemPlayer()
+    {
+        ShowMainMenu();
+        InputDevices.DisconnectJoystick(0);
+        InputDevices.ConnectJoystick(null, 2);
+        EngineLoop.Step();
+        Assert.True(SystemPlayer.controllers.ContainsController(ControllerType.Joystick, 2));
+    }
+
+    [Fact]
     public void RandomTrackPlaysABundledTrackAtOnce()
     {
         ShowMainMenu();

@@ -120,16 +120,16 @@ namespace Rewired
         }
 
         /// <summary>
-        /// Connects a joystick with the lowest free id (name "Gamepad {id + 1}" by default), gives it to
-        /// the first of players 0-3 that has no joystick and is not excluded from auto-assignment,
-        /// then raises ReInput.ControllerConnectedEvent.
+        /// Connects a joystick with the lowest free id, or the first free id from the given one (a pad
+        /// plugged in again may get an id other than its place in the list); name "Gamepad {id + 1}"
+        /// by default. Gives it to the first of players 0-3 that has no joystick and is not excluded
+        /// from auto-assignment, then raises ReInput.ControllerConnectedEvent.
         /// </summary>
-        public static Joystick ConnectJoystick(string name = null)
+        public static Joystick ConnectJoystick(string name = null, int id = -1)
         {
-            int id = 0;
-            while (s_joysticks.Exists(j => j.id == id))
+            while (id < 0 || s_joysticks.Exists(j => j.id == id))
             {
-                id++;
+                id = id < 0 ? 0 : id + 1;
             }
             Joystick joystick = new Joystick(id, name ?? "Gamepad " + (id + 1));
             s_joysticks.Add(joystick);
