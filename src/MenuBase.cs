@@ -180,18 +180,18 @@ public abstract class MenuBase : MonoBehaviour
 			m_requestSelectDefault = false;
 		}
 
-		// Setup runs before reset, so a disable and an enable in the same frame end with inputs
-		// reset.
-		if (m_needSetupInputs)
-		{
-			SetupInputs();
-			m_needSetupInputs = false;
-		}
-
+		// Reset runs before setup, so a disable and an enable in the same frame end with inputs
+		// set up again.
 		if (m_needResetInputs)
 		{
 			ResetInputs();
 			m_needResetInputs = false;
+		}
+
+		if (m_needSetupInputs)
+		{
+			SetupInputs();
+			m_needSetupInputs = false;
 		}
 	}
 	

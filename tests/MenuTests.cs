@@ -411,6 +411,23 @@ public class MenuTests : EngineFixture
     }
 
     [Fact]
+    public void MessageBoxHiddenAndShownAgainInOneFrameStillAnswers()
+    {
+        MenuPrefabs.CreateEventSystem();
+        MenuPrefabs.CreateUiManager();
+        List<string> answers = new List<string>();
+        EngineLoop.Step();
+
+        MessageBox box = UiManager.Instance.ShowMessageBox(SystemPlayer, "Sure?", MessageBox.EButtonMode.YesNo, MessageBox.EMessageType.Warning, () => answers.Add("yes"), () => answers.Add("no"));
+        EngineLoop.Step();
+        box.gameObject.SetActive(false);
+        box.gameObject.SetActive(true);
+        EngineLoop.Step();
+        Press(RewiredActions.DialogSubmit);
+        Assert.Equal(new[] { "yes" }, answers.ToArray());
+    }
+
+    [Fact]
     public void ItemListBoxCallsBackWithTheChosenItem()
     {
         MenuPrefabs.CreateEventSystem();
