@@ -98,12 +98,11 @@ public class MenuInputHandler : MonoBehaviour
         if (gamepad != null &&
             ReInput.controllers.IsControllerAssigned(gamepad.type, gamepad.id))
         {
-            // With m_ignoreKeyboard set, changes to or from the keyboard never mark the state
-            // dirty, so moving between keyboard and mouse or joystick leaves the current mode as
-            // it is.
+            // With m_ignoreKeyboard set, changes to the keyboard never mark the state dirty, so
+            // moving to the keyboard leaves the current mode as it is.
             m_isDirty = m_isDirty ||
                         (!m_ignoreKeyboard && gamepad.type != m_controllerType) ||
-                        (m_ignoreKeyboard && gamepad.type != m_controllerType && m_controllerType != ControllerType.Keyboard && gamepad.type != ControllerType.Keyboard);
+                        (m_ignoreKeyboard && gamepad.type != m_controllerType && gamepad.type != ControllerType.Keyboard);
 
             // the element event is sent only if the last controller used was different than the one currently in use
             if (m_isDirty)
@@ -204,16 +203,6 @@ public class MenuInputHandler : MonoBehaviour
     private void SwitchToJoystickOrKeyboard()
     {
 
-        // disable the raycasts feature after mouse stops being used.
-        if (m_blocksRaycasts)
-        {
-            var group = GetComponent<CanvasGroup>();
-            if (group != null)
-            {
-                group.blocksRaycasts = false;
-            }
-        }
-
         // hide mouse cursor, so any joystick/keyboard force causes no issues.
         if (Cursor.visible)
         {
@@ -239,6 +228,17 @@ public class MenuInputHandler : MonoBehaviour
                      
                 // sets focus
 				selectable.Select();
+            }
+        }
+
+        // disable the raycasts feature after mouse stops being used, once the items under the
+        // cursor have been found.
+        if (m_blocksRaycasts)
+        {
+            var group = GetComponent<CanvasGroup>();
+            if (group != null)
+            {
+                group.blocksRaycasts = false;
             }
         }
 

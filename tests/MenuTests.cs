@@ -313,6 +313,19 @@ public class MenuTests : EngineFixture
     }
 
     [Fact]
+    public void APageIgnoringTheKeyboardStillSwitchesToTheMouseAfterAKeyPress()
+    {
+        ShowMainMenu();
+        Fields.Set(Find("GameModeSelection").GetComponent<MenuInputHandler>(), "m_ignoreKeyboard", true);
+        Press(RewiredActions.UISubmit);
+        Assert.Equal("TimeAttack", EventSystem.current.currentSelectedGameObject.name);
+
+        InputDevices.MarkActive(ControllerType.Mouse);
+        EngineLoop.Step();
+        Assert.Null(EventSystem.current.currentSelectedGameObject);
+    }
+
+    [Fact]
     public void RandomTrackPlaysABundledTrackAtOnce()
     {
         ShowMainMenu();
