@@ -13,8 +13,8 @@ public class MenuPilotSelection : MonoBehaviour
     public delegate void PilotSelectionCompleteAction(int[] PlayerShipDefinitionIndex);
 
     /// <summary>
-    /// Counts joined players and is also the id handed to the next one, so player ids run
-    /// 0..count-1 with no gaps.
+    /// Counts joined players; the next one gets the lowest id not playing, so a freed id is
+    /// handed out again and player ids run 0..count-1 after each join.
     /// </summary>
     private int m_rewiredPlayerIdCounter;
 
@@ -43,7 +43,7 @@ public class MenuPilotSelection : MonoBehaviour
 
     void Awake()
     {
-        // Subscribed in Awake and never removed here, so hot-plugging is tracked even while the
+        // Subscribed in Awake and removed in OnDestroy, so hot-plugging is tracked even while the
         // screen is hidden.
         ReInput.ControllerConnectedEvent += OnControllerConnected;
         ReInput.ControllerPreDisconnectEvent += OnControllerDisconnected;
@@ -124,6 +124,12 @@ public class MenuPilotSelection : MonoBehaviour
 
     }
 
+    void OnDestroy()
+    {
+        ReInput.ControllerConnectedEvent -= OnControllerConnected;
+        ReInput.ControllerPreDisconnectEvent -= OnControllerDisconnected;
+    }
+
     void Update()
     {
         // With nobody joined, the last active controller joins at once, so the device that opened
@@ -158,7 +164,7 @@ public class MenuPilotSelection : MonoBehaviour
     {
         if (controllerStatusChanged.controllerType != ControllerType.Joystick) { return; }
         // Losing a pad drops its player. The counter is decremented, but later ids are not
-        // renumbered, so the ids may no longer run contiguously.
+        // renumbered, so the ids may not run contiguously until the next join takes the freed id.
         if (m_assignedJoysticks.Contains(controllerStatusChanged.controllerId))
         {
             foreach (Player player in ReInput.players.GetPlayers())
@@ -272,8 +278,14 @@ public class MenuPilotSelection : MonoBehaviour
 
     int GetNextGamePlayerId()
     {
-        // Post-increment: the first player gets id 0, and the counter becomes 1.
-        return m_rewiredPlayerIdCounter++;
+        // The first player gets id 0, and the counter becomes 1.
+        int id = 0;
+        while (ReInput.players.GetPlayer(id).isPlaying)
+        {
+            ++id;
+        }
+        m_rewiredPlayerIdCounter++;
+        return id;
     }
 
     void RefreshContent()

@@ -303,6 +303,33 @@ public class MenuTests : EngineFixture
     }
 
     [Fact]
+    public void APadJoiningAfterAMiddlePlayersPadIsUnpluggedTakesTheFreedPanel()
+    {
+        ShowMainMenu();
+        ToPilotSelection("QuickRace");
+        Press(RewiredActions.Join, ControllerType.Joystick, 0);
+        Press(RewiredActions.Join, ControllerType.Joystick, 1);
+        Press(RewiredActions.ChangeShip, ControllerType.Joystick, 1);
+
+        InputDevices.DisconnectJoystick(0);
+        EngineLoop.Step();
+        Assert.True(Find("PilotSelection/Player2/PressStart").activeSelf);
+        InputDevices.ConnectJoystick();
+        EngineLoop.Step();
+        Press(RewiredActions.Join, ControllerType.Joystick, 0);
+        Assert.True(Find("PilotSelection/Player2/ShipSelection").activeSelf);
+        Press(RewiredActions.ChangeShip, ControllerType.Joystick, 0);
+        Press(RewiredActions.ChangeShip, ControllerType.Joystick, 0);
+
+        Press(RewiredActions.UISubmit, ControllerType.Joystick, 0);
+        Press(RewiredActions.UISubmit, ControllerType.Joystick, 1);
+        Press(RewiredActions.UISubmit);
+        Press(RewiredActions.UISubmit);
+        Press(RewiredActions.UISubmit);
+        Assert.Equal(new[] { 0, 2, 1 }, (int[])Assert.Single(m_played)[2]);
+    }
+
+    [Fact]
     public void StartPageHandsAPadPluggedInWithAnotherIdToTheSystemPlayer()
     {
         ShowMainMenu();
