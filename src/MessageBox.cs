@@ -200,8 +200,11 @@ public class MessageBox : MenuBase
 		Player = player;
 
 		// Called again after the Player setter, so the dialog follows the controller active when
-		// it opens. This throws if no controller has been active yet.
-		ShowInputSpecificElements(Player.controllers.GetLastActiveController().type != ControllerType.Joystick, Player.controllers.GetLastActiveController().type == ControllerType.Joystick);
+		// it opens. With no controller active yet, the setter has already shown the mouse elements.
+		if (Player.controllers.GetLastActiveController() != null)
+		{
+			ShowInputSpecificElements(Player.controllers.GetLastActiveController().type != ControllerType.Joystick, Player.controllers.GetLastActiveController().type == ControllerType.Joystick);
+		}
 		
 	}
 	
