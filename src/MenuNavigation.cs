@@ -9,8 +9,8 @@ using UnityEngine.UI;
 public class MenuNavigation : MonoBehaviour
 {
     /// <summary>
-    /// Glyphs are always looked up with these ids, even when m_submitAction or m_cancelAction is
-    /// changed in the inspector.
+    /// Defaults of m_submitAction and m_cancelAction; the glyphs are looked up with the actions
+    /// set in the inspector.
     /// </summary>
     private const int UiSubmitAction = 11;
     private const int UiCancelAction = 12;
@@ -178,13 +178,13 @@ public class MenuNavigation : MonoBehaviour
         if (m_onSubmit.GetPersistentEventCount() > 0)
         {
             m_navigationPanel.SubmitButton.gameObject.SetActive(true);
-            m_navigationPanel.SubmitIcon.sprite = m_actionGlyphMapAsset.GetJoystickGlyph(UiSubmitAction);
+            m_navigationPanel.SubmitIcon.sprite = m_actionGlyphMapAsset.GetJoystickGlyph(m_submitAction);
         }
 
         if (m_onCancel.GetPersistentEventCount() > 0)
         {
             m_navigationPanel.CancelButton.gameObject.SetActive(true);
-            m_navigationPanel.CancelIcon.sprite = m_actionGlyphMapAsset.GetJoystickGlyph(UiCancelAction);
+            m_navigationPanel.CancelIcon.sprite = m_actionGlyphMapAsset.GetJoystickGlyph(m_cancelAction);
         }
     }
 
@@ -193,13 +193,13 @@ public class MenuNavigation : MonoBehaviour
         if (m_onSubmit.GetPersistentEventCount() > 0)
         {
             m_navigationPanel.SubmitButton.gameObject.SetActive(true);
-            m_navigationPanel.SubmitIcon.sprite = m_actionGlyphMapAsset.GetKeyboardGlyph(UiSubmitAction);
+            m_navigationPanel.SubmitIcon.sprite = m_actionGlyphMapAsset.GetKeyboardGlyph(m_submitAction);
         }
 
         if (m_onCancel.GetPersistentEventCount() > 0)
         {
             m_navigationPanel.CancelButton.gameObject.SetActive(true);
-            m_navigationPanel.CancelIcon.sprite = m_actionGlyphMapAsset.GetKeyboardGlyph(UiCancelAction);
+            m_navigationPanel.CancelIcon.sprite = m_actionGlyphMapAsset.GetKeyboardGlyph(m_cancelAction);
         }
     }
 
