@@ -303,6 +303,56 @@ public class MenuTests : EngineFixture
     }
 
     [Fact]
+    public void APadJoiningAfterAMiddlePlayersPadIsUnpluggedTakesTheFreedPanel()
+    {
+        ShowMainMenu();
+        ToPilotSelection("QuickRace");
+        Press(RewiredActions.Join, ControllerType.Joystick, 0);
+        Press(RewiredActions.Join, ControllerType.Joystick, 1);
+        Press(RewiredActions.ChangeShip, ControllerType.Joystick, 1);
+
+        InputDevices.DisconnectJoystick(0);
+        EngineLoop.Step();
+        Assert.True(Find("PilotSelection/Player2/PressStart").activeSelf);
+        InputDevices.ConnectJoystick();
+        EngineLoop.Step();
+        Press(RewiredActions.Join, ControllerType.Joystick, 0);
+        Assert.True(Find("PilotSelection/Player2/ShipSelection").activeSelf);
+        Press(RewiredActions.ChangeShip, ControllerType.Joystick, 0);
+        Press(RewiredActions.ChangeShip, ControllerType.Joystick, 0);
+
+        Press(RewiredActions.UISubmit, ControllerType.Joystick, 0);
+        Press(RewiredActions.UISubmit, ControllerType.Joystick, 1);
+        Press(RewiredActions.UISubmit);
+        Press(RewiredActions.UISubmit);
+        Press(RewiredActions.UISubmit);
+        Assert.Equal(new[] { 0, 2, 1 }, (int[])Assert.Single(m_played)[2]);
+    }
+
+    [Fact]
+    public void StartPageHandsAPadPluggedInWithAnotherIdToTheSystemPlayer()
+    {
+        ShowMainMenu();
+        InputDevices.DisconnectJoystick(0);
+        InputDevices.ConnectJoystick(null, 2);
+        EngineLoop.Step();
+        Assert.True(SystemPlayer.controllers.ContainsController(ControllerType.Joystick, 2));
+    }
+
+    [Fact]
+    public void APageIgnoringTheKeyboardStillSwitchesToTheMouseAfterAKeyPress()
+    {
+        ShowMainMenu();
+        Fields.Set(Find("GameModeSelection").GetComponent<MenuInputHandler>(), "m_ignoreKeyboard", true);
+        Press(RewiredActions.UISubmit);
+        Assert.Equal("TimeAttack", EventSystem.current.currentSelectedGameObject.name);
+
+        InputDevices.MarkActive(ControllerType.Mouse);
+        EngineLoop.Step();
+        Assert.Null(EventSystem.current.currentSelectedGameObject);
+    }
+
+    [Fact]
     public void RandomTrackPlaysABundledTrackAtOnce()
     {
         ShowMainMenu();
@@ -398,6 +448,23 @@ public class MenuTests : EngineFixture
         Click("Cancel");
         Assert.Equal(new[] { "no", "no", "ok", "cancel" }, answers.ToArray());
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<MessageBox>());
+    }
+
+    [Fact]
+    public void MessageBoxHiddenAndShownAgainInOneFrameStillAnswers()
+    {
+        MenuPrefabs.CreateEventSystem();
+        MenuPrefabs.CreateUiManager();
+        List<string> answers = new List<string>();
+        EngineLoop.Step();
+
+        MessageBox box = UiManager.Instance.ShowMessageBox(SystemPlayer, "Sure?", MessageBox.EButtonMode.YesNo, MessageBox.EMessageType.Warning, () => answers.Add("yes"), () => answers.Add("no"));
+        EngineLoop.Step();
+        box.gameObject.SetActive(false);
+        box.gameObject.SetActive(true);
+        EngineLoop.Step();
+        Press(RewiredActions.DialogSubmit);
+        Assert.Equal(new[] { "yes" }, answers.ToArray());
     }
 
     [Fact]
