@@ -50,6 +50,10 @@ public class TrackDecorationCondition_IsStraightLine : ITrackDecorationCondition
                 // This isn't too much of a turn, let's add our section
                 sections.Add(track.Sections[track.ComputeSectionIndex(currentSectionIndex)]);
                 sectionAngles.Add(newSectionAngle);
+            } else {
+                // A sharp section ends the line: it is left out, and so is its angle
+                totalAngle -= newSectionAngle;
+                break;
             }
             if (Mathf.Abs(totalAngle) >= m_maxTrackAngle) {
                 break;

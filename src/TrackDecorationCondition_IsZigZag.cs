@@ -44,9 +44,10 @@ public class TrackDecorationCondition_IsZigZag : ITrackDecorationCondition {
 
     /// <summary>
     /// Each matched turn restarts the search right after its last section and flips the direction;
-    /// sections from all the turns stay in the list.
+    /// sections from all the turns stay in the list, unless fewer than two turns matched.
     /// </summary>
     bool IsZigZag(Track track, int startSectionIndex, ref List<TrackSection> sections, EDirection startDirection) {
+        int firstIndex = sections.Count;
         int numTurn = 0;
         EDirection currDirection = startDirection;
         bool match = true;
@@ -66,8 +67,11 @@ public class TrackDecorationCondition_IsZigZag : ITrackDecorationCondition {
                 }
             }
         }
-        // A single turn is not a zigzag, but its sections stay in the list, so a right-start retry
-        // after a failed left start appends after them.
+        // A single turn is not a zigzag: its sections are taken out again, so a right-start retry
+        // after a failed left start does not append after them.
+        if (numTurn < 2) {
+            sections.RemoveRange(firstIndex, sections.Count - firstIndex);
+        }
         return numTurn > 1;
     }
 }

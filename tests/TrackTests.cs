@@ -246,6 +246,52 @@ public class TrackTests : EngineFixture
         AssertNoProblems();
     }
 
+    /// <summary>
+    /// A loop of 13 sections: three straights along +x (0-2), a right turn of radius 70 and a left
+    /// one of radius 30 (3-4), a left U-turn of radius 100 (5-6), four straights back (7-10) and a
+    /// left U-turn of radius 50 (11-12).
+    /// </summary>
+    [Fact]
+    public void DecorationFindsStraightsBeforeSharpTurnsAndTheZigZagAfterAFailedLeftStart()
+    {
+        TrackManager manager = StartTrackManager();
+        EnvironmentManager environment = TrackPrefabs.CreateEnvironmentManager(manager);
+        EngineLoop.Step();
+        Vector3[] points =
+        {
+            new Vector3(0, 0, 0), new Vector3(50, 0, 0), new Vector3(100, 0, 0), new Vector3(150, 0, 0), new Vector3(200, 0, 0),
+            new Vector3(250, 0, 0), new Vector3(300, 0, 0), new Vector3(370, 0, 0), new Vector3(370, 0, -70), new Vector3(370, 0, -100),
+            new Vector3(400, 0, -100), new Vector3(500, 0, -100), new Vector3(500, 0, 0), new Vector3(500, 0, 100), new Vector3(400, 0, 100),
+            new Vector3(350, 0, 100), new Vector3(300, 0, 100), new Vector3(250, 0, 100), new Vector3(200, 0, 100), new Vector3(150, 0, 100),
+            new Vector3(100, 0, 100), new Vector3(50, 0, 100), new Vector3(0, 0, 100), new Vector3(-50, 0, 100), new Vector3(-50, 0, 50),
+        };
+        QuadraticBezier spline = new GameObject("Wiggle").AddComponent<QuadraticBezier>();
+        spline.SetInitialCurve(points.Take(3).ToArray());
+        for (int i = 3; i < points.Length; i += 2)
+        {
+            spline.AppendCurve(new[] { points[i], points[i + 1] }, Vector3.up, 0f, 20f);
+        }
+        spline.Loop = true;
+        spline.SetControlPoint(25, new Vector3(-50, 0, 0));
+        for (int i = 0; i < spline.CurveCount; ++i)
+        {
+            spline.SetWidth(i, 20f);
+        }
+        manager.TrackSpline = spline;
+        manager.GenerateTrack(false);
+        environment.Generate();
+        manager.DecorateTrack(environment);
+
+        // Rocks beside the first straights, though a sharp turn ends them.
+        TrackDecorator decorator = manager.GetComponentInChildren<TrackDecorator>();
+        Assert.Contains(decorator.GetComponentsInChildren<TrackOrnament_Simple>(), o => o.name == "TrackRock(Clone)" && o.transform.position.x > 0f && o.transform.position.x < 300f && Mathf.Abs(o.transform.position.z) < 15f);
+        // The left start takes both turns as one left turn, finds no right turn after it and
+        // fails; the right start matches them as two turns, so the one arch stands between them.
+        TrackOrnament_Overpass[] arches = manager.Track.GetComponentsInChildren<TrackOrnament_Overpass>().Where(o => o.name == "Arch(Clone)").ToArray();
+        Assert.Equal(new[] { 4 }, arches.Select(a => a.GetComponentInParent<TrackSection>().SectionIndex));
+        AssertNoProblems();
+    }
+
     private static float Time(TrackManager manager, Vector3 position)
     {
         int index = 0;
