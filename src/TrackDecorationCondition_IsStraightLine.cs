@@ -37,7 +37,7 @@ public class TrackDecorationCondition_IsStraightLine : ITrackDecorationCondition
             Vector3 endDirection = endPoint - track.TrackSpline.GetControlPoint(sectionControlPointOffset - 1);
 
             // Compute angle
-            float currentDistance = track.TrackSpline.GetCurvePointsDistance(currentSectionIndex);
+            float currentDistance = track.TrackSpline.GetCurvePointsDistance(track.ComputeSectionIndex(currentSectionIndex));
             computedDistance += currentDistance;
             // Angles are measured on the horizontal plane, with the sign of the turn taken from
             // the vertical part of the cross product.

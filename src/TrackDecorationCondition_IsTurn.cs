@@ -47,7 +47,7 @@ public class TrackDecorationCondition_IsTurn : ITrackDecorationCondition {
             Vector3 projectionUp = track.TrackSpline.GetNormal(track.ComputeSectionIndex(currentSectionIndex) * (track.TrackSpline.ControlPointsPerCurveCount - 1), 0.5f);
 
             // Compute angle
-            float currentDistance = track.TrackSpline.GetCurvePointsDistance(currentSectionIndex);
+            float currentDistance = track.TrackSpline.GetCurvePointsDistance(track.ComputeSectionIndex(currentSectionIndex));
             computedDistance += currentDistance;
             float angleSign = Mathf.Sign(Vector3.Dot(Vector3.Cross(endDirection, startDirection), projectionUp));
             float newAngle = Vector3.Angle(Vector3.ProjectOnPlane(startDirection, projectionUp), Vector3.ProjectOnPlane(endDirection, projectionUp)) * angleSign;
