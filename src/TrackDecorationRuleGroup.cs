@@ -52,7 +52,9 @@ public class TrackDecorationRuleGroup : MonoBehaviour {
     /// distance start again.
     /// </summary>
     public void Reset() {
-        m_spawningRule.Reset();
+        // The editor also calls Reset when the component is added, before a rule is assigned.
+        if (m_spawningRule != null)
+            m_spawningRule.Reset();
 
         foreach (SCondition condition in m_conditions) {
             condition.m_condition.Reset();
