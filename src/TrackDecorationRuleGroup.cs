@@ -89,7 +89,7 @@ public class TrackDecorationRuleGroup : MonoBehaviour {
         if ((m_maxNumber >= 0 && m_currentNumber >= m_maxNumber) || Random.value < m_ignoreProbability)
             return false;
 
-        int numSpawned = m_spawningRule.SpawnOrnaments(decorator, track, ornaments, leftSideOrnaments, rightSideOrnaments, validSections, environmentManager, m_skipIfNoBorder, m_maxNumber, ref spawnedOrnaments);
+        int numSpawned = m_spawningRule.SpawnOrnaments(decorator, track, ornaments, leftSideOrnaments, rightSideOrnaments, validSections, environmentManager, m_skipIfNoBorder, m_maxNumber >= 0 ? m_maxNumber - m_currentNumber : m_maxNumber, ref spawnedOrnaments);
 
         if (m_maxNumber >= 0) {
             // Counts only ornaments that were really placed, so failed placements do not use up

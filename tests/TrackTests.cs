@@ -252,7 +252,7 @@ public class TrackTests : EngineFixture
     /// left U-turn of radius 50 (11-12).
     /// </summary>
     [Fact]
-    public void DecorationFindsStraightsBeforeSharpTurnsAndTheZigZagAfterAFailedLeftStart()
+    public void DecorationFindsStraightsBeforeSharpTurnsAndTheZigZagAfterAFailedLeftStartWithinTheRuleLimit()
     {
         TrackManager manager = StartTrackManager();
         EnvironmentManager environment = TrackPrefabs.CreateEnvironmentManager(manager);
@@ -280,11 +280,15 @@ public class TrackTests : EngineFixture
         manager.TrackSpline = spline;
         manager.GenerateTrack(false);
         environment.Generate();
+        // At most three rocks over the track: two beside each of the two straights would be four.
+        TrackDecorator decorator = manager.GetComponentInChildren<TrackDecorator>();
+        Fields.Set(((List<TrackDecorationRuleGroup>)Fields.Get(((System.Collections.IList)Fields.Get(decorator, "m_ruleSet"))[2], "m_ruleGroups"))[1], "m_maxNumber", 3);
         manager.DecorateTrack(environment);
 
         // Rocks beside the first straights, though a sharp turn ends them.
-        TrackDecorator decorator = manager.GetComponentInChildren<TrackDecorator>();
-        Assert.Contains(decorator.GetComponentsInChildren<TrackOrnament_Simple>(), o => o.name == "TrackRock(Clone)" && o.transform.position.x > 0f && o.transform.position.x < 300f && Mathf.Abs(o.transform.position.z) < 15f);
+        TrackOrnament_Simple[] rocks = decorator.GetComponentsInChildren<TrackOrnament_Simple>().Where(o => o.name == "TrackRock(Clone)").ToArray();
+        Assert.Contains(rocks, o => o.transform.position.x > 0f && o.transform.position.x < 300f && Mathf.Abs(o.transform.position.z) < 15f);
+        Assert.Equal(3, rocks.Length);
         // The left start takes both turns as one left turn, finds no right turn after it and
         // fails; the right start matches them as two turns, so the one arch stands between them.
         TrackOrnament_Overpass[] arches = manager.Track.GetComponentsInChildren<TrackOrnament_Overpass>().Where(o => o.name == "Arch(Clone)").ToArray();
