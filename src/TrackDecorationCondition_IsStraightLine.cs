@@ -37,7 +37,7 @@ public class TrackDecorationCondition_IsStraightLine : ITrackDecorationCondition
             Vector3 endDirection = endPoint - track.TrackSpline.GetControlPoint(sectionControlPointOffset - 1);
 
             // Compute angle
-            float currentDistance = track.TrackSpline.GetCurvePointsDistance(currentSectionIndex);
+            float currentDistance = track.TrackSpline.GetCurvePointsDistance(track.ComputeSectionIndex(currentSectionIndex));
             computedDistance += currentDistance;
             // Angles are measured on the horizontal plane, with the sign of the turn taken from
             // the vertical part of the cross product.
@@ -50,6 +50,10 @@ public class TrackDecorationCondition_IsStraightLine : ITrackDecorationCondition
                 // This isn't too much of a turn, let's add our section
                 sections.Add(track.Sections[track.ComputeSectionIndex(currentSectionIndex)]);
                 sectionAngles.Add(newSectionAngle);
+            } else {
+                // A sharp section ends the line: it is left out, and so is its angle
+                totalAngle -= newSectionAngle;
+                break;
             }
             if (Mathf.Abs(totalAngle) >= m_maxTrackAngle) {
                 break;
