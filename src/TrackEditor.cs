@@ -302,8 +302,11 @@ public class TrackEditor : MonoBehaviour
             LoadTrack (TrackManager.TrackSpline);
         }
 
-        // This runs even when loading failed, and reads control points 0 and 1 from whatever
-        // spline the manager holds, which needs at least two points.
+        // A failed load, or a spline of fewer than two points, leaves the emptied editor as it is:
+        // the grid and camera below read control points 0 and 1.
+        if (result != SaveFileObject.EResultCode.Success || TrackManager.TrackSpline.ControlPointCount < 2)
+            return result;
+
         TrackEditorTool.GridDescription desc = new TrackEditorTool.GridDescription ();
         desc.Origin = TrackManager.TrackSpline.GetControlPoint (0);
         desc.Direction = TrackManager.TrackSpline.GetControlPoint (1) - TrackManager.TrackSpline.GetControlPoint (0);
