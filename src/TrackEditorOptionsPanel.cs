@@ -362,21 +362,21 @@ public class TrackEditorOptionsPanel : MenuBase
     {
         if (currentToolGroup.AllowPlay)
         {
-            m_playButton.interactable = false;
+            m_playButton.interactable = true;
             m_loadButton.interactable = true;
             m_saveButton.interactable = true;
             m_newButton.interactable = true;
             m_exitButton.interactable = true;
 
             // One Navigation value is reused: it is a struct, so each assignment copies its
-            // current fields. Load gets down to Save and no up link; Play is left out of the
-            // chain.
+            // current fields. Play heads the chain, down to Load, Save, New and Exit.
             Navigation buttonNav = new Navigation();
             buttonNav.mode = Navigation.Mode.Explicit;
 
             buttonNav.selectOnUp = null;
             buttonNav.selectOnDown = m_loadButton;
-            buttonNav.selectOnUp = null;
+            m_playButton.navigation = buttonNav;
+            buttonNav.selectOnUp = m_playButton;
             buttonNav.selectOnDown = m_saveButton;
             m_loadButton.navigation = buttonNav;
 

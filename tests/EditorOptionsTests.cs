@@ -202,4 +202,26 @@ public class EditorOptionsTests : EngineFixture
         Assert.True(cpu.LapCount >= 1);
         AssertNoProblems();
     }
+
+    // ---- panel buttons and load errors ----
+
+    [Fact]
+    public void ThePanelsPlayButtonPlaysTheClosedTrack()
+    {
+        Draw(s_hexagon);
+        Run("click OptionsToolButton(Clone)", "click PlayButton", "wait 5");
+        Assert.NotNull(Object.FindObjectOfType<RaceManager>());
+        Assert.Contains("Lap: 1/3", Screen());
+        AssertNoProblems();
+    }
+
+    [Fact]
+    public void LoadingACorruptedTrackFileShowsItsError()
+    {
+        Directory.CreateDirectory(Path.Combine(DataPath, "Tracks"));
+        File.WriteAllText(Path.Combine(DataPath, "Tracks", "bad.trk"), "not a track");
+        Run("click Create", "wait 30", "click OptionsToolButton(Clone)", "click LoadButton", "click bad", "click Ok", "press DialogSubmit");
+        Assert.Contains("Track file has been corrupted and cannot be loaded.", Screen());
+        AssertNoProblems();
+    }
 }
