@@ -216,8 +216,8 @@ public class TrackEditorCamera : MonoBehaviour
 
     public void StartMoveTo(Vector3 newTarget, OnViewTransitionEvent beginEvent = null, OnViewTransitionEvent transitionEvent = null, OnViewTransitionEvent endEvent = null, float distance = -1)
     {
-        // Keeps the last target direction, which is zero until a rotate has run.
-        StartRotateTo (newTarget, m_targetViewDir, beginEvent, transitionEvent, endEvent, distance);
+        // Keeps the current view direction.
+        StartRotateTo (newTarget, m_viewDir, beginEvent, transitionEvent, endEvent, distance);
     }
 
     public void StartRotateTo(Vector3 newTarget, Vector3 newDir, OnViewTransitionEvent beginEvent = null, OnViewTransitionEvent transitionEvent = null, OnViewTransitionEvent endEvent = null, float distance = -1)
@@ -234,8 +234,8 @@ public class TrackEditorCamera : MonoBehaviour
 
         // The target position uses the current distance, not the requested one, while m_distance
         // itself lerps toward the new value.
-        m_targetViewPos = newTarget - m_viewDir.normalized * m_distance;
-        m_targetViewDir = m_viewDir;
+        m_targetViewPos = newTarget - newDir.normalized * m_distance;
+        m_targetViewDir = newDir;
         m_targetUpDir = m_upDir;
         m_targetDistance = distance;
         m_srcRotationCenter = m_viewTarget;

@@ -306,17 +306,19 @@ public class EditorTests : EngineFixture
     [Fact]
     public void SampleTool_TheStickMovesTheBrushOverTheGrid()
     {
-        // The brush starts four grid cells right of the origin; the stick moves it a unit a frame.
+        // The brush starts four grid cells right of the origin; the stick moves it a unit a frame,
+        // up being where the view looks.
+        Vector3 end = new Vector3(40, H, 0) + 60 * Vector3.ProjectOnPlane(m_editor.CurrentCamera.transform.forward, Vector3.up).normalized;
         InputDevices.Axis(RewiredActions.TrackEditorBrushVertical, 1.0f);
         Step(60);
         InputDevices.Axis(RewiredActions.TrackEditorBrushVertical, 0.0f);
         Step(2);
-        Near(new Vector3(40, H, 60), LastPoint, 1.5f);
+        Near(end, LastPoint, 1.5f);
 
         Key(RewiredActions.TrackEditorSelect);
         Settle();
         Assert.Equal(4, Spline.CurveCount);
-        Near(new Vector3(40, H, 60), Spline.PrevPoint.transform.position, 1.5f);
+        Near(end, Spline.PrevPoint.transform.position, 1.5f);
     }
 
     [Fact]
@@ -516,5 +518,17 @@ public class EditorTests : EngineFixture
         loop.CopyTo(ref copy, 4, 2);
         Assert.Equal(new float[] { 4, 5, 6, 7, 0, 1, 2 }, Enumerable.Range(0, copy.ControlPointCount).Select(i => copy.GetControlPoint(i).x));
         Assert.Equal(new float[] { 12, 13, 10, 11 }, Enumerable.Range(0, 4).Select(i => copy.GetWidth(i)));
+    }
+
+    // ---- camera turns, legend icons ----
+
+    [Fact]
+    public void Camera_TheStartupToolTurnsTheOrthogonalViewToTheDirectionItAsks()
+    {
+        // The grid's normal seen along (1, 1.5, 1): the view looks across x and z alike.
+        Vector3 view = Vector3.ProjectOnPlane(m_editor.CurrentCamera.transform.forward, Vector3.up);
+        Assert.True(Vector3.Angle(new Vector3(1, 0, 1), view) < 5.0f, "view " + view);
+        AddPoint(60, 80);
+        Near(new Vector3(60, H, 80), Spline.PrevPoint.transform.position);
     }
 }
