@@ -57,9 +57,10 @@ public class TrackEditorLegendBlock : MonoBehaviour
 
             m_items[i].GetComponent<RectTransform>().SetParent(this.transform);
             m_items[i].transform.localScale = Vector3.one;
+            // Player first: Setup picks the icons from its last active controller.
+            m_items[i].Player = Player;
             m_items[i].Setup(itemsData[i].m_mouseIcon, itemsData[i].m_gamepadIcon, itemsData[i].m_separator, itemsData[i].m_altMouseIcon,
                 itemsData[i].m_altGamepadIcon, itemsData[i].m_text);
-            m_items[i].Player = Player;
         }
         
         // Delete if no items ere found
