@@ -233,11 +233,11 @@ public class TrackEditorModifiersTool : TrackEditorSplinePointSelectTool
         // adding pads.
         m_selectedSections[ 0 ] = m_selectedSections[ 1 ] = null;
         int currentSection = 0;
-        for( int i = 0; i < SelectedItems.Count; ++i )
+        for( int i = 0; i < SelectedItems.Count && currentSection < m_selectedSections.Length; ++i )
         {
             if( SelectedItems[ i ] is TrackEditorSplineSection )
             {
-                // A third selected section would write past the two-slot array and throw.
+                // Only the first two selected sections are kept, one a slot.
                 m_selectedSections[ currentSection ] = SelectedItems[ i ] as TrackEditorSplineSection;
                 currentSection++;
             }
