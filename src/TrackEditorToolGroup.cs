@@ -215,9 +215,9 @@ public class TrackEditorToolGroup : MonoBehaviour
 
         SetCurrentTool(null);
         m_currentToolPrefab = null;
-        // After leaving, the default index is out of range, so a later OnEnter or Reset selects no
-        // tool until the index is set again.
-        m_defaultPrefabIndex = -1;
+        // After leaving, no button is current; the default index stays, so a later OnEnter or
+        // Reset selects the default tool again.
+        m_currentButtonIndex = -1;
 
         for (int i = 0; i < m_toolButtons.Length; ++i)
         {
