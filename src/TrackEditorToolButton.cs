@@ -89,6 +89,7 @@ public class TrackEditorToolButton : MonoBehaviour, IPointerExitHandler, IPointe
         {   // enable back the current tool
             TrackEditor.CurrentTool.Suspended = false;
         }
+        m_needRestoreInputs = false;
     }
 
     public void OnToggleChanged()
