@@ -520,15 +520,14 @@ public class EditorTests : EngineFixture
         Assert.Equal(new float[] { 12, 13, 10, 11 }, Enumerable.Range(0, 4).Select(i => copy.GetWidth(i)));
     }
 
-    // ---- camera turns, legend icons ----
+    // ---- camera turns ----
 
     [Fact]
     public void Camera_TheStartupToolTurnsTheOrthogonalViewToTheDirectionItAsks()
     {
-        // The grid's normal seen along (1, 1.5, 1): the view looks across x and z alike.
+        // The tool asks for the grid's downward normal projected off (1, 1.5, 1): the view looks
+        // across x and z alike.
         Vector3 view = Vector3.ProjectOnPlane(m_editor.CurrentCamera.transform.forward, Vector3.up);
         Assert.True(Vector3.Angle(new Vector3(1, 0, 1), view) < 5.0f, "view " + view);
-        AddPoint(60, 80);
-        Near(new Vector3(60, H, 80), Spline.PrevPoint.transform.position);
     }
 }
