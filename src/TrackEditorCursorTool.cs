@@ -64,13 +64,15 @@ public abstract class TrackEditorCursorTool : TrackEditorTool
         // The cursor is shown only while a joystick was the last active controller; mouse users
         // see the system pointer instead.
         m_cursor.gameObject.SetActive( Player.controllers.GetLastActiveController().type == ControllerType.Joystick );
-        // These handlers are added on each enter and are never removed in DoOnLeave.
+        // These handlers are added on each enter and removed again in DoOnLeave.
         m_inputHandler.OnSwitchToJoystick += OnSwitchToGamepadInput;
         m_inputHandler.OnSwitchToMouse += OnSwitchToMouseInput;
     }
 
     protected override void DoOnLeave()
     {
+        m_inputHandler.OnSwitchToJoystick -= OnSwitchToGamepadInput;
+        m_inputHandler.OnSwitchToMouse -= OnSwitchToMouseInput;
         Destroy( m_cursor );
         m_cursor = null;
     }
