@@ -223,14 +223,15 @@ public class TrackEditorMoveTool : TrackEditorSplinePointSelectTool
             // Vector2.up widens to (0, 1, 0), so each frame moves the selection one unit up or
             // down. The rate depends on frame rate.
             Vector3 direction = Vector2.up*m_elevationStep;
+            List<TrackEditorSelectable> moveItems = OperateOnSelected ? SelectedItems : HighlightedItems;
 
             // Apply movement constraints
-            for (int i = 0; i < SelectedItems.Count; ++i) {
-                SelectedItems[i].ApplyDirGlobalLimitsConstraints(ref direction);
+            for (int i = 0; i < moveItems.Count; ++i) {
+                moveItems[i].ApplyDirGlobalLimitsConstraints(ref direction);
             }
             
-            for (int i = 0; i < SelectedItems.Count; ++i) {
-                SelectedItems[i].Move(direction);
+            for (int i = 0; i < moveItems.Count; ++i) {
+                moveItems[i].Move(direction);
             }
         }
     }
@@ -326,8 +327,8 @@ public class TrackEditorMoveTool : TrackEditorSplinePointSelectTool
         m_elevationStep = 1.0f;
         m_moveDirection = TrackEditorSelectable.EMoveDirection.ElevationUp;
 
-        // Elevation starts the move on either the selected or the highlighted items, but
-        // UpdateElevating and OnStopElevate always use SelectedItems.
+        // Elevation starts, moves and stops either the selected or the highlighted items, as
+        // UpdateElevating and OnStopElevate pick them the same way.
         List<TrackEditorSelectable> moveItems = OperateOnSelected ? SelectedItems : HighlightedItems;
         foreach (TrackEditorSelectable item in moveItems) {
             item.StartMove();
@@ -348,7 +349,8 @@ public class TrackEditorMoveTool : TrackEditorSplinePointSelectTool
     private void OnStopElevate(InputActionEventData inputData) {
         m_isElevating = false;
         m_moveDirection = TrackEditorSelectable.EMoveDirection.All2D;
-        foreach (TrackEditorSelectable item in SelectedItems) {
+        List<TrackEditorSelectable> moveItems = OperateOnSelected ? SelectedItems : HighlightedItems;
+        foreach (TrackEditorSelectable item in moveItems) {
             item.RefreshRenderPointsAround(false, true, false);
             item.StopMove();
         }
