@@ -624,9 +624,9 @@ public class TrackEditorSplineSampleTool : TrackEditorBrushTool
 		m_isElevating = false;
 		m_moveDirection = TrackEditorSelectable.EMoveDirection.All2D;
 
-		// Only selected items are stopped here, even when the move was started on highlighted
-		// items.
-		foreach (TrackEditorSelectable actor in SelectedItems)
+		// The same items as the move was started on are stopped here.
+		List<TrackEditorSelectable> startingActors = OperateOnSelected ? SelectedItems : HighlightedItems;
+		foreach (TrackEditorSelectable actor in startingActors)
 		{
 			actor.RefreshRenderPointsAround();
 			actor.StopMove();
