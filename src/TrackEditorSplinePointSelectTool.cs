@@ -227,8 +227,9 @@ public class TrackEditorSplinePointSelectTool : TrackEditorCursorTool
                 // point, so it is shifted two to the right before comparing with the selection.
                 TrackEditorSplinePoint realCameraTarget = Camera.ViewType == TrackEditorCamera.EViewType.TrackFollow ? m_currentCameraTarget.RightNeighbour.RightNeighbour as TrackEditorSplinePoint : m_currentCameraTarget;
                 // Moves the camera only when the selection starts somewhere other than the current
-                // target, so clicking the same spot again does not restart a transition.
-                if (lastSelectedPoint != realCameraTarget)
+                // target, so clicking the same spot again does not restart a transition; a lone
+                // section starting on a helper (no left neighbour) gives no point and leaves it.
+                if (lastSelectedPoint != null && lastSelectedPoint != realCameraTarget)
                 {
                     if (Player.controllers.GetLastActiveController().type == ControllerType.Joystick)
                     {
