@@ -390,10 +390,10 @@ public abstract class TrackEditorTool : MonoBehaviour
 
     protected bool GetVerticalDirection(ref Vector3 dir, Vector3 pos1, Vector3 pos2)
     {
-        // The grid hits are only used as a gate here, because pos1 and pos2 now hold world points.
-        // Those world points are passed to ScreenToWorldPoint below as if they were screen
-        // positions.
-        if (GetGridPositionUnderPos(ref pos1) && GetGridPositionUnderPos(ref pos2))
+        // The grid hits are only used as a gate here; pos1 and pos2 keep the screen positions
+        // that ScreenToWorldPoint below needs.
+        Vector3 hit1 = pos1, hit2 = pos2;
+        if (GetGridPositionUnderPos(ref hit1) && GetGridPositionUnderPos(ref hit2))
         {
             Vector3 realPos1 = Camera.Camera.ScreenToWorldPoint(pos1);
             Vector3 realPos2 = Camera.Camera.ScreenToWorldPoint(pos2);
