@@ -178,8 +178,8 @@ public abstract class TrackEditorTool : MonoBehaviour
 
         IsDone = false;
 
-        // A new spline object is created on every enter and parented to the tool. OnLeave does not
-        // destroy it.
+        // A new spline object is created on every enter and parented to the tool. OnLeave destroys
+        // it.
         m_cameraSplineObject = new GameObject();
         m_cameraSplineObject.name = "3DTool_CameraSplineObject";
         m_cameraSplineObject.transform.parent = transform;
@@ -197,6 +197,7 @@ public abstract class TrackEditorTool : MonoBehaviour
         DoOnLeave();
         // Inputs are unregistered after DoOnLeave, so subclasses can still reach the Player there.
         UnregisterInputs();
+        Destroy(m_cameraSplineObject);
     }
 
     public void Update()
