@@ -96,13 +96,13 @@ public class TrackEditorEditTool : TrackEditorSplinePointSelectTool
                 if( section.FirstPoint.IsHelper == true )
                 {
                     section.LeftNeighbour.Selected = false;
-                    ( section.LeftNeighbour as TrackEditorSplineSection ).FirstPoint.Selected = false;
+                    ( section.LeftNeighbour as TrackEditorSplineSection ).LastPoint.Selected = false;
                 }
 
                 if( section.LastPoint.IsHelper == true )
                 {
                     section.RightNeighbour.Selected = false;
-                    ( section.RightNeighbour as TrackEditorSplineSection ).LastPoint.Selected = false;
+                    ( section.RightNeighbour as TrackEditorSplineSection ).FirstPoint.Selected = false;
                 }
 
                 section.Split();
