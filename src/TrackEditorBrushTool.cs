@@ -101,8 +101,8 @@ protected override string GetToolName()
                 bool snappedLastFrame = m_snappedToDir;
                 // Snapping to the previous direction stays active while the first 0.4 s of holding
                 // the stick have not passed, or while the stick points back across the previous
-                // point's side plane.
-                m_brush.transform.position = ApplyPositionConstraints(m_brush.transform.position + m_gamepadMoveDirection, true, !moveDirIsOnSameDir || m_snapToDirTimer < 0.4f, ref m_snappedToDir);
+                // point's side plane. The brush moves 60 units a second (one a frame at 60 fps).
+                m_brush.transform.position = ApplyPositionConstraints(m_brush.transform.position + m_gamepadMoveDirection * Time.deltaTime * 60.0f, true, !moveDirIsOnSameDir || m_snapToDirTimer < 0.4f, ref m_snappedToDir);
 
                 // The timer restarts when a snap begins, so leaving the snap needs another 0.4 s
                 // of input.
