@@ -178,8 +178,8 @@ public abstract class TrackEditorTool : MonoBehaviour
 
         IsDone = false;
 
-        // A new spline object is created on every enter and parented to the tool. OnLeave does not
-        // destroy it.
+        // A new spline object is created on every enter and parented to the tool. OnLeave destroys
+        // it.
         m_cameraSplineObject = new GameObject();
         m_cameraSplineObject.name = "3DTool_CameraSplineObject";
         m_cameraSplineObject.transform.parent = transform;
@@ -197,6 +197,7 @@ public abstract class TrackEditorTool : MonoBehaviour
         DoOnLeave();
         // Inputs are unregistered after DoOnLeave, so subclasses can still reach the Player there.
         UnregisterInputs();
+        Destroy(m_cameraSplineObject);
     }
 
     public void Update()
@@ -390,10 +391,10 @@ public abstract class TrackEditorTool : MonoBehaviour
 
     protected bool GetVerticalDirection(ref Vector3 dir, Vector3 pos1, Vector3 pos2)
     {
-        // The grid hits are only used as a gate here, because pos1 and pos2 now hold world points.
-        // Those world points are passed to ScreenToWorldPoint below as if they were screen
-        // positions.
-        if (GetGridPositionUnderPos(ref pos1) && GetGridPositionUnderPos(ref pos2))
+        // The grid hits are only used as a gate here; pos1 and pos2 keep the screen positions
+        // that ScreenToWorldPoint below needs.
+        Vector3 hit1 = pos1, hit2 = pos2;
+        if (GetGridPositionUnderPos(ref hit1) && GetGridPositionUnderPos(ref hit2))
         {
             Vector3 realPos1 = Camera.Camera.ScreenToWorldPoint(pos1);
             Vector3 realPos2 = Camera.Camera.ScreenToWorldPoint(pos2);
