@@ -194,9 +194,8 @@ public class ShipAudio : MonoBehaviour
 
 		public void OnStopDrift()
 		{
-			// A paused drift source is not playing, so stopping a drift while paused leaves the
-			// source and m_drift in place.
-			if(m_drift != null && m_drift.isPlaying)
+			// A paused drift source is stopped too, so resuming does not bring it back.
+			if(m_drift != null)
 			{
 				m_drift.Stop();
 				Destroy(m_drift);
@@ -396,6 +395,7 @@ public class ShipAudio : MonoBehaviour
 			AudioSource source = SetupAudioSource(clip, volume, false);	
 			source.time 		= 0f;
 			source.Play();
+			Destroy(source, clip.length);
 
 			return source;
 		}
