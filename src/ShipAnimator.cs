@@ -306,7 +306,7 @@ public class ShipAnimator : MonoBehaviour
 
 		/// <summary>
 		/// Each effect is built only when both its prefab and its anchor are set, so later code
-		/// null-checks them; smoke is the exception and is used without a check.
+		/// null-checks them.
 		/// </summary>
 		private void Awake()
 		{
@@ -402,7 +402,7 @@ public class ShipAnimator : MonoBehaviour
 
 						// With the default threshold of 0.5, a grip of 0.2 gives an alpha of 1 -
 						// 0.2 / 0.5 = 0.6; the trail fades as grip rises toward the threshold.
-						float slideFactor 		= m_gripRatioForDrift > 0f ? 1f - (GripRatio / (1f - m_gripRatioForDrift)) : 1f;
+						float slideFactor 		= m_gripRatioForDrift > 0f ? 1f - (GripRatio / m_gripRatioForDrift) : 1f;
 						m_drift.startColor	 	= new Color(m_drift.startColor.r, m_drift.startColor.g, m_drift.startColor.b, slideFactor);
 						m_driftOriginTransform.transform.localRotation = Quaternion.Euler(0f,YawRatio * 90f,0f);
 					}
@@ -634,6 +634,9 @@ public class ShipAnimator : MonoBehaviour
 
 		private void UpdateSmoke()
 		{
+			if(m_smoke == null)
+				return;
+
 			if(Energy <= m_energyAlarmThreshold)
 			{
 				if(!m_smoke.isPlaying)
