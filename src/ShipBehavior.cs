@@ -675,7 +675,7 @@ public class ShipBehavior : StateMachine.StateBehaviour, GameObjectTracker.ITrac
                 // Friction is taken off before the reflection: with friction 0.2, speed 10 leaves
                 // the wall at 8.
                 m_localVelocity -= m_localVelocity * friction;
-                // On Stay, the velocity is reflected every step while contact lasts.
+                // On Stay, the velocity is reflected only while it still heads into the wall.
                 m_localVelocity = Vector2.Reflect(m_localVelocity, new Vector2(localNormal.x, localNormal.z));
 
                 if (!IsState(EShipState.Crashed))
@@ -697,7 +697,10 @@ public class ShipBehavior : StateMachine.StateBehaviour, GameObjectTracker.ITrac
 
             case GameObjectTracker.ECollisionState.Stay:
                 m_localVelocity -= m_localVelocity * friction;
-                m_localVelocity = Vector2.Reflect(m_localVelocity, new Vector2(localNormal.x, localNormal.z));
+                if (Vector2.Dot(m_localVelocity, new Vector2(localNormal.x, localNormal.z)) < 0f)
+                {
+                    m_localVelocity = Vector2.Reflect(m_localVelocity, new Vector2(localNormal.x, localNormal.z));
+                }
 
                 if (!IsState(EShipState.Crashed))
                 {
