@@ -47,8 +47,8 @@ public class RaceAudio : MonoBehaviour
         // end race sound fx
         if ( m_endRaceClip != null )
         {
-            // Each effect adds a new AudioSource component to this object; they are never removed
-            // here.
+            // Each effect adds a new AudioSource component to this object, removed once its clip
+            // has played.
             AudioSource endRaceClipSource = SetupFXAudioSource( m_endRaceClip );
             // The end-race effect is played at double pitch.
             endRaceClipSource.pitch = 2.0f;
@@ -135,6 +135,7 @@ public class RaceAudio : MonoBehaviour
         if ( m_gameplayMusicSource != null && m_gameplayMusicSource.isPlaying )
         {
             m_gameplayMusicSource.Stop();
+            Destroy( m_gameplayMusicSource );
         }
 
         if ( m_endRaceMusicSource != null && m_endRaceMusicSource.isPlaying )
@@ -239,6 +240,10 @@ public class RaceAudio : MonoBehaviour
         source.minDistance = 5;
         source.maxDistance = 1000f;
         source.dopplerLevel = 0;
+        if ( !loop && clip != null )
+        {
+            Destroy( source, clip.length );
+        }
 
         return source;
     }
