@@ -190,6 +190,11 @@ public class GymDirector : MonoBehaviour
             }
         }
         m_trackManager.LoadTrack(m_trackName, m_defaultTracksBundle);
+        // Unloaded once the track is read, so loading the gym again can open the bundle again.
+        if (m_defaultTracksBundle != null)
+        {
+            m_defaultTracksBundle.Unload(false);
+        }
         m_trackManager.GenerateTrack(false);
 
         m_initState = State.InitPlayer;

@@ -71,6 +71,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Releases the archive's data; assets already loaded stay (the flag is not used here).</summary>
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            m_entries.Clear();
+        }
+
         public string[] GetAllAssetNames()
         {
             return new List<string>(m_entries.Keys).ToArray();
