@@ -137,6 +137,59 @@ public class GymTests : EngineFixture
         AssertNoProblems();
     }
 
+    [Fact]
+    public void GrazingTheWallThenSteeringAwayLeavesItWithoutFurtherDrain()
+    {
+        PlaceShip(100f);
+        Run("hold Accelerate", "wait 90");
+        DriveUntil(() => m_ship.Energy < 1f, 0.93f, 30f, 600);
+        float energy = m_ship.Energy;
+        // Bounced off: back to the middle, the ship no longer rubs along the wall.
+        DriveUntil(() => TrackData().TransversalRatio < 0.7f, 0.5f, 20f, 60);
+        Assert.InRange(m_ship.Energy, energy - 0.02f, energy);
+        AssertNoProblems();
+    }
+
+    [Fact]
+    public void EffectSoundsGoWhenPlayedAndTheDriftSoundStopsWhilePaused()
+    {
+        ShipAudio audio = m_ship.GetComponentInChildren<ShipAudio>();
+        AudioClip hit = new AudioClip { name = "Hit", length = 0.5f };
+        AudioClip drift = new AudioClip { name = "Drift", length = 1f };
+        Fields.Set(audio, "m_borderCollisionClip", hit);
+        Fields.Set(audio, "m_driftClip", drift);
+
+        // Each wall hit plays the hit clip on a source of its own, gone once the clip has played.
+        Run("hold Accelerate", "wait 120");
+        DriveUntil(() => m_ship.Energy < 1f, 2f, 10f, 600);
+        Assert.Contains(audio.GetComponents<AudioSource>(), source => source.clip == hit);
+        DriveUntil(() => TrackData().TransversalRatio < 0.6f, 0.5f, 20f, 120);
+        Run("wait 60");
+        Assert.All(audio.GetComponents<AudioSource>(), source => Assert.True(source.clip != hit || source.isPlaying));
+
+        // A drift that ends while the sounds are paused (as the pause menu does) stays silent on resume.
+        Run("axis Turn 1");
+        DriveUntil(() => Array.Exists(audio.GetComponents<AudioSource>(), source => source.clip == drift && source.isPlaying), -1f, 0f, 300);
+        audio.PauseEngineSounds();
+        Run("axis Turn 0");
+        DriveUntil(() => !m_ship.ShipAnimator.IsDrifting, -1f, 0f, 300);
+        Run("wait 2");
+        audio.ResumeEngineSounds();
+        Run("wait 1");
+        Assert.DoesNotContain(audio.GetComponents<AudioSource>(), source => source.clip == drift && source.isPlaying);
+        AssertNoProblems();
+    }
+
+    [Fact]
+    public void AShipAnimatorWithoutSmokeRuns()
+    {
+        ShipAnimator prefab = (ShipAnimator)Fields.Get(m_ship, "m_animatorPrefab");
+        Fields.Set(prefab, "m_smokeParticleSystemPrefab", null);
+        UnityEngine.Object.Instantiate(prefab);
+        Run("wait 2");
+        AssertNoProblems();
+    }
+
     // -------------------------------------------------------------
 
     /// <summary>
