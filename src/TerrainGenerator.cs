@@ -59,9 +59,8 @@ public class TerrainGenerator : MonoBehaviour
     public void SetupTrackMask(Heightmap trackMask)
     {
         trackMask.CopyTo(out m_trackMask);
-        // The dilation reaches well past the blur radius, so the blur does not lift the cells under
-        // the track (LinearBlur's second pass reads cells it has already blurred, which carries
-        // heights further than its radius).
+        // The dilation reaches past the blur radius, so the blur does not lift the cells under
+        // the track.
         m_trackMask.DilateOccupied(m_trackMaskFlatCells + m_trackMaskBlurCells);
         m_trackMask.Fill(m_baseAltitude + m_height);
         if (m_trackMaskBlurCells > 0)
