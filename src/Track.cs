@@ -338,18 +338,18 @@ public class Track : SaveDataContainer<Track.TrackSaveData> {
 
             int count = 0;
 
-            for (int i = m_refreshPriorityIndex >= 0 ? m_refreshPriorityIndex : 0; i < sectionInfos.Count; ++i) {
-                
-                // Counts the entries still waiting so the loop can stop once every one of them has
-                // been handled, even when fewer than maxCount remain.
-                int countLeft = 0;
+            // Counts the entries waiting before any is handled, so the loop can stop once every
+            // one of them has been handled, even when fewer than maxCount remain.
+            int countLeft = 0;
 
-                for (int j = 0; j < sectionInfos.Count; ++j) {
+            for (int j = 0; j < sectionInfos.Count; ++j) {
 
-                    if (!sectionInfos[j].m_processed) {
-                        countLeft++;
-                    }
+                if (!sectionInfos[j].m_processed) {
+                    countLeft++;
                 }
+            }
+
+            for (int i = m_refreshPriorityIndex >= 0 ? m_refreshPriorityIndex : 0; i < sectionInfos.Count; ++i) {
 
                 SSectionEditorInfo curInfo = sectionInfos[i];
 

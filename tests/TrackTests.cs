@@ -260,4 +260,19 @@ public class TrackTests : EngineFixture
         manager.Track.GetProceduralData(Time(manager, position), position, ref data);
         return data.TransversalRatio;
     }
+
+    [Fact]
+    public void ForcedEditorPreviewBuildsEverySectionInOneFrame()
+    {
+        // As the editor does when it loads a track: new sections, every preview asked, forced.
+        TrackManager manager = StartTrackManager();
+        Assert.Equal(SaveFileObject.EResultCode.Success, manager.LoadTrack("Oval", LoadDefaultTracks()));
+        manager.RefreshSpline(manager.TrackSpline, true);
+        manager.RegenerateAllPreviews();
+        manager.ForceEditorPreviews_Async();
+        EngineLoop.Step();
+
+        Assert.All(manager.Track.Sections, s => Assert.NotNull(s.SectionMesh.LODs[0].GetComponent<MeshFilter>().sharedMesh));
+        AssertNoProblems();
+    }
 }
