@@ -493,10 +493,11 @@ public class TrackSection : MonoBehaviour
             for (int i = 0, count = m_modifiers.Length; i < count; i++)
             {
                 Destroy(m_modifiers[i].gameObject);
-                // The slots are set to null but the array is kept, so ApplyModifiers and the
-                // tracking methods must not be called after this.
+                // The slots are set to null and the array is dropped below, so a section that
+                // spawns no modifiers next time holds none.
                 m_modifiers[i] = null;
             }
+        m_modifiers = null;
     }
 
     /// <summary>
@@ -760,8 +761,7 @@ public class TrackSection : MonoBehaviour
                 continue;
 
             // An entry whose type matches no prefab adds no instance but still claims its
-            // coordinates. The array then keeps null slots at the end, and ApplyModifiers and the
-            // tracking loops will hit them.
+            // coordinates. The array is cut to the spawned instances after the loop.
             for (int k = 0; k < modifierPrefabs.Length; k++)
             {
                 if (modifierPrefabs[k].m_type == modifiersData[i].m_type)
@@ -781,6 +781,7 @@ public class TrackSection : MonoBehaviour
             // change any later match.
             assignedModifierCoordinates.Add(modifiersData[i].m_coordinates);
         }
+        m_modifiers = System.Array.FindAll(m_modifiers, modifier => modifier != null);
     }
 
     /// <summary>

@@ -275,4 +275,33 @@ public class TrackTests : EngineFixture
         Assert.All(manager.Track.Sections, s => Assert.NotNull(s.SectionMesh.LODs[0].GetComponent<MeshFilter>().sharedMesh));
         AssertNoProblems();
     }
+
+    [Fact]
+    public void ModifiersSkipAnUnknownType_AndAPadLeftOutOfTheNextPlayTestIsGone()
+    {
+        TrackManager manager = StartTrackManager();
+        SetSquareCircuit(manager);
+        // A saved entry of a type this game has no prefab for, beside a pad on section 2.
+        manager.RegisterModifierSaveData(2, new[]
+        {
+            new TrackModifier.ModifierSaveData { m_type = (TrackModifier.EModifierType)1, m_coordinates = new Vector2(0.5f, 0.5f) },
+            new TrackModifier.ModifierSaveData { m_type = TrackModifier.EModifierType.BoostPad, m_coordinates = new Vector2(0.2f, 0.5f) },
+        });
+        manager.ClearProcedural();
+        EngineLoop.Step();
+        manager.GenerateTrack(false);
+        manager.InvalidateModifiersTracking();
+        manager.CleanupModifiersTracking();
+        Assert.Equal(2, manager.Track.GetComponentsInChildren<TrackModifierBoostPad>().Length);
+
+        // As the editor's play test, back to the editor, then played again with no pad.
+        manager.RevertTrackToEditorPreview();
+        EngineLoop.Step();
+        manager.ClearModifierSaveData();
+        manager.GenerateTrack(true);
+        manager.InvalidateModifiersTracking();
+        manager.CleanupModifiersTracking();
+        Assert.Empty(manager.Track.GetComponentsInChildren<TrackModifierBoostPad>());
+        AssertNoProblems();
+    }
 }
