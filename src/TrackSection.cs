@@ -510,6 +510,9 @@ public class TrackSection : MonoBehaviour
         bool success = true;
 
 
+        if (m_triggerInstance != null)
+            Destroy(m_triggerInstance.gameObject);
+
         m_triggerInstance = Instantiate(m_triggerPrefab);
         m_triggerInstance.transform.parent = transform;
         m_triggerInstance.SectionMesh = m_meshInstance;
@@ -521,12 +524,18 @@ public class TrackSection : MonoBehaviour
 
 
         // When the curvature at both ends of the section has an absolute value of exactly 180,
-        // borders are turned off for this section. The flags are serialized fields, so they stay
-        // off for every later call and for ClearInGameOnlyData.
+        // borders are turned off for this section, and borders made in an earlier pass are
+        // destroyed. The flags are serialized fields, so they stay off for every later call and
+        // for ClearInGameOnlyData.
         if (Mathf.Abs(TrackSpline.GetCurvature(SectionIndex)) == 180 && Mathf.Abs(TrackSpline.GetCurvature(SectionIndex + 1)) == 180)
         {
             m_useLeftBorder     = false;
             m_useRightBorder    = false;
+
+            if (m_leftBorder != null)
+                Destroy(m_leftBorder.gameObject);
+            if (m_rightBorder != null)
+                Destroy(m_rightBorder.gameObject);
         }
 
         if (m_useLeftBorder)
