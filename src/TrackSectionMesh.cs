@@ -588,10 +588,10 @@ public class TrackSectionMesh : MonoBehaviour
             {
                 // On a curve, the two rail centres are found by rotating the centre-to-track
                 // vector by plus and minus the curvature angle around the direction.
-                centers[0] = info.CurvatureCenter - Quaternion.AngleAxis(-info.CurvatureAngle, info.Direction) * (info.CurvatureAngle > 0.0f ? info.Normal : -info.Normal) * Vector3.Distance(info.CurvatureCenter, info.Position);
-                centers[1] = info.CurvatureCenter - Quaternion.AngleAxis(info.CurvatureAngle, info.Direction) * (info.CurvatureAngle > 0.0f ? info.Normal : -info.Normal) * Vector3.Distance(info.CurvatureCenter, info.Position);
+                centers[0] = transform.TransformPoint(info.CurvatureCenter - Quaternion.AngleAxis(-info.CurvatureAngle, info.Direction) * (info.CurvatureAngle > 0.0f ? info.Normal : -info.Normal) * Vector3.Distance(info.CurvatureCenter, info.Position));
+                centers[1] = transform.TransformPoint(info.CurvatureCenter - Quaternion.AngleAxis(info.CurvatureAngle, info.Direction) * (info.CurvatureAngle > 0.0f ? info.Normal : -info.Normal) * Vector3.Distance(info.CurvatureCenter, info.Position));
             }
-            trackData.AddData(SectionIndex, info.Time, info.Width, info.Direction, transform.TransformPoint(info.Position) + info.YOffset * info.Normal, centers, info.Normal, info.CurvatureAngle, info.CurvatureCenter);
+            trackData.AddData(SectionIndex, info.Time, info.Width, info.Direction, transform.TransformPoint(info.Position) + info.YOffset * info.Normal, centers, info.Normal, info.CurvatureAngle, transform.TransformPoint(info.CurvatureCenter));
         }
     }
     /// <summary>

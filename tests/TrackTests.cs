@@ -304,4 +304,28 @@ public class TrackTests : EngineFixture
         Assert.Empty(manager.Track.GetComponentsInChildren<TrackModifierBoostPad>());
         AssertNoProblems();
     }
+
+    [Fact]
+    public void ASplineAwayFromTheOriginWithBankedCurvesGivesTrackDataOnItsCentre()
+    {
+        TrackManager manager = StartTrackManager();
+        SetSquareCircuit(manager);
+        Bezier spline = manager.TrackSpline;
+        spline.transform.position = new Vector3(1000f, 0f, 0f);
+        for (int i = 0; i < spline.CurveCount; ++i)
+        {
+            spline.SetCurvature(i, 30f);
+        }
+        manager.ClearProcedural();
+        EngineLoop.Step();
+        manager.GenerateTrack(false);
+
+        for (float d = 10f; d < manager.TrackLength; d += 50f)
+        {
+            Vector3 point = Vector3.zero, direction = Vector3.zero, normal = Vector3.zero;
+            manager.FindTrackDataAtDistance(d, ref point, ref direction, ref normal);
+            Assert.True(Vector3.Distance(spline.GetPoint(Time(manager, point)), point) < 0.1f, d + ": " + point);
+        }
+        AssertNoProblems();
+    }
 }
