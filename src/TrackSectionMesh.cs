@@ -410,7 +410,7 @@ public class TrackSectionMesh : MonoBehaviour
         for (float t = 0.0f; t < 1.0f; t += tStep)
         {
             Vector3 pos = TrackSpline.GetPoint(pointIndex, t);
-            Vector3 dir = TrackSpline.GetDirection(pointIndex, t);
+            Vector3 dir = transform.InverseTransformDirection(TrackSpline.GetDirection(pointIndex, t));
             Vector3 normal = TrackSpline.GetNormal(pointIndex, t);
             float curvature = TrackSpline.GetCurvature(pointIndex, t);
             float width = TrackSpline.GetWidth(pointIndex, t);
@@ -512,11 +512,12 @@ public class TrackSectionMesh : MonoBehaviour
         length = 0.0f;
         minHeight = float.MaxValue;
         maxHeight = float.MinValue;
-        // Starts at 1, so the first sample's height is never counted. With fewer than two samples,
-        // length is 0 and min and max stay at float.MaxValue and float.MinValue.
-        for (int i = 1; i < m_verticesGenerationInfo.Count; i++)
+        // The length adds up from the second sample on. With fewer than two samples, length is 0,
+        // and with none min and max stay at float.MaxValue and float.MinValue.
+        for (int i = 0; i < m_verticesGenerationInfo.Count; i++)
         {
-            length = length + Vector3.Distance(m_verticesGenerationInfo[i].Position, m_verticesGenerationInfo[i - 1].Position);
+            if (i > 0)
+                length = length + Vector3.Distance(m_verticesGenerationInfo[i].Position, m_verticesGenerationInfo[i - 1].Position);
             if (m_verticesGenerationInfo[i].Position.y < minHeight)
             {
                 minHeight = m_verticesGenerationInfo[i].Position.y;
