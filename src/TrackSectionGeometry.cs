@@ -87,13 +87,14 @@ public class TrackSectionGeometry : MonoBehaviour
     }
 
     /// <summary>
-    /// Hands the buffers back to the shared static pool.
+    /// Hands the buffers back to the shared static pool and destroys the mesh made in BeginGenerate.
     /// </summary>
     void OnDestroy()
     {
         m_geometryDataPool.FreeVertexBuffer(m_vertices);
         m_geometryDataPool.FreeIndexBuffer(m_triangles);
         m_geometryDataPool.FreeUVBuffer(m_uv);
+        Destroy(m_mesh);
     }
 
     public bool BeginGenerate()

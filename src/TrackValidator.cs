@@ -215,6 +215,11 @@ public class TrackValidator : MonoBehaviour
     private void OnDestroy()
     {
         StopValidation();
+
+        for (int i = 0; i < m_invalidRegions.Count; i++)
+        {
+            m_invalidRegions[i].OnDestroy();
+        }
     }
 
     private void OnEnable()
@@ -382,13 +387,13 @@ public class TrackValidator : MonoBehaviour
 
     public bool GetFirstInvalidSectionPos(out Vector3 pos) 
     {
-        if (m_invalidRegions.Count == 0)
+        if (m_invalidRegions.Count == 0 || IsTrackValid())
         {
             pos = Vector3.zero;
             return false;
         }
-        // Returns the first region even when it is marked for destroy.
-        pos = m_invalidRegions[0].ComputeIconWorldPos();
+        // Returns the first region that still counts, as IsTrackValid does.
+        pos = m_invalidRegions.Find(region => region.SectionVertices.Count > 0 && !region.MarkedForDestroy).ComputeIconWorldPos();
         return true;
     }
 
