@@ -493,10 +493,11 @@ public class TrackSection : MonoBehaviour
             for (int i = 0, count = m_modifiers.Length; i < count; i++)
             {
                 Destroy(m_modifiers[i].gameObject);
-                // The slots are set to null but the array is kept, so ApplyModifiers and the
-                // tracking methods must not be called after this.
+                // The slots are set to null and the array is dropped below, so a section that
+                // spawns no modifiers next time holds none.
                 m_modifiers[i] = null;
             }
+        m_modifiers = null;
     }
 
     /// <summary>
@@ -509,6 +510,9 @@ public class TrackSection : MonoBehaviour
         bool success = true;
 
 
+        if (m_triggerInstance != null)
+            Destroy(m_triggerInstance.gameObject);
+
         m_triggerInstance = Instantiate(m_triggerPrefab);
         m_triggerInstance.transform.parent = transform;
         m_triggerInstance.SectionMesh = m_meshInstance;
@@ -520,12 +524,18 @@ public class TrackSection : MonoBehaviour
 
 
         // When the curvature at both ends of the section has an absolute value of exactly 180,
-        // borders are turned off for this section. The flags are serialized fields, so they stay
-        // off for every later call and for ClearInGameOnlyData.
+        // borders are turned off for this section, and borders made in an earlier pass are
+        // destroyed. The flags are serialized fields, so they stay off for every later call and
+        // for ClearInGameOnlyData.
         if (Mathf.Abs(TrackSpline.GetCurvature(SectionIndex)) == 180 && Mathf.Abs(TrackSpline.GetCurvature(SectionIndex + 1)) == 180)
         {
             m_useLeftBorder     = false;
             m_useRightBorder    = false;
+
+            if (m_leftBorder != null)
+                Destroy(m_leftBorder.gameObject);
+            if (m_rightBorder != null)
+                Destroy(m_rightBorder.gameObject);
         }
 
         if (m_useLeftBorder)
@@ -760,8 +770,7 @@ public class TrackSection : MonoBehaviour
                 continue;
 
             // An entry whose type matches no prefab adds no instance but still claims its
-            // coordinates. The array then keeps null slots at the end, and ApplyModifiers and the
-            // tracking loops will hit them.
+            // coordinates. The array is cut to the spawned instances after the loop.
             for (int k = 0; k < modifierPrefabs.Length; k++)
             {
                 if (modifierPrefabs[k].m_type == modifiersData[i].m_type)
@@ -781,6 +790,7 @@ public class TrackSection : MonoBehaviour
             // change any later match.
             assignedModifierCoordinates.Add(modifiersData[i].m_coordinates);
         }
+        m_modifiers = System.Array.FindAll(m_modifiers, modifier => modifier != null);
     }
 
     /// <summary>

@@ -421,4 +421,72 @@ public class TrackTests : EngineFixture
         manager.Track.GetProceduralData(Time(manager, position), position, ref data);
         return data.TransversalRatio;
     }
+
+    [Fact]
+    public void ForcedEditorPreviewBuildsEverySectionInOneFrame()
+    {
+        // As the editor does when it loads a track: new sections, every preview asked, forced.
+        TrackManager manager = StartTrackManager();
+        Assert.Equal(SaveFileObject.EResultCode.Success, manager.LoadTrack("Oval", LoadDefaultTracks()));
+        manager.RefreshSpline(manager.TrackSpline, true);
+        manager.RegenerateAllPreviews();
+        manager.ForceEditorPreviews_Async();
+        EngineLoop.Step();
+
+        Assert.All(manager.Track.Sections, s => Assert.NotNull(s.SectionMesh.LODs[0].GetComponent<MeshFilter>().sharedMesh));
+        AssertNoProblems();
+    }
+
+    [Fact]
+    public void ModifiersSkipAnUnknownType_AndAPadLeftOutOfTheNextPlayTestIsGone()
+    {
+        TrackManager manager = StartTrackManager();
+        SetSquareCircuit(manager);
+        // A saved entry of a type this game has no prefab for, beside a pad on section 2.
+        manager.RegisterModifierSaveData(2, new[]
+        {
+            new TrackModifier.ModifierSaveData { m_type = (TrackModifier.EModifierType)1, m_coordinates = new Vector2(0.5f, 0.5f) },
+            new TrackModifier.ModifierSaveData { m_type = TrackModifier.EModifierType.BoostPad, m_coordinates = new Vector2(0.2f, 0.5f) },
+        });
+        manager.ClearProcedural();
+        EngineLoop.Step();
+        manager.GenerateTrack(false);
+        manager.InvalidateModifiersTracking();
+        manager.CleanupModifiersTracking();
+        Assert.Equal(2, manager.Track.GetComponentsInChildren<TrackModifierBoostPad>().Length);
+
+        // As the editor's play test, back to the editor, then played again with no pad.
+        manager.RevertTrackToEditorPreview();
+        EngineLoop.Step();
+        manager.ClearModifierSaveData();
+        manager.GenerateTrack(true);
+        manager.InvalidateModifiersTracking();
+        manager.CleanupModifiersTracking();
+        Assert.Empty(manager.Track.GetComponentsInChildren<TrackModifierBoostPad>());
+        AssertNoProblems();
+    }
+
+    [Fact]
+    public void ASplineAwayFromTheOriginWithBankedCurvesGivesTrackDataOnItsCentre()
+    {
+        TrackManager manager = StartTrackManager();
+        SetSquareCircuit(manager);
+        Bezier spline = manager.TrackSpline;
+        spline.transform.position = new Vector3(1000f, 0f, 0f);
+        for (int i = 0; i < spline.CurveCount; ++i)
+        {
+            spline.SetCurvature(i, 30f);
+        }
+        manager.ClearProcedural();
+        EngineLoop.Step();
+        manager.GenerateTrack(false);
+
+        for (float d = 10f; d < manager.TrackLength; d += 50f)
+        {
+            Vector3 point = Vector3.zero, direction = Vector3.zero, normal = Vector3.zero;
+            manager.FindTrackDataAtDistance(d, ref point, ref direction, ref normal);
+            Assert.True(Vector3.Distance(spline.GetPoint(Time(manager, point)), point) < 0.1f, d + ": " + point);
+        }
+        AssertNoProblems();
+    }
 }
