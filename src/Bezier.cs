@@ -1020,22 +1020,31 @@ public abstract class Bezier : SaveDataContainer<Bezier.BezierSaveData> {
         float curveTime = FindTimeAtCurveRatio(index, ratio);
 
         int refPt0 = index * forwardSkip + 0;
-        Vector3 pt0 = GetControlPoint(refPt0);
-        Vector3 pt1 = GetControlPoint(refPt0 + 1);
-        Vector3 pt2 = GetControlPoint(refPt0 + 2);
+        Vector3[] pts = new Vector3[m_controlPointsPerCurveCount];
+        Vector3[] leftPts = new Vector3[m_controlPointsPerCurveCount];
+        Vector3[] rightPts = new Vector3[m_controlPointsPerCurveCount];
+        for (int i = 0; i < pts.Length; ++i) {
+            pts[i] = GetControlPoint(refPt0 + i);
+        }
 
-        // De Casteljau split on the first three control points: intpt lies on the curve at
-        // curveTime, and intpt01 and intpt12 become the tangents beside it.
-        Vector3 intpt01 = Vector3.Lerp(pt0, pt1, curveTime);
-        Vector3 intpt12 = Vector3.Lerp(pt1, pt2, curveTime);
-        Vector3 intpt = Vector3.Lerp(intpt01, intpt12, curveTime);
+        // De Casteljau split on the curve's control points: each pass lerps neighbours at
+        // curveTime. The first point of each pass makes the left half, the last one the right
+        // half, and the last pass gives the point on the curve that both halves share.
+        for (int pass = 0; pass < pts.Length; ++pass) {
+            leftPts[pass] = pts[0];
+            rightPts[pts.Length - 1 - pass] = pts[pts.Length - 1 - pass];
+            for (int i = 0; i < pts.Length - 1 - pass; ++i) {
+                pts[i] = Vector3.Lerp(pts[i], pts[i + 1], curveTime);
+            }
+        }
 
         // The left half is inserted before the curve, then the original curve's first points are
         // rewritten as the right half.
-        InsertCurve(index, new Vector3[] { pt0, intpt01, intpt }, GetNormal(index), GetCurvature(index), GetWidth(index));
+        InsertCurve(index, leftPts, GetNormal(index), GetCurvature(index), GetWidth(index));
 
-        SetControlPoint(refPt0 + forwardSkip, intpt, false, false);
-        SetControlPoint(refPt0 + forwardSkip + 1, intpt12, false, false);
+        for (int i = 0; i < forwardSkip; ++i) {
+            SetControlPoint(refPt0 + forwardSkip + i, rightPts[i], false, false);
+        }
 
         Vector3 normal = GetNormal(refPt0 / forwardSkip);
         Vector3 normal2 = GetNormal((refPt0 + forwardSkip * 2) / forwardSkip);

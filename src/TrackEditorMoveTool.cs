@@ -328,11 +328,13 @@ public class TrackEditorMoveTool : TrackEditorSplinePointSelectTool
         m_moveDirection = TrackEditorSelectable.EMoveDirection.ElevationUp;
 
         // Elevation starts, moves and stops either the selected or the highlighted items, as
-        // UpdateElevating and OnStopElevate pick them the same way.
+        // UpdateElevating and OnStopElevate pick them the same way. Like the drag, it locks the
+        // selection so that they stay the same items until the release.
         List<TrackEditorSelectable> moveItems = OperateOnSelected ? SelectedItems : HighlightedItems;
         foreach (TrackEditorSelectable item in moveItems) {
             item.StartMove();
         }
+        LockSelection = true;
     }
     
     private void OnStartElevateDown(InputActionEventData inputData) {
@@ -344,11 +346,13 @@ public class TrackEditorMoveTool : TrackEditorSplinePointSelectTool
         foreach (TrackEditorSelectable item in moveItems) {
             item.StartMove();
         }
+        LockSelection = true;
     }
 
     private void OnStopElevate(InputActionEventData inputData) {
         m_isElevating = false;
         m_moveDirection = TrackEditorSelectable.EMoveDirection.All2D;
+        LockSelection = false;
         List<TrackEditorSelectable> moveItems = OperateOnSelected ? SelectedItems : HighlightedItems;
         foreach (TrackEditorSelectable item in moveItems) {
             item.RefreshRenderPointsAround(false, true, false);

@@ -126,6 +126,13 @@ public class EditorEditTests : EngineFixture
 
         Hold("TrkEdElevateUp", 10);
         Assert.InRange(Point(4).transform.position.y, H + 9, H + 12);
+        // A click on another point while raising changes nothing: the raised point stays the one
+        // selected until the release.
+        Run("hold TrkEdElevateUp", "wait 5");
+        Click(m_p2);
+        Run("release TrkEdElevateUp");
+        Assert.True(Point(4).Selected);
+        Assert.False(Point(2).Selected);
         Near(m_p2, Point(2).transform.position);
         AssertTrackFollowsSpline();
         AssertNoProblems();

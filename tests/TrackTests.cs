@@ -304,6 +304,14 @@ public class TrackTests : EngineFixture
         Assert.Equal(Bezier.ControlPointMode.Aligned, spline.GetControlPointMode(0));
         Assert.Equal(Bezier.ControlPointMode.Mirrored, spline.GetControlPointMode(1));
 
+        // A cubic curve whose first tangent sits on its start splits at time 0 into two whole
+        // curves: the left one on the start, the right one the curve as it was.
+        CubicBezier cubic = new GameObject("Cubic").AddComponent<CubicBezier>();
+        Vector3[] curve = { new Vector3(0, 0, 0), new Vector3(0, 0, 0), new Vector3(20, 0, 10), new Vector3(30, 0, 0) };
+        cubic.SetInitialCurve(curve);
+        Assert.True(cubic.SplitCurve(0, 0.5f));
+        Assert.Equal(new Vector3[4].Concat(curve.Skip(1)).ToArray(), Enumerable.Range(0, cubic.ControlPointCount).Select(i => cubic.GetControlPoint(i)).ToArray());
+
         // Projected junctions on a loop: moving the first point, then the first tangent,
         // re-enforces every junction, the seam's too; the other end points stay and each
         // junction's tangents stay in line.
