@@ -107,7 +107,7 @@ public class QuadraticBezier : Bezier
         float wClosestWidth = 0;
         float wClosestTime = 0;
 
-        float minSqrDistance = float.MaxValue;
+        float minDistance = float.MaxValue;
         for ( int i = 0; i < CurveCount; ++i )
         {
             // Consecutive curves share an end point, so each starts two control points after the
@@ -130,11 +130,9 @@ public class QuadraticBezier : Bezier
 
             float t = this.FindClosestSplineData( point, ref index, ref wClosestPoint, ref wClosestDirection, ref wClosestNormal, ref wClosestCurvature, ref wClosestWidth );
             float length = Vector3.Distance( point, wClosestPoint );
-            // Despite the name, this compares plain distances, which orders the same as squared
-            // ones.
-            if ( length < minSqrDistance )
+            if ( length < minDistance )
             {
-                minSqrDistance = length;
+                minDistance = length;
                 closestPoint = wClosestPoint;
                 closestDirection = wClosestDirection;
                 closestNormal = wClosestNormal;
