@@ -1,6 +1,6 @@
 /// <summary>
-/// Rewired action ids used by the menus and the track editor tools that have no number of their own in
-/// the code. They start at 100 so they stay clear of the ids the game uses directly (0 to 94).
+/// Rewired action ids used by the menus and the track editor tools that have no id in RewiredActions.
+/// They start at 100 so they stay clear of the ids in RewiredActions (0 to 99).
 /// </summary>
 public static class GamepadActions
 {

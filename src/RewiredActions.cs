@@ -1,7 +1,7 @@
 /// <summary>
 /// Ids of the Rewired actions of the game's input setup, as shown by [ActionIdProperty] in the
-/// inspector. Most callers pass the bare numbers; the editor tools that pass action names use the
-/// ids 29, 30, 32 and 95 to 99 below.
+/// inspector. Callers pass these constants; the editor tools that pass action names in strings use
+/// the ids 29, 30, 32 and 95 to 99 below.
 /// </summary>
 public static class RewiredActions
 {
