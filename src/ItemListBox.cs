@@ -60,7 +60,7 @@ public class ItemListBox : MenuBase
 
 		// Only cancel is bound through Rewired here; submit comes from the OK button or from
 		// double-click or validate on an item.
-		Player.AddInputEventDelegate(OnCancel, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 48);
+		Player.AddInputEventDelegate(OnCancel, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.DialogCancel);
 	}
 
 	protected override void DoResetInputs ()

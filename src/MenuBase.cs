@@ -271,11 +271,11 @@ public abstract class MenuBase : MonoBehaviour
 		if (!m_inputsInitialized && Player != null)
 		{
 			bool hasInput = true;
-			IList<InputActionSourceData> delegates = Player.GetCurrentInputSources(42);
+			IList<InputActionSourceData> delegates = Player.GetCurrentInputSources(RewiredActions.UIInputCheck);
 			
 			foreach (InputActionSourceData data in delegates)
 			{
-				// Any source of action 42 without an element map counts as having no usable input.
+				// Any source of the action without an element map counts as having no usable input.
 				if (data.actionElementMap == null)
 				{
 					hasInput = false;

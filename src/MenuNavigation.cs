@@ -12,8 +12,8 @@ public class MenuNavigation : MonoBehaviour
     /// Defaults of m_submitAction and m_cancelAction; the glyphs are looked up with the actions
     /// set in the inspector.
     /// </summary>
-    private const int UiSubmitAction = 11;
-    private const int UiCancelAction = 12;
+    private const int UiSubmitAction = RewiredActions.UISubmit;
+    private const int UiCancelAction = RewiredActions.UICancel;
 
     [Header("Prefabs")]
     [SerializeField]

@@ -91,7 +91,7 @@ public class MenuPilotSelection : MonoBehaviour
         }
         ReInput.players.GetSystemPlayer().controllers.maps.SetAllMapsEnabled(false);
         ReInput.players.GetSystemPlayer().controllers.maps.SetMapsEnabled(true, 10);
-        ReInput.players.GetSystemPlayer().AddInputEventDelegate(OnJoinGameRequest, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 57);
+        ReInput.players.GetSystemPlayer().AddInputEventDelegate(OnJoinGameRequest, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.Join);
 
         // Panels beyond the player limit are hidden. Panels are indexed by player id, so there
         // must be at least as many panels as Rewired players.
@@ -202,7 +202,7 @@ public class MenuPilotSelection : MonoBehaviour
     {
         // Every source of the join press is assigned, so two pads pressing in the same frame both
         // join.
-        foreach (var source in ReInput.players.GetSystemPlayer().GetCurrentInputSources(57))
+        foreach (var source in ReInput.players.GetSystemPlayer().GetCurrentInputSources(RewiredActions.Join))
         {
             AssignNextPlayer(source.controller);
         }
@@ -239,8 +239,8 @@ public class MenuPilotSelection : MonoBehaviour
 
         player.controllers.maps.SetMapsEnabled(true, controller.type, 1);
 
-        player.AddInputEventDelegate(OnPlayerReady, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 11);
-        player.AddInputEventDelegate(OnPlayerAbort, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 12);
+        player.AddInputEventDelegate(OnPlayerReady, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.UISubmit);
+        player.AddInputEventDelegate(OnPlayerAbort, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.UICancel);
 
         // Ship browsing is enabled before isPlaying is set, and RefreshContent reads isPlaying to
         // choose the panel.
@@ -400,20 +400,20 @@ public class MenuPilotSelection : MonoBehaviour
     }
 
     /// <summary>
-    /// Next ship is bound to the positive press of action 10 and previous ship to its negative press. Removal must
+    /// Next ship is bound to the positive press of the ChangeShip action and previous ship to its negative press. Removal must
     /// use the same arguments to match these bindings.
     /// </summary>
     void SetupPlayerShipSelection(Player player, bool activate)
     {
         if (activate)
         {
-            player.AddInputEventDelegate(OnPlayerNextShip, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 10);
-            player.AddInputEventDelegate(OnPlayerPreviousShip, UpdateLoopType.Update, InputActionEventType.NegativeButtonJustPressed, 10);
+            player.AddInputEventDelegate(OnPlayerNextShip, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.ChangeShip);
+            player.AddInputEventDelegate(OnPlayerPreviousShip, UpdateLoopType.Update, InputActionEventType.NegativeButtonJustPressed, RewiredActions.ChangeShip);
         }
         else
         {
-            player.RemoveInputEventDelegate(OnPlayerNextShip, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 10);
-            player.RemoveInputEventDelegate(OnPlayerPreviousShip, UpdateLoopType.Update, InputActionEventType.NegativeButtonJustPressed, 10);
+            player.RemoveInputEventDelegate(OnPlayerNextShip, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.ChangeShip);
+            player.RemoveInputEventDelegate(OnPlayerPreviousShip, UpdateLoopType.Update, InputActionEventType.NegativeButtonJustPressed, RewiredActions.ChangeShip);
         }
     }
 }

@@ -17,8 +17,8 @@ public class MenuTabs : MonoBehaviour
         public Button.ButtonClickedEvent onSelect;
     }
 
-    private const int ACTION_TAB_PREVIOUS = 59;
-    private const int ACTION_TAB_NEXT = 60;
+    private const int ACTION_TAB_PREVIOUS = RewiredActions.UITabPrevious;
+    private const int ACTION_TAB_NEXT = RewiredActions.UITabNext;
 
     [SerializeField]
     private List<TabButton> m_tabs;

@@ -91,12 +91,12 @@ public class MessageBox : MenuBase
 	{
 		Player.controllers.maps.SetMapsEnabled(true, 7);
 
-		Player.AddInputEventDelegate(OnSubmit, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 47);
-		Player.AddInputEventDelegate(OnCancel, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 48);
+		Player.AddInputEventDelegate(OnSubmit, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.DialogSubmit);
+		Player.AddInputEventDelegate(OnCancel, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.DialogCancel);
 		
 		if (m_xEvent != null)
 		{
-			Player.AddInputEventDelegate(OnX, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 49);
+			Player.AddInputEventDelegate(OnX, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.DialogX);
 		}
 	}
 
@@ -170,7 +170,7 @@ public class MessageBox : MenuBase
 			break;
 		case EButtonMode.YesNoCancel:
 			m_submitEvent = buttonYesOkEvent;
-			// In YesNoCancel, No goes to the X action (49) because cancel is already taken.
+			// In YesNoCancel, No goes to the DialogX action because cancel is already taken.
 			m_xEvent = buttonNoEvent;
 			m_cancelEvent = buttonCancelEvent; 
 			break;

@@ -19,9 +19,9 @@ public class SplashScreen : MonoBehaviour
             Rewired.ReInput.players.GetSystemPlayer().controllers.AddController<Rewired.Joystick>(j.id, true);
         }
 
-        // Listens for the action with id 6 on the system player. The delegate is removed in
+        // Listens for the Start action on the system player. The delegate is removed in
         // OnDestroy.
-        Rewired.ReInput.players.GetSystemPlayer().AddInputEventDelegate(OnStart, Rewired.UpdateLoopType.Update, Rewired.InputActionEventType.ButtonJustPressed, 6);
+        Rewired.ReInput.players.GetSystemPlayer().AddInputEventDelegate(OnStart, Rewired.UpdateLoopType.Update, Rewired.InputActionEventType.ButtonJustPressed, RewiredActions.Start);
 
         // The image starts fully transparent so that it fades in.
         m_splashImage.canvasRenderer.SetAlpha(0.0f);

@@ -51,8 +51,8 @@ public class TextInputBox : MenuBase
 		// of ItemListBox and 7 of MessageBox.
 		Player.controllers.maps.SetMapsEnabled(true, 6);
 
-		Player.AddInputEventDelegate(OnSubmit, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 47);
-		Player.AddInputEventDelegate(OnCancel, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 48);
+		Player.AddInputEventDelegate(OnSubmit, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.DialogSubmit);
+		Player.AddInputEventDelegate(OnCancel, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.DialogCancel);
 	}
 
 	protected override void DoResetInputs ()
