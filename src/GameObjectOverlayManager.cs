@@ -69,7 +69,7 @@ public class GameObjectOverlayManager : MonoBehaviour
             {
                 // Labels are created lazily the first frame an object appears in the tracked
                 // dictionary.
-                Overlay overlay = Instantiate( m_overlayPrefab ) as Overlay;
+                Overlay overlay = Instantiate( m_overlayPrefab );
                 overlay.transform.SetParent( m_overlayPanel, false );
                 m_overlays[gameObject] = overlay;
             }

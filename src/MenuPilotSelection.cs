@@ -391,12 +391,12 @@ public class MenuPilotSelection : MonoBehaviour
 
     void OnPlayerNextShip(InputActionEventData data)
     {
-        m_playerPanel[(int)data.playerId].NextShip();
+        m_playerPanel[data.playerId].NextShip();
     }
 
     void OnPlayerPreviousShip(InputActionEventData data)
     {
-        m_playerPanel[(int)data.playerId].PreviousShip();
+        m_playerPanel[data.playerId].PreviousShip();
     }
 
     /// <summary>
