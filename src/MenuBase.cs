@@ -271,9 +271,9 @@ public abstract class MenuBase : MonoBehaviour
 		if (!m_inputsInitialized && Player != null)
 		{
 			bool hasInput = true;
-			IList<InputActionSourceData> delegates = Player.GetCurrentInputSources(RewiredActions.UIInputCheck);
+			IList<InputActionSourceData> sources = Player.GetCurrentInputSources(RewiredActions.UIInputCheck);
 			
-			foreach (InputActionSourceData data in delegates)
+			foreach (InputActionSourceData data in sources)
 			{
 				// Any source of the action without an element map counts as having no usable input.
 				if (data.actionElementMap == null)

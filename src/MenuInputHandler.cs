@@ -91,23 +91,23 @@ public class MenuInputHandler : MonoBehaviour
     void Update()
     {
         // detect the current device used.
-        Controller gamepad = ReInput.controllers.GetLastActiveController();
+        Controller controller = ReInput.controllers.GetLastActiveController();
 
         // Controllers that are not assigned to a player are ignored, so unassigned devices cannot
         // flip the menu mode.
-        if (gamepad != null &&
-            ReInput.controllers.IsControllerAssigned(gamepad.type, gamepad.id))
+        if (controller != null &&
+            ReInput.controllers.IsControllerAssigned(controller.type, controller.id))
         {
             // With m_ignoreKeyboard set, changes to the keyboard never mark the state dirty, so
             // moving to the keyboard leaves the current mode as it is.
             m_isDirty = m_isDirty ||
-                        (!m_ignoreKeyboard && gamepad.type != m_controllerType) ||
-                        (m_ignoreKeyboard && gamepad.type != m_controllerType && gamepad.type != ControllerType.Keyboard);
+                        (!m_ignoreKeyboard && controller.type != m_controllerType) ||
+                        (m_ignoreKeyboard && controller.type != m_controllerType && controller.type != ControllerType.Keyboard);
 
             // the element event is sent only if the last controller used was different than the one currently in use
             if (m_isDirty)
             {
-                switch (gamepad.type)
+                switch (controller.type)
                 {
                     case ControllerType.Mouse:
                         SwitchToMouse();
@@ -142,7 +142,7 @@ public class MenuInputHandler : MonoBehaviour
 
                 // Remember the type even when nothing was switched, so the same device does not
                 // re-trigger every frame.
-                m_controllerType = gamepad.type;
+                m_controllerType = controller.type;
                 m_isDirty = false;
             }
         }
