@@ -115,17 +115,17 @@ public class ItemListBox : MenuBase
 		m_cancelButton.onClick.AddListener(cancelButtonEvent);
 		m_cancelButton.onClick.AddListener(Close);
 
-		var queue = new List<GameObject>();
+		var children = new List<GameObject>();
 
 		foreach (Transform child in m_listPanel.transform)
 		{
-			queue.Add(child.gameObject);
+			children.Add(child.gameObject);
 		}
 
 		// Children are gathered into a list before destroying them, so the transform is not
 		// changed while it is being enumerated. Destroy is deferred, so the old rows stay until
 		// the end of the frame.
-		queue.ForEach((child) => { Object.Destroy(child); });
+		children.ForEach((child) => { Object.Destroy(child); });
 
 		// An empty list gets one row showing emptyListText. It has no callbacks, so it can't be
 		// selected, and no default button is set.
