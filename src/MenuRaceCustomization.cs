@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Collects the race options and passes their selected indices to OnComplete.
+/// Collects the race options and passes their selected values to OnComplete.
 /// </summary>
 public class MenuRaceCustomization : MonoBehaviour 
 {
@@ -22,7 +22,7 @@ public class MenuRaceCustomization : MonoBehaviour
     {
         if (null != OnComplete)
         {
-            // Any index other than 0 on the random track option means random track is on.
+            // Any value other than 0 on the random track option means random track is on.
             OnComplete(m_lapCountOption.Value, m_numberOfCPUOption.Value, m_difficultyOption.Value, m_randomTrackOption.Value == 0 ? false : true);
         }
     }
