@@ -59,7 +59,7 @@ public class Track : SaveDataContainer<Track.TrackSaveData> {
     private List<SSectionEditorInfo> m_sectionsPendingRefresh = new List<SSectionEditorInfo>();
     private int m_refreshPriorityIndex = 0;
     private TrackProceduralData m_trackData = new TrackProceduralData();
-    private int m_currentMaxEditorPreviews = 8;
+    private int m_currentMaxEditorPreviews = m_regularMaxEditorPreviews;
     private const int m_regularMaxEditorPreviews = 8;
     private SectionSaveData[] m_sectionsSaveData = null;
     private List<TrackSection> m_editorPreviewsList = new List<TrackSection>(m_regularMaxEditorPreviews);
