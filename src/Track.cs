@@ -1043,7 +1043,7 @@ public class Track : SaveDataContainer<Track.TrackSaveData> {
     /// </summary>
     void ProcessTrackNormals(List<TrackSection> sections) {
 
-        int sectionCount = 0, firstSectionIndex = sections.Count > 0 ? sections[0].SectionIndex : 0, lastSectionIndex = sections.Count > 0 ? sections[sections.Count - 1].SectionIndex : 0;
+        int sampleCount = 0, firstSectionIndex = sections.Count > 0 ? sections[0].SectionIndex : 0, lastSectionIndex = sections.Count > 0 ? sections[sections.Count - 1].SectionIndex : 0;
         int startSectionArrayIndex = 0, sectionArrayCount = -1;
 
         for (int i = 0; i < m_trackSections.Count; ++i) {
@@ -1052,7 +1052,7 @@ public class Track : SaveDataContainer<Track.TrackSaveData> {
 
             if (sections.Count > 0) {
                 if (section.SectionIndex == firstSectionIndex) {
-                    startSectionArrayIndex = sectionCount;
+                    startSectionArrayIndex = sampleCount;
                     // Counting starts at 0 only once the first requested section is met. If it is
                     // never met, sectionArrayCount stays -1, which SmoothTrackNormals reads as
                     // "whole array".
@@ -1061,7 +1061,7 @@ public class Track : SaveDataContainer<Track.TrackSaveData> {
             }
 
             if (section.RawVerticesGenerationInfo != null) {
-                sectionCount += section.RawVerticesGenerationInfo.Count;
+                sampleCount += section.RawVerticesGenerationInfo.Count;
             }
 
             if (sections.Count > 0) {
@@ -1072,9 +1072,9 @@ public class Track : SaveDataContainer<Track.TrackSaveData> {
             
         }
 
-        if (m_generationInfoCache == null || m_generationInfoCache.Length != sectionCount) {
+        if (m_generationInfoCache == null || m_generationInfoCache.Length != sampleCount) {
             m_generationInfoPool.FreeArray(m_generationInfoCache);
-            m_generationInfoCache = m_generationInfoPool.GetOrCreateArray(sectionCount);
+            m_generationInfoCache = m_generationInfoPool.GetOrCreateArray(sampleCount);
         }
 
         int arrayIndex = 0;

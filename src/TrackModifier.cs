@@ -138,13 +138,13 @@ public abstract class TrackModifier : MonoBehaviour {
             // UV
             float  ylen = 0, xlen = 0;
             { // Compute y max
-                int albert = vertLeft;
-                while ( albert < verticesAmount )
+                int rowStart = vertLeft;
+                while ( rowStart < verticesAmount )
                 {
                     // Total length is summed along the first column, row by row, and used to
                     // normalise V in Stretch mode.
-                    ylen += Vector3.Distance( m_vertices[ albert ], m_vertices[ albert - vertLeft ] );
-                    albert += vertLeft;
+                    ylen += Vector3.Distance( m_vertices[ rowStart ], m_vertices[ rowStart - vertLeft ] );
+                    rowStart += vertLeft;
                 }
             }
 
@@ -152,33 +152,33 @@ public abstract class TrackModifier : MonoBehaviour {
             float yIt = 0, xIt = 0;
             { // First line bottom
                 m_uv[ 0 ] = new Vector2( 0, 0 );
-                int albert = 1;
-                while ( albert < vertLeft )
+                int col = 1;
+                while ( col < vertLeft )
                 {
-                    xIt += Vector3.Distance( m_vertices[ albert - 1 ], m_vertices[ albert ] );
+                    xIt += Vector3.Distance( m_vertices[ col - 1 ], m_vertices[ col ] );
                     // Tile mode uses world distance as U so the texture repeats per unit; Stretch
                     // divides by the nominal width, not the measured one.
-                    m_uv[ albert ] = new Vector2( m_uvMapType == EUVMapType.Tile ? xIt : xIt / m_width, 0 );
-                    ++albert;
+                    m_uv[ col ] = new Vector2( m_uvMapType == EUVMapType.Tile ? xIt : xIt / m_width, 0 );
+                    ++col;
                 }
             }
             { // Other lines
-                int albert = vertLeft;
-                while ( albert < verticesAmount )
+                int rowStart = vertLeft;
+                while ( rowStart < verticesAmount )
                 {
-                    yIt += Vector3.Distance( m_vertices[ albert ], m_vertices[ albert - vertLeft ] );
+                    yIt += Vector3.Distance( m_vertices[ rowStart ], m_vertices[ rowStart - vertLeft ] );
                     xIt = 0;
-                    m_uv[ albert ] = new Vector2( 0, m_uvMapType == EUVMapType.Tile ? yIt : yIt / ylen );
+                    m_uv[ rowStart ] = new Vector2( 0, m_uvMapType == EUVMapType.Tile ? yIt : yIt / ylen );
 
-                    int albert2 = 1;
-                    while ( albert2 < vertLeft )
+                    int col = 1;
+                    while ( col < vertLeft )
                     {
-                        xIt += Vector3.Distance( m_vertices[ albert + albert2 - 1 ], m_vertices[ albert + albert2 ] );
-                        m_uv[ albert + albert2 ] = new Vector2( m_uvMapType == EUVMapType.Tile ? xIt : xIt / m_width, m_uvMapType == EUVMapType.Tile ? yIt : yIt / ylen );
-                        ++albert2;
+                        xIt += Vector3.Distance( m_vertices[ rowStart + col - 1 ], m_vertices[ rowStart + col ] );
+                        m_uv[ rowStart + col ] = new Vector2( m_uvMapType == EUVMapType.Tile ? xIt : xIt / m_width, m_uvMapType == EUVMapType.Tile ? yIt : yIt / ylen );
+                        ++col;
                     }
 
-                    albert += vertLeft;
+                    rowStart += vertLeft;
                 }
             }
             m_mesh.uv = m_uv;

@@ -136,11 +136,11 @@ public class TrackSectionBorder : MonoBehaviour
         int vertexCount = m_vertices.Length;
         // Vertices come in rings of 4 per cross-section, so N rings give N - 1 segments. For
         // example, 40 vertices give 10 rings and (40 - 4) >> 2 = 9 segments.
-        int quadCount = (vertexCount - 4) >> 2;
+        int segmentCount = (vertexCount - 4) >> 2;
 
         // Each segment joins two rings with 3 side strips, each strip being 2 triangles of 3
         // indices, so 18 indices per segment.
-        triangles = new int[quadCount * 2 * 3 * 3];
+        triangles = new int[segmentCount * 2 * 3 * 3];
 
         int elemIndex = 0;
         for (int i = 0; i < vertexCount - 4; i += 4)

@@ -450,7 +450,7 @@ public class TrackSectionMesh : MonoBehaviour
             generationInfoIter++;
         }
 
-        bool reachedBeginingOfSegment = true;
+        bool notBackAtBeginning = true;
         int currentPointIndex = pointIndex;
         Vector3 currentPos = pos;
         Vector3 currentDir = dir;
@@ -460,7 +460,7 @@ public class TrackSectionMesh : MonoBehaviour
         // The walk stops once the closest-point search lands on another curve. It also stops when
         // a new sample comes back within 1% of a step of an earlier one, which happens when the
         // walk wraps around or stalls.
-        while(currentPointIndex == pointIndex && reachedBeginingOfSegment)
+        while(currentPointIndex == pointIndex && notBackAtBeginning)
         {
             Vector3 prevPos = currentPos;
 
@@ -481,7 +481,7 @@ public class TrackSectionMesh : MonoBehaviour
                 {
                     if ((Vector3.Distance(generationInfo[i].Position, currentPos) < m_stepSizeForPositionBased * 0.01f))
                     {
-                        reachedBeginingOfSegment = false;
+                        notBackAtBeginning = false;
                     }
                     
                 }
@@ -638,19 +638,19 @@ public class TrackSectionMesh : MonoBehaviour
 
     private bool IsPointValid(Vector3 point, Vector3 middlePoint)
     {
-        int controlPointIndex1 = FirstPointIndex;
+        int closestPointIndex = FirstPointIndex;
         Vector3 closestPos     = Vector3.zero,
                 closestDir     = Vector3.zero,
                 closestNormal  = Vector3.up;
         float   closestCurvature = 0.0f,
                 closestWidth = 0.0f;
-        TrackSpline.FindClosestSplineData_Global(point, ref controlPointIndex1, ref closestPos, ref closestDir, ref closestNormal, ref closestCurvature, ref closestWidth, 40.0f);
+        TrackSpline.FindClosestSplineData_Global(point, ref closestPointIndex, ref closestPos, ref closestDir, ref closestNormal, ref closestCurvature, ref closestWidth, 40.0f);
 
         if (!TrackSpline.Loop)
         {
             // On an open spline, points that map to the last curve or to no curve are accepted
             // without checking.
-            if (controlPointIndex1 >= TrackSpline.ControlPointCount - 2 || controlPointIndex1 < 0 || FirstPointIndex >= TrackSpline.ControlPointCount - 2 || FirstPointIndex < 0)
+            if (closestPointIndex >= TrackSpline.ControlPointCount - 2 || closestPointIndex < 0 || FirstPointIndex >= TrackSpline.ControlPointCount - 2 || FirstPointIndex < 0)
             {
                 return true;
             }
@@ -658,8 +658,8 @@ public class TrackSectionMesh : MonoBehaviour
         
         // Converts the control point index into a curve index. For example, with 4 control points
         // per curve, point 6 maps to curve 2.
-        int controlPointIndex2 = (controlPointIndex1 / (TrackSpline.ControlPointsPerCurveCount-1));
-        float distToMiddle = TrackSpline.ComputeCurveDistance(closestPos, controlPointIndex2, middlePoint, SectionIndex, closestWidth);
+        int closestCurveIndex = (closestPointIndex / (TrackSpline.ControlPointsPerCurveCount-1));
+        float distToMiddle = TrackSpline.ComputeCurveDistance(closestPos, closestCurveIndex, middlePoint, SectionIndex, closestWidth);
         if (distToMiddle >= 5.0f)
         {
             return false;
