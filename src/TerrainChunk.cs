@@ -106,13 +106,13 @@ public class TerrainChunk {
             for (int y = 0; y < m_chunkSettings.m_heightmapResolution; y++) {
                 // Positions run from X to X + 1, so the last sample of one chunk equals the first
                 // sample of the next and the seams match.
-                float posX = X + (float)x / (float)(m_chunkSettings.m_heightmapResolution - 1);
-                float posZ = Z + (float)y / (float)(m_chunkSettings.m_heightmapResolution - 1);
+                float posX = X + (float)x / (m_chunkSettings.m_heightmapResolution - 1);
+                float posZ = Z + (float)y / (m_chunkSettings.m_heightmapResolution - 1);
                 
                 float noise = m_noiseProvider.GetValue(m_chunkSettings.m_noiseScale * posX, m_chunkSettings.m_noiseScale * posZ);
                 // Converts the mask's world height to a normalized height 0.1 below it. With base
                 // 0 and height 100, a mask height of 20.1 gives 0.2.
-                float trackMask = (m_chunkSettings.m_trackMask.GetHeight(new Vector2(posX * m_chunkSettings.m_sideLength, posZ * m_chunkSettings.m_sideLength)) - 0.1f - m_chunkSettings.m_baseAltitude) / (float)m_chunkSettings.m_height;
+                float trackMask = (m_chunkSettings.m_trackMask.GetHeight(new Vector2(posX * m_chunkSettings.m_sideLength, posZ * m_chunkSettings.m_sideLength)) - 0.1f - m_chunkSettings.m_baseAltitude) / m_chunkSettings.m_height;
 
                 // Min keeps the terrain under the track but never raises it above the noise.
                 heights[y, x] = Mathf.Min(trackMask, noise);
