@@ -13,10 +13,7 @@ public class TrackDecorationCondition_IsStraightLine : ITrackDecorationCondition
     /// heading change stays under m_maxTrackAngle.
     /// </summary>
     public override bool Evaluate(Track track, int startSectionIndex, ref List<TrackSection> sections) {
-        bool match = false;
-
         // Initialization
-        float computedDistance = 0.0f;
         float totalAngle = 0.0f;
         List<float> sectionAngles = new List<float>();
         for (int i = 0; i < m_maxNumSectionForward; ++i) {
@@ -38,7 +35,6 @@ public class TrackDecorationCondition_IsStraightLine : ITrackDecorationCondition
 
             // Compute angle
             float currentDistance = track.TrackSpline.GetCurvePointsDistance(track.ComputeSectionIndex(currentSectionIndex));
-            computedDistance += currentDistance;
             // Angles are measured on the horizontal plane, with the sign of the turn taken from
             // the vertical part of the cross product.
             float newSectionAngle = Vector3.Angle(Vector3.ProjectOnPlane(startDirection, Vector3.up), Vector3.ProjectOnPlane(endDirection, Vector3.up)) * Mathf.Sign(Vector3.Cross(endDirection, startDirection).y);

@@ -238,7 +238,6 @@ public class TrackManager: MonoBehaviour
 
 	public string[] ListTrackNames(AssetBundle assetBundle = null) {
 		string[] trackPaths = null;
-		string[] trackNames = new string[0];
 
 		if(assetBundle != null) {
 			trackPaths = ListTrackFiles(assetBundle);
@@ -249,8 +248,7 @@ public class TrackManager: MonoBehaviour
 
 		// Folder and extension are stripped, so the same name can come from a bundle or the save
 		// folder.
-		trackNames = trackPaths.Select(trackPath => Path.GetFileNameWithoutExtension(trackPath)).ToArray();
-		return trackNames;
+		return trackPaths.Select(trackPath => Path.GetFileNameWithoutExtension(trackPath)).ToArray();
 	}
 
 	// Track Data

@@ -136,7 +136,7 @@ public abstract class TrackModifier : MonoBehaviour {
             m_mesh.triangles = m_triangles;
 
             // UV
-            float  ylen = 0, xlen = 0;
+            float  ylen = 0;
             { // Compute y max
                 int rowStart = vertLeft;
                 while ( rowStart < verticesAmount )

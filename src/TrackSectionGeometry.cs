@@ -446,21 +446,19 @@ public class TrackSectionGeometry : MonoBehaviour
                     case TrackSectionMesh.ETrackSide.Left:
                         {
                             Vector3 rightDir = (allVertices[curVertexIndex + 1] - allVertices[curVertexIndex]).normalized;
-                            float width = borderWidth;
                             vertices[localVertexIndex++] = baseVert + rightDir * edgeOffset;
                             vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * ( dx + edgeOffset );
-                            vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * ( width + dx + edgeOffset );
-                            vertices[localVertexIndex++] = baseVert + rightDir * ( width + edgeOffset ) - outDir * borderHeight * borderWidth;
+                            vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * ( borderWidth + dx + edgeOffset );
+                            vertices[localVertexIndex++] = baseVert + rightDir * ( borderWidth + edgeOffset ) - outDir * borderHeight * borderWidth;
                         }
                         break;
                     case TrackSectionMesh.ETrackSide.Right:
                         {
                             Vector3 rightDir = (allVertices[curVertexIndex - 1] - allVertices[curVertexIndex]).normalized;
-                            float width = borderWidth;
                             // Right writes the same four points as Left in reverse order, so both
                             // borders have matching winding when they are triangulated.
-                            vertices[localVertexIndex++] = baseVert + rightDir * ( width + edgeOffset ) - outDir * borderHeight * borderWidth;
-                            vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * ( width + dx + edgeOffset );
+                            vertices[localVertexIndex++] = baseVert + rightDir * ( borderWidth + edgeOffset ) - outDir * borderHeight * borderWidth;
+                            vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * ( borderWidth + dx + edgeOffset );
                             vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * ( dx + edgeOffset );
                             vertices[localVertexIndex++] = baseVert + rightDir * edgeOffset;
                         }
@@ -481,19 +479,17 @@ public class TrackSectionGeometry : MonoBehaviour
                     case TrackSectionMesh.ETrackSide.Left:
                         {
                             Vector3 rightDir = (allVertices[curVertexIndex + 1] - allVertices[curVertexIndex]).normalized;
-                            float width = borderWidth;
                             vertices[localVertexIndex++] = baseVert + rightDir * edgeOffset;
                             vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * (dx + edgeOffset);
-                            vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * ( width + dx + edgeOffset );
-                            vertices[localVertexIndex++] = baseVert + rightDir * (width + edgeOffset) - outDir * borderHeight * borderWidth;
+                            vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * ( borderWidth + dx + edgeOffset );
+                            vertices[localVertexIndex++] = baseVert + rightDir * (borderWidth + edgeOffset) - outDir * borderHeight * borderWidth;
                         }
                         break;
                     case TrackSectionMesh.ETrackSide.Right:
                         {
                             Vector3 rightDir = (allVertices[curVertexIndex - 1] - allVertices[curVertexIndex]).normalized;
-                            float width = borderWidth;
-                            vertices[localVertexIndex++] = baseVert + rightDir * (width + edgeOffset) - outDir * borderHeight * borderWidth;
-                            vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * (width + dx + edgeOffset);
+                            vertices[localVertexIndex++] = baseVert + rightDir * (borderWidth + edgeOffset) - outDir * borderHeight * borderWidth;
+                            vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * (borderWidth + dx + edgeOffset);
                             vertices[localVertexIndex++] = baseVert + outDir * borderHeight + rightDir * (dx + edgeOffset);
                             vertices[localVertexIndex++] = baseVert + rightDir * edgeOffset;
                         }

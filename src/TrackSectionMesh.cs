@@ -406,7 +406,6 @@ public class TrackSectionMesh : MonoBehaviour
 
         generationInfo.Clear();
         float tStep = 1.0f / numSubdivisions;
-        int vertexCounter = 0;
         for (float t = 0.0f; t < 1.0f; t += tStep)
         {
             Vector3 pos = TrackSpline.GetPoint(pointIndex, t);
@@ -415,7 +414,6 @@ public class TrackSectionMesh : MonoBehaviour
             float curvature = TrackSpline.GetCurvature(pointIndex, t);
             float width = TrackSpline.GetWidth(pointIndex, t);
             generationInfo.Add(new VertexGenerationInfo(TrackSpline.LocalToGlobalT(pointIndex, t), pos, dir.normalized, normal.normalized, curvature, width, 0.0f, SamplingRatio));
-            vertexCounter += m_numTransversalSubdivisions + 1;
         }
     }
     /// <summary>
@@ -577,8 +575,7 @@ public class TrackSectionMesh : MonoBehaviour
         for (int i = 0; i < m_verticesGenerationInfo.Count - 1; i++)
         {
             VertexGenerationInfo info = m_verticesGenerationInfo[i];
-            Vector3 right = info.Normal;
-            Vector3 pos = info.Position + info.YOffset * right;
+            Vector3 pos = info.Position + info.YOffset * info.Normal;
             Vector3 leftToRightDir = Vector3.Cross(info.Direction, info.Normal).normalized;
             if (info.CurvatureAngle == 0.0f)
             {
@@ -607,7 +604,6 @@ public class TrackSectionMesh : MonoBehaviour
         Vector3[] meshVertices = m_geomLODs[0].Vertices;
 
         int vertexCounter = 0;
-        int sectionCounter = 0;
         while (vertexCounter < meshVertices.Length)
         {
             // This index is the centre column of the top row. For example, with 2 subdivisions it
@@ -630,7 +626,6 @@ public class TrackSectionMesh : MonoBehaviour
             }
 
             vertexCounter += NumVertexPerSubdivision;
-            sectionCounter++;
         }
 
         return validatedSection;
@@ -732,9 +727,6 @@ public class TrackSectionMesh : MonoBehaviour
                 // Radius ro is the distance from the centre line to the curvature centre. For
                 // example, with width 4 and curvature 30 degrees, ro = 2 / 0.5 = 4.
                 float ro = Mathf.Abs(curvature) < 90.0f ? Mathf.Abs(width * 0.5f / Mathf.Sin(curvatureAngleRad)) : width * 0.5f;
-                float a = ro * curvature * Mathf.Deg2Rad * 2.0f;
-                float ang = curvature * samplingRatio * 2.0f;
-                float s = a * samplingRatio;
                 float radSign = Mathf.Sign(curvature);
                 // The sign of the curvature decides which side of the normal the centre lies on.
                 CurvatureCenter = Position + Normal.normalized * (ro * radSign);

@@ -95,9 +95,7 @@ public class TrackValidator : MonoBehaviour
             // The icon follows the camera every frame while the region still holds vertices.
             if (m_warningIcon != null && SectionVertices != null && SectionVertices.Count > 0)
             {
-                Vector3 iconScreenPos = ComputeIconScreenPos();
-
-                m_warningIcon.transform.position = iconScreenPos;
+                m_warningIcon.transform.position = ComputeIconScreenPos();
                 RefreshIconVisibility();
             }
         }
