@@ -8,7 +8,7 @@ public class TrackValidator : MonoBehaviour
 {
     #region Static
     /// <summary>
-    /// m_validationRadius is not read by the code shown here.
+    /// m_validationRadius is not read anywhere.
     /// </summary>
     private const float m_validationRadius = 10.0f;
     #endregion
