@@ -406,7 +406,6 @@ public class TrackSectionMesh : MonoBehaviour
 
         generationInfo.Clear();
         float tStep = 1.0f / numSubdivisions;
-        int vertexCounter = 0;
         for (float t = 0.0f; t < 1.0f; t += tStep)
         {
             Vector3 pos = TrackSpline.GetPoint(pointIndex, t);
@@ -415,7 +414,6 @@ public class TrackSectionMesh : MonoBehaviour
             float curvature = TrackSpline.GetCurvature(pointIndex, t);
             float width = TrackSpline.GetWidth(pointIndex, t);
             generationInfo.Add(new VertexGenerationInfo(TrackSpline.LocalToGlobalT(pointIndex, t), pos, dir.normalized, normal.normalized, curvature, width, 0.0f, SamplingRatio));
-            vertexCounter += m_numTransversalSubdivisions + 1;
         }
     }
     /// <summary>
@@ -450,7 +448,7 @@ public class TrackSectionMesh : MonoBehaviour
             generationInfoIter++;
         }
 
-        bool reachedBeginingOfSegment = true;
+        bool notBackAtBeginning = true;
         int currentPointIndex = pointIndex;
         Vector3 currentPos = pos;
         Vector3 currentDir = dir;
@@ -460,7 +458,7 @@ public class TrackSectionMesh : MonoBehaviour
         // The walk stops once the closest-point search lands on another curve. It also stops when
         // a new sample comes back within 1% of a step of an earlier one, which happens when the
         // walk wraps around or stalls.
-        while(currentPointIndex == pointIndex && reachedBeginingOfSegment)
+        while(currentPointIndex == pointIndex && notBackAtBeginning)
         {
             Vector3 prevPos = currentPos;
 
@@ -481,7 +479,7 @@ public class TrackSectionMesh : MonoBehaviour
                 {
                     if ((Vector3.Distance(generationInfo[i].Position, currentPos) < m_stepSizeForPositionBased * 0.01f))
                     {
-                        reachedBeginingOfSegment = false;
+                        notBackAtBeginning = false;
                     }
                     
                 }
@@ -577,8 +575,7 @@ public class TrackSectionMesh : MonoBehaviour
         for (int i = 0; i < m_verticesGenerationInfo.Count - 1; i++)
         {
             VertexGenerationInfo info = m_verticesGenerationInfo[i];
-            Vector3 right = info.Normal;
-            Vector3 pos = info.Position + info.YOffset * right;
+            Vector3 pos = info.Position + info.YOffset * info.Normal;
             Vector3 leftToRightDir = Vector3.Cross(info.Direction, info.Normal).normalized;
             if (info.CurvatureAngle == 0.0f)
             {
@@ -607,7 +604,6 @@ public class TrackSectionMesh : MonoBehaviour
         Vector3[] meshVertices = m_geomLODs[0].Vertices;
 
         int vertexCounter = 0;
-        int sectionCounter = 0;
         while (vertexCounter < meshVertices.Length)
         {
             // This index is the centre column of the top row. For example, with 2 subdivisions it
@@ -630,7 +626,6 @@ public class TrackSectionMesh : MonoBehaviour
             }
 
             vertexCounter += NumVertexPerSubdivision;
-            sectionCounter++;
         }
 
         return validatedSection;
@@ -638,19 +633,19 @@ public class TrackSectionMesh : MonoBehaviour
 
     private bool IsPointValid(Vector3 point, Vector3 middlePoint)
     {
-        int controlPointIndex1 = FirstPointIndex;
+        int closestPointIndex = FirstPointIndex;
         Vector3 closestPos     = Vector3.zero,
                 closestDir     = Vector3.zero,
                 closestNormal  = Vector3.up;
         float   closestCurvature = 0.0f,
                 closestWidth = 0.0f;
-        TrackSpline.FindClosestSplineData_Global(point, ref controlPointIndex1, ref closestPos, ref closestDir, ref closestNormal, ref closestCurvature, ref closestWidth, 40.0f);
+        TrackSpline.FindClosestSplineData_Global(point, ref closestPointIndex, ref closestPos, ref closestDir, ref closestNormal, ref closestCurvature, ref closestWidth, 40.0f);
 
         if (!TrackSpline.Loop)
         {
             // On an open spline, points that map to the last curve or to no curve are accepted
             // without checking.
-            if (controlPointIndex1 >= TrackSpline.ControlPointCount - 2 || controlPointIndex1 < 0 || FirstPointIndex >= TrackSpline.ControlPointCount - 2 || FirstPointIndex < 0)
+            if (closestPointIndex >= TrackSpline.ControlPointCount - 2 || closestPointIndex < 0 || FirstPointIndex >= TrackSpline.ControlPointCount - 2 || FirstPointIndex < 0)
             {
                 return true;
             }
@@ -658,8 +653,8 @@ public class TrackSectionMesh : MonoBehaviour
         
         // Converts the control point index into a curve index. For example, with 4 control points
         // per curve, point 6 maps to curve 2.
-        int controlPointIndex2 = (controlPointIndex1 / (TrackSpline.ControlPointsPerCurveCount-1));
-        float distToMiddle = TrackSpline.ComputeCurveDistance(closestPos, controlPointIndex2, middlePoint, SectionIndex, closestWidth);
+        int closestCurveIndex = (closestPointIndex / (TrackSpline.ControlPointsPerCurveCount-1));
+        float distToMiddle = TrackSpline.ComputeCurveDistance(closestPos, closestCurveIndex, middlePoint, SectionIndex, closestWidth);
         if (distToMiddle >= 5.0f)
         {
             return false;
@@ -732,9 +727,6 @@ public class TrackSectionMesh : MonoBehaviour
                 // Radius ro is the distance from the centre line to the curvature centre. For
                 // example, with width 4 and curvature 30 degrees, ro = 2 / 0.5 = 4.
                 float ro = Mathf.Abs(curvature) < 90.0f ? Mathf.Abs(width * 0.5f / Mathf.Sin(curvatureAngleRad)) : width * 0.5f;
-                float a = ro * curvature * Mathf.Deg2Rad * 2.0f;
-                float ang = curvature * samplingRatio * 2.0f;
-                float s = a * samplingRatio;
                 float radSign = Mathf.Sign(curvature);
                 // The sign of the curvature decides which side of the normal the centre lies on.
                 CurvatureCenter = Position + Normal.normalized * (ro * radSign);

@@ -8,7 +8,7 @@ public class TrackValidator : MonoBehaviour
 {
     #region Static
     /// <summary>
-    /// m_validationRadius is not read by the code shown here.
+    /// m_validationRadius is not read anywhere.
     /// </summary>
     private const float m_validationRadius = 10.0f;
     #endregion
@@ -95,9 +95,7 @@ public class TrackValidator : MonoBehaviour
             // The icon follows the camera every frame while the region still holds vertices.
             if (m_warningIcon != null && SectionVertices != null && SectionVertices.Count > 0)
             {
-                Vector3 iconScreenPos = ComputeIconScreenPos();
-
-                m_warningIcon.transform.position = iconScreenPos;
+                m_warningIcon.transform.position = ComputeIconScreenPos();
                 RefreshIconVisibility();
             }
         }
