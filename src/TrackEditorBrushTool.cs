@@ -57,7 +57,7 @@ protected override string GetToolName()
         m_gamepadMoveDirection = Vector3.zero;
         if(!Suspended)
         { 
-            Vector2 axis = Player.GetAxis2D(39, 28);
+            Vector2 axis = Player.GetAxis2D(RewiredActions.TrackEditorBrushHorizontal, RewiredActions.TrackEditorBrushVertical);
 
             Vector3 cameraForward = Camera.transform.TransformDirection(Vector3.forward);
             cameraForward.y = 0.0f;

@@ -223,14 +223,14 @@ public class TrackEditorPresetBrowser : MenuBase
         // The map and action ids must match the Rewired input setup; UnregisterInputs has to
         // disable the same map id.
         Player.controllers.maps.SetMapsEnabled( true, 13 );                                                                                // 13: TrackEditor_InGame_PresetBrowser
-        Player.AddInputEventDelegate( OnBack,                          UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 72);  // 72: PromptExitTrackEditor (Cancel)
-        Player.AddInputEventDelegate( OnValidatePreset,                UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 69);  // 69: Validate
+        Player.AddInputEventDelegate( OnBack,                          UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.TrackEditorPromptExit);
+        Player.AddInputEventDelegate( OnValidatePreset,                UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.TrackEditorValidate);
         // ButtonPressed fires every frame while held, so scaling changes by one step per frame,
         // unlike the just-pressed actions.
-        Player.AddInputEventDelegate( OnScalePresetUp,                 UpdateLoopType.Update, InputActionEventType.ButtonPressed,     64);  // 64: ZoomUp
-        Player.AddInputEventDelegate( OnScalePresetDown,               UpdateLoopType.Update, InputActionEventType.ButtonPressed,     83);  // 83: ZoomDown
-        Player.AddInputEventDelegate( OnMirrorPreset,                  UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 66);  // 66: Mirror
-        Player.AddInputEventDelegate( OnUndoPreset,                    UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 71);  // 71: UndoPreset
+        Player.AddInputEventDelegate( OnScalePresetUp,                 UpdateLoopType.Update, InputActionEventType.ButtonPressed,     RewiredActions.TrackEditorZoomUp);
+        Player.AddInputEventDelegate( OnScalePresetDown,               UpdateLoopType.Update, InputActionEventType.ButtonPressed,     RewiredActions.TrackEditorZoomDown);
+        Player.AddInputEventDelegate( OnMirrorPreset,                  UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.TrackEditorMirror);
+        Player.AddInputEventDelegate( OnUndoPreset,                    UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.TrackEditorUndo);
     }
 
     public void UnregisterInputs()

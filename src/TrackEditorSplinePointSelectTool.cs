@@ -16,7 +16,7 @@ public class TrackEditorSplinePointSelectTool : TrackEditorCursorTool
         base.RegisterInputs();
 
         // Selection fires on release, not on press.
-        RegisterButtonInput(29, InputActionEventType.ButtonJustReleased, OnSelect);
+        RegisterButtonInput(RewiredActions.TrackEditorSelect, InputActionEventType.ButtonJustReleased, OnSelect);
     } //method
 
     protected override void UnregisterInputs()

@@ -8,11 +8,11 @@ using Rewired;
 /// </summary>
 public class TrackEditorSplineSampleTool : TrackEditorBrushTool
 {
-	private const int ActionStartDraw = 29;
-	private const int ActionElevateUp = 30;
-	private const int ActionElevateDown = 32;
-	private const int ActionSnapToPlane = 38;
-	private const int ActionClear = 71;
+	private const int ActionStartDraw = RewiredActions.TrackEditorSelect;
+	private const int ActionElevateUp = RewiredActions.TrackEditorElevateUp;
+	private const int ActionElevateDown = RewiredActions.TrackEditorElevateDown;
+	private const int ActionSnapToPlane = RewiredActions.TrackEditorSnapToPlane;
+	private const int ActionClear = RewiredActions.TrackEditorUndo;
 
 	protected bool m_hasInitialPoint;
 	private bool m_pendingAddPoint;

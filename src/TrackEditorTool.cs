@@ -116,14 +116,14 @@ public abstract class TrackEditorTool : MonoBehaviour
 
     protected virtual void RegisterInputs()
     {
-        RegisterButtonInput(75, InputActionEventType.AxisActive, OnRotateCamera_Horizontal);
-        RegisterButtonInput(76, InputActionEventType.AxisActive, OnRotateCamera_Vertical);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraRotateHorizontal, InputActionEventType.AxisActive, OnRotateCamera_Horizontal);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraRotateVertical, InputActionEventType.AxisActive, OnRotateCamera_Vertical);
 
-        RegisterButtonInput(80, InputActionEventType.ButtonJustPressed, OnStartRotatingCamera);
-        RegisterButtonInput(80, InputActionEventType.ButtonJustReleased, OnStopRotatingCamera);
-        RegisterButtonInput(78, InputActionEventType.AxisActive, OnZoomIn);
-        RegisterButtonInput(79, InputActionEventType.AxisActive, OnZoomOut);
-        RegisterButtonInput(81, InputActionEventType.AxisActive, OnZoomWithMouse);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraMouseRotate, InputActionEventType.ButtonJustPressed, OnStartRotatingCamera);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraMouseRotate, InputActionEventType.ButtonJustReleased, OnStopRotatingCamera);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraZoomIn, InputActionEventType.AxisActive, OnZoomIn);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraZoomOut, InputActionEventType.AxisActive, OnZoomOut);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraZoomWheel, InputActionEventType.AxisActive, OnZoomWithMouse);
     }
 
     protected virtual void UnregisterInputs()

@@ -197,8 +197,8 @@ public class TrackEditorToolGroup : MonoBehaviour
 
         // Rewired delegates must be removed in OnLeave; otherwise a later OnEnter would register
         // them a second time.
-        m_player.AddInputEventDelegate(OnToolLeft, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 51);
-        m_player.AddInputEventDelegate(OnToolRight, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, 52);
+        m_player.AddInputEventDelegate(OnToolLeft, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.TrackEditorPreviousTool);
+        m_player.AddInputEventDelegate(OnToolRight, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, RewiredActions.TrackEditorNextTool);
 
         // Cleared here so a group reused after finishing does not report done at once.
         IsDone = false;

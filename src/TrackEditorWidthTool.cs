@@ -12,10 +12,10 @@ public class TrackEditorWidthTool : TrackEditorSplinePointSelectTool
 
         // The same button starts on press and stops on release; a second press while already
         // changing is ignored.
-        RegisterButtonInput(93, InputActionEventType.ButtonJustPressed, OnStartIncreaseWidth);
-        RegisterButtonInput(94, InputActionEventType.ButtonJustPressed, OnStartDecreaseWidth);
-        RegisterButtonInput(93, InputActionEventType.ButtonJustReleased, OnStopChangingWidth);
-        RegisterButtonInput(94, InputActionEventType.ButtonJustReleased, OnStopChangingWidth);
+        RegisterButtonInput(RewiredActions.TrackEditorWidthUp, InputActionEventType.ButtonJustPressed, OnStartIncreaseWidth);
+        RegisterButtonInput(RewiredActions.TrackEditorWidthDown, InputActionEventType.ButtonJustPressed, OnStartDecreaseWidth);
+        RegisterButtonInput(RewiredActions.TrackEditorWidthUp, InputActionEventType.ButtonJustReleased, OnStopChangingWidth);
+        RegisterButtonInput(RewiredActions.TrackEditorWidthDown, InputActionEventType.ButtonJustReleased, OnStopChangingWidth);
     }
 
     protected override void UnregisterInputs()
