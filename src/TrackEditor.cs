@@ -89,14 +89,14 @@ public class TrackEditor : MonoBehaviour
         }
 
         // Spawn the grid plane
-        m_gridPlaneInstance = Instantiate (m_gridPlanePrefab) as TrackEditorGrid;
+        m_gridPlaneInstance = Instantiate (m_gridPlanePrefab);
         m_gridPlaneInstance.transform.parent = transform;
         // The grid starts at the default track height, matching the Origin handed to the tools
         // below.
         m_gridPlaneInstance.transform.position = Vector3.up * m_defaultTrackHeight;
 
         // Spawn the editor canvas
-        m_canvas = Instantiate (m_canvasPrefab) as TrackEditorMainCanvas;
+        m_canvas = Instantiate (m_canvasPrefab);
         m_canvas.Player = Player;
 
         // Assign ourselves to all of our canvas buttons
@@ -108,14 +108,14 @@ public class TrackEditor : MonoBehaviour
         }
 
         // Spawn the spline
-        m_splineInstance = Instantiate (m_splinePrefab) as TrackEditorSpline;
+        m_splineInstance = Instantiate (m_splinePrefab);
         m_splineInstance.CreateTrackSpline ();
         m_splineInstance.Canvas = m_canvas.GetComponent<Canvas> ();
         m_splineInstance.TrackEditor = this;
         m_splineInstance.TrackManager = TrackManager;
 
         // Spawn the track validator
-        m_trackValidator = Instantiate (m_trackValidatorPrefab) as TrackValidator;
+        m_trackValidator = Instantiate (m_trackValidatorPrefab);
         m_trackValidator.Canvas = m_canvas.GetComponent<Canvas> ();
 
         // The TrackManager setter may run before Awake only if the spline and validator exist, so
@@ -334,7 +334,7 @@ public class TrackEditor : MonoBehaviour
         }
         else if (m_currentToolGroup == null)
         {
-            TrackEditorToolGroup toolGroup = Instantiate (m_selectToolGroupPrefab) as TrackEditorToolGroup;
+            TrackEditorToolGroup toolGroup = Instantiate (m_selectToolGroupPrefab);
             toolGroup.Setup (m_player, m_splineInstance, m_currentCamera, m_gridPlaneInstance, m_defaultTrackHeight, m_editorSelectablesLayerMask, m_gridPlaneLayerMask, m_canvas, m_presetDatabase, this);
             SetCurrentToolGroup (toolGroup);
         }

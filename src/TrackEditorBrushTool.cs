@@ -134,7 +134,7 @@ protected override string GetToolName()
             // An overlapping position is pushed out to 16 units from the overlapped point, which
             // matches the overlap radius. If the brush sits exactly on the point, it goes half a
             // cell to the left instead.
-            correctedPos = (correctedPos - overlappedPointPos).sqrMagnitude > 0.1f ? overlappedPointPos + (correctedPos - overlappedPointPos).normalized * 16.0f : overlappedPointPos + Vector3.left * (float)Grid.CellSize * 0.5f;
+            correctedPos = (correctedPos - overlappedPointPos).sqrMagnitude > 0.1f ? overlappedPointPos + (correctedPos - overlappedPointPos).normalized * 16.0f : overlappedPointPos + Vector3.left * Grid.CellSize * 0.5f;
         }
 
         // Change orientation

@@ -204,7 +204,7 @@ public class TrackEditorMainCanvas : MonoBehaviour
     /// </summary>
     public TrackEditorToolButton InstantiateToolButton(TrackEditorToolButton toolButtonPrefab)
     {
-        TrackEditorToolButton button = Instantiate(toolButtonPrefab) as TrackEditorToolButton;
+        TrackEditorToolButton button = Instantiate(toolButtonPrefab);
 
         button.GetComponent<RectTransform>().SetParent(m_toolButtonsPanel.transform);
         button.GetComponent<Toggle>().group = m_toolButtonsPanel.GetComponent<ToggleGroup>();

@@ -423,20 +423,20 @@ public class TrackEditorOptionsPanel : MenuBase
             if (currentToolGroup.AllowLoad)
             {
                 buttonNav.selectOnUp = null;
-                buttonNav.selectOnDown = currentToolGroup.AllowNew ? (Selectable) m_newButton : m_exitButton;
+                buttonNav.selectOnDown = currentToolGroup.AllowNew ? m_newButton : m_exitButton;
                 m_loadButton.navigation = buttonNav;
             }
 
             if (currentToolGroup.AllowNew)
             {
-                buttonNav.selectOnUp = currentToolGroup.AllowLoad ? (Selectable) m_loadButton : null;
+                buttonNav.selectOnUp = currentToolGroup.AllowLoad ? m_loadButton : null;
                 buttonNav.selectOnDown = m_exitButton;
                 m_newButton.navigation = buttonNav;
             }
 
             // Exit links up to the closest enabled button above it, or has no up link when it is
             // the only one.
-            buttonNav.selectOnUp = currentToolGroup.AllowNew ? (Selectable) m_newButton : (currentToolGroup.AllowLoad ? (Selectable) m_loadButton : null);
+            buttonNav.selectOnUp = currentToolGroup.AllowNew ? m_newButton : (currentToolGroup.AllowLoad ? m_loadButton : null);
             buttonNav.selectOnDown = null;
             m_exitButton.navigation = buttonNav;
 

@@ -186,7 +186,7 @@ public class TrackEditorSplineSampleTool : TrackEditorBrushTool
 				float anglePartition = angleChange / (i + 1);
 				// Indexes step back by two because every real point is followed by a section
 				// helper point.
-				var currentPoint = (TrackSpline.ControlPoints[TrackSpline.ControlPoints.Count - 1 - ((i) * 2)] as TrackEditorSplinePoint);
+				var currentPoint = (TrackSpline.ControlPoints[TrackSpline.ControlPoints.Count - 1 - (i * 2)] as TrackEditorSplinePoint);
 				currentPoint.Rotate(anglePartition, TrackEditorSelectable.ERotationAxis.Roll, true);
 			}
 		}

@@ -298,7 +298,7 @@ public abstract class TrackEditorTool : MonoBehaviour
         Ray ray = Camera.Camera.ScreenPointToRay(pos);
 
         RaycastHit hit;
-        if (Physics.Raycast(ray, out hit, Mathf.Infinity, (int)m_editorSelectablesLayerMask))
+        if (Physics.Raycast(ray, out hit, Mathf.Infinity, m_editorSelectablesLayerMask))
         {
             return hit.transform.gameObject.GetComponent<TrackEditorSelectable>();
         }
@@ -311,7 +311,7 @@ public abstract class TrackEditorTool : MonoBehaviour
         Ray ray = Camera.Camera.ScreenPointToRay(pos);
 
         RaycastHit hit;
-        if (Physics.Raycast(ray, out hit, Mathf.Infinity, (int)m_editorSelectablesLayerMask))
+        if (Physics.Raycast(ray, out hit, Mathf.Infinity, m_editorSelectablesLayerMask))
         {
             hitPoint = hit.point;
             return true;
@@ -331,7 +331,7 @@ public abstract class TrackEditorTool : MonoBehaviour
         Ray ray = Camera.Camera.ScreenPointToRay(pos);
         // Only hits whose object name contains "GridPlane" count. RaycastAll does not sort its
         // hits, so if several match, the last one in the array wins.
-        RaycastHit[] hits = Physics.RaycastAll(ray, Mathf.Infinity, (int)m_gridPlaneLayerMask);
+        RaycastHit[] hits = Physics.RaycastAll(ray, Mathf.Infinity, m_gridPlaneLayerMask);
 
         for (int i = 0; i < hits.Length; ++i)
         {
@@ -374,7 +374,7 @@ public abstract class TrackEditorTool : MonoBehaviour
         normal = Vector3.zero;
 
         Ray ray = Camera.Camera.ScreenPointToRay(pos);
-        RaycastHit[] hits = Physics.RaycastAll(ray, Mathf.Infinity, (int)m_gridPlaneLayerMask);
+        RaycastHit[] hits = Physics.RaycastAll(ray, Mathf.Infinity, m_gridPlaneLayerMask);
 
         for (int i = 0; i < hits.Length; ++i)
         {
