@@ -193,7 +193,7 @@ public class TrackEditorModifiersTool : TrackEditorSplinePointSelectTool
             section.ComputeModifierPosition( position, lateralPosition, out boostPadPos, out boostPadRot );
 
             // Check that new position isn't obstructed
-            bool modifierValid = !Physics.CheckBox( boostPadPos, m_modifierEditorPrefab.GetComponent<Renderer>().bounds.extents, boostPadRot, m_modifiersLayerMask );
+            bool modifierValid = !Physics.CheckBox( boostPadPos, modifierExtents, boostPadRot, m_modifiersLayerMask );
 
             TrackEditorTrackModifier modifier = Object.Instantiate( m_modifierEditorPrefab );
             modifier.transform.parent = this.transform;

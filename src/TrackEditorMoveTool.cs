@@ -82,7 +82,6 @@ public class TrackEditorMoveTool : TrackEditorSplinePointSelectTool
             int prevControlPoint = pointIndex - (TrackSpline.ControlPointsPerCurveCount - 1) * 2;
             Vector3 prevSplinePos = TrackSpline.BezierSpline.GetControlPoint(prevControlPoint);
             Vector3 prevSplineDir = (TrackSpline.BezierSpline.GetControlPoint(prevControlPoint + 1) - prevSplinePos).normalized;
-            Vector3 prevSplineForwardPlaneDir = (pos - prevSplinePos).normalized;
             Vector3 prevSplineProjPositionNorm = prevSplinePos + Vector3.Project(pos - prevSplinePos, prevSplineDir);
 
             if (Vector3.Distance(pos, prevSplineProjPositionNorm) < 5f) {
@@ -97,7 +96,6 @@ public class TrackEditorMoveTool : TrackEditorSplinePointSelectTool
             // The direction is taken toward the preceding handle, so the projection follows the
             // tangent that enters the next point.
             Vector3 nextSplineDir = (TrackSpline.BezierSpline.GetControlPoint(nextControlPoint - 1) - nextSplinePos).normalized;
-            Vector3 nextSplineForwardPlaneDir = (pos - nextSplinePos).normalized;
             Vector3 nextSplineProjPositionNorm = nextSplinePos + Vector3.Project(pos - nextSplinePos, nextSplineDir);
                 
             if (Vector3.Distance(pos, nextSplineProjPositionNorm) < 5f) {

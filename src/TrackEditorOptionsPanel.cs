@@ -137,10 +137,9 @@ public class TrackEditorOptionsPanel : MenuBase
     {
         m_lastClickedButton = m_loadButton;
 
-        string[] tempLoadPaths = TrackEditor.ListTrackFiles();
         // Only bare file names are listed; LoadTrack gets the selected name back, without a folder
         // or extension.
-        string[] loadPaths = tempLoadPaths.Select(trackPath => Path.GetFileNameWithoutExtension(trackPath)).ToArray();
+        string[] loadPaths = TrackEditor.ListTrackFiles().Select(trackPath => Path.GetFileNameWithoutExtension(trackPath)).ToArray();
 
         m_itemListBox = UiManager.Instance.ShowItemListBox(
             Player, 

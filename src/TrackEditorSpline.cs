@@ -875,8 +875,7 @@ public class TrackEditorSpline : MonoBehaviour
         bool background = point.IsBackground;
         Bezier bezier = BezierOf(point);
         int count = background ? m_backgroundPoints.Count : m_points.Count;
-        Vector3 dir = HasOut(bezier, count, point.Index) ? Dir(bezier, count, point.Index, false) : Dir(bezier, count, point.Index, true);
-        return dir;
+        return HasOut(bezier, count, point.Index) ? Dir(bezier, count, point.Index, false) : Dir(bezier, count, point.Index, true);
     }
 
     internal void MovePoint(int k, Vector3 delta)

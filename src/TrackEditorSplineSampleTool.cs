@@ -371,8 +371,7 @@ public class TrackEditorSplineSampleTool : TrackEditorBrushTool
 		TrackSpline.LastPoint.ShowLimitLines = true;
 
 		ClearManipulated();
-		List<TrackEditorSelectable> list = new List<TrackEditorSelectable>() { TrackSpline.ControlPoints[TrackSpline.ControlPoints.Count - 1] };
-		HighlightItems(list);
+		HighlightItems(new List<TrackEditorSelectable>() { TrackSpline.ControlPoints[TrackSpline.ControlPoints.Count - 1] });
 	}
 
 	protected void ExitTool()
@@ -437,8 +436,7 @@ public class TrackEditorSplineSampleTool : TrackEditorBrushTool
 
 		// Needs both a screen distance under 20 pixels and a world distance under 400, so a
 		// distant point that only lines up on screen does not count.
-		bool res = Vector3.Distance(start, end) < 20f && Vector3.Distance(point.transform.position, BrushPosition) < 400f;
-		return res;
+		return Vector3.Distance(start, end) < 20f && Vector3.Distance(point.transform.position, BrushPosition) < 400f;
 	}
 
 	private void OnSnapToStartPlane(InputActionEventData inputData)
