@@ -81,13 +81,13 @@ public class TrackEditorPresetTool : TrackEditorTool
 
         // The final control point and the one before it give the outgoing direction. The new point
         // goes 10 units beyond along that direction.
-        int prev1 = TrackSpline.BezierSpline.ControlPointCount - 1;
-        RefreshGridParameters(TrackSpline.BezierSpline.GetControlPoint(prev1), TrackSpline.BezierSpline.GetControlPoint(prev1 - 1), TrackSpline.LastPoint.Normal);
+        int lastIndex = TrackSpline.BezierSpline.ControlPointCount - 1;
+        RefreshGridParameters(TrackSpline.BezierSpline.GetControlPoint(lastIndex), TrackSpline.BezierSpline.GetControlPoint(lastIndex - 1), TrackSpline.LastPoint.Normal);
 
         RefreshCamera(TrackSpline.LastPoint);
         TrackSpline.LastPoint.RefreshRenderPointsAround(false, true, false);
 
-        AddPoint(TrackSpline.BezierSpline.GetControlPoint(prev1) + m_gridPlaneDir.normalized * 10f, true);
+        AddPoint(TrackSpline.BezierSpline.GetControlPoint(lastIndex) + m_gridPlaneDir.normalized * 10f, true);
     }
 
     protected void RefreshGridParameters(Vector3 point, Vector3 prevPoint, Vector3 prevNormal)
@@ -154,11 +154,11 @@ public class TrackEditorPresetTool : TrackEditorTool
                 TrackSpline.PrevPoint.ShowTransversal = true; 
             }
 
-            int prev1 = TrackSpline.PrevPoint.PointIndex;
-            Vector3 prevPoint = TrackSpline.BezierSpline.GetControlPoint(prev1);
+            int prevIndex = TrackSpline.PrevPoint.PointIndex;
+            Vector3 prevPoint = TrackSpline.BezierSpline.GetControlPoint(prevIndex);
             // At index 0 there is no earlier point, so the direction is taken forward toward the
             // next control point instead.
-            m_gridPlaneDir = prev1 > 0 ? (prevPoint - TrackSpline.BezierSpline.GetControlPoint(prev1 - 1)).normalized : (TrackSpline.BezierSpline.GetControlPoint(prev1 + 1) - prevPoint).normalized;
+            m_gridPlaneDir = prevIndex > 0 ? (prevPoint - TrackSpline.BezierSpline.GetControlPoint(prevIndex - 1)).normalized : (TrackSpline.BezierSpline.GetControlPoint(prevIndex + 1) - prevPoint).normalized;
 
             m_gridPlaneNormal = TrackSpline.PrevPoint.Normal;
             m_gridPlaneOrigin = prevPoint;

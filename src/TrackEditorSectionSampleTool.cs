@@ -82,8 +82,8 @@ public class TrackEditorSectionSampleTool : TrackEditorSplineSampleTool
 
         m_snapToStartPlane = false;
         m_numPointsToTwist = 1;
-        int prev1 = TrackSpline.BezierSpline.ControlPointCount - 1;
-        RefreshGridParameters(TrackSpline.BezierSpline.GetControlPoint(prev1), TrackSpline.BezierSpline.GetControlPoint(prev1 - 1), TrackSpline.PrevPoint.Normal); 
+        int lastIndex = TrackSpline.BezierSpline.ControlPointCount - 1;
+        RefreshGridParameters(TrackSpline.BezierSpline.GetControlPoint(lastIndex), TrackSpline.BezierSpline.GetControlPoint(lastIndex - 1), TrackSpline.PrevPoint.Normal); 
 
         Vector3 finalPos = BrushPosition;
 
@@ -92,7 +92,7 @@ public class TrackEditorSectionSampleTool : TrackEditorSplineSampleTool
         } else {
             // Skips adding a point when the last control point already overlaps EndPoint, which
             // avoids a zero-length section.
-            if (!IsOverlappingPoint(TrackSpline.BezierSpline.GetControlPoint(prev1), EndPoint)) {
+            if (!IsOverlappingPoint(TrackSpline.BezierSpline.GetControlPoint(lastIndex), EndPoint)) {
                 RefreshCamera(TrackSpline.LastPoint);
                 AddPoint(finalPos);
             }
@@ -124,10 +124,10 @@ public class TrackEditorSectionSampleTool : TrackEditorSplineSampleTool
         TrackSpline.PrevPoint.ShowDirection = false;
         TrackSpline.PrevPoint.ShowTransversal = false;
 
-        int prev1 = (EndPoint as TrackEditorSplinePoint).PointIndex;
+        int endIndex = (EndPoint as TrackEditorSplinePoint).PointIndex;
         // Uses the background spline's outgoing tangent at EndPoint, negated, so the new section
         // joins it smoothly in the same heading.
-        Vector3 dir = BackgroundSpline.GetControlPoint(prev1 + 1) - BackgroundSpline.GetControlPoint(prev1);
+        Vector3 dir = BackgroundSpline.GetControlPoint(endIndex + 1) - BackgroundSpline.GetControlPoint(endIndex);
         Vector3 finalPos = TrackSpline.LastPoint.transform.position;
         TrackSpline.LastPoint.MoveForSampling(EndPoint.transform.position - finalPos, -dir.normalized, m_gridPlaneNormal);
     }

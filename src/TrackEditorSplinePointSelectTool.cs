@@ -289,30 +289,30 @@ public class TrackEditorSplinePointSelectTool : TrackEditorCursorTool
             }
         }
 
-        List<TrackEditorSelectable> previousItems = new List<TrackEditorSelectable>();
+        List<TrackEditorSelectable> itemsToHighlight = new List<TrackEditorSelectable>();
         if (HighlightedItems.Count == 0)
         {
             m_currentHighlightIndex = 0;
             // Indexes points[0], so this needs at least one non-helper section.
-            previousItems.Add(points[0]);
-            HighlightItems(previousItems);
+            itemsToHighlight.Add(points[0]);
+            HighlightItems(itemsToHighlight);
         }
         else
         {
-            previousItems.Add(null);
+            itemsToHighlight.Add(null);
             m_currentHighlightIndex += (int)Mathf.Sign(value);
             // Wraps the index both ways: with 6 entries, 6 becomes 0 and -1 becomes 5. A step of
             // -1 from 0 is the only way below zero, so adding Count once is enough.
             m_currentHighlightIndex = m_currentHighlightIndex >= 0 ? m_currentHighlightIndex % points.Count : points.Count + m_currentHighlightIndex;
 
             TrackEditorSelectable currentItem = points[m_currentHighlightIndex];
-            previousItems[0] = currentItem;
+            itemsToHighlight[0] = currentItem;
             if (currentItem is TrackEditorSplineSection && (currentItem as TrackEditorSplineSection).LastPoint.IsHelper)
             {
-                previousItems.Add(currentItem.RightNeighbour);
+                itemsToHighlight.Add(currentItem.RightNeighbour);
             } // if
 
-            HighlightItems(previousItems);
+            HighlightItems(itemsToHighlight);
         } // if
     } //method
 }// class

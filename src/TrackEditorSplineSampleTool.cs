@@ -12,7 +12,7 @@ public class TrackEditorSplineSampleTool : TrackEditorBrushTool
 	private const int ActionElevateUp = RewiredActions.TrackEditorElevateUp;
 	private const int ActionElevateDown = RewiredActions.TrackEditorElevateDown;
 	private const int ActionSnapToPlane = RewiredActions.TrackEditorSnapToPlane;
-	private const int ActionClear = RewiredActions.TrackEditorUndo;
+	private const int ActionUndo = RewiredActions.TrackEditorUndo;
 
 	protected bool m_hasInitialPoint;
 	private bool m_pendingAddPoint;
@@ -60,7 +60,7 @@ public class TrackEditorSplineSampleTool : TrackEditorBrushTool
 
 		RegisterButtonInput(ActionSnapToPlane, InputActionEventType.ButtonJustPressed, OnSnapToStartPlane);
 
-		RegisterButtonInput(ActionClear, InputActionEventType.ButtonJustPressed, OnUndo);
+		RegisterButtonInput(ActionUndo, InputActionEventType.ButtonJustPressed, OnUndo);
 
 		RegisterButtonInput(ActionElevateUp, InputActionEventType.ButtonJustPressed, OnStartElevateUp);
 		RegisterButtonInput(ActionElevateUp, InputActionEventType.ButtonJustReleased, OnStopElevate);
@@ -159,10 +159,10 @@ public class TrackEditorSplineSampleTool : TrackEditorBrushTool
 		{
 			// The elevated position is tested in screen space first so the point can never be
 			// raised or lowered out of the camera view.
-			var tmp = TrackSpline.LastPoint.transform.position + m_gridPlaneNormal * m_elevationStep;
-			var tmp2 = Camera.Camera.WorldToScreenPoint(tmp);
-			if (tmp2.x >= Camera.Camera.pixelRect.x && tmp2.x <= Camera.Camera.pixelRect.x + Camera.Camera.pixelRect.width &&
-				tmp2.y >= Camera.Camera.pixelRect.y && tmp2.y <= Camera.Camera.pixelRect.y + Camera.Camera.pixelRect.height)
+			var elevatedPos = TrackSpline.LastPoint.transform.position + m_gridPlaneNormal * m_elevationStep;
+			var elevatedScreenPos = Camera.Camera.WorldToScreenPoint(elevatedPos);
+			if (elevatedScreenPos.x >= Camera.Camera.pixelRect.x && elevatedScreenPos.x <= Camera.Camera.pixelRect.x + Camera.Camera.pixelRect.width &&
+				elevatedScreenPos.y >= Camera.Camera.pixelRect.y && elevatedScreenPos.y <= Camera.Camera.pixelRect.y + Camera.Camera.pixelRect.height)
 			{
 				TrackSpline.LastPoint.MoveForSampling(m_gridPlaneNormal * m_elevationStep, Vector3.zero, m_gridPlaneNormal);
 			}
@@ -525,11 +525,11 @@ public class TrackEditorSplineSampleTool : TrackEditorBrushTool
 				TrackSpline.PrevPoint.ShowTransversal = true;
 				TrackSpline.LastPoint.ShowLimitLines = true;
 			}
-			int i = TrackSpline.PrevPoint.PointIndex;
-			Vector3 prevPointPos = TrackSpline.BezierSpline.GetControlPoint(i);
+			int prevIndex = TrackSpline.PrevPoint.PointIndex;
+			Vector3 prevPointPos = TrackSpline.BezierSpline.GetControlPoint(prevIndex);
 			// The first point has no predecessor, so its direction comes from the following
 			// control point.
-			m_gridPlaneDir = i > 0 ? (prevPointPos - TrackSpline.BezierSpline.GetControlPoint(i - 1)).normalized : (TrackSpline.BezierSpline.GetControlPoint(i + 1) - prevPointPos).normalized;
+			m_gridPlaneDir = prevIndex > 0 ? (prevPointPos - TrackSpline.BezierSpline.GetControlPoint(prevIndex - 1)).normalized : (TrackSpline.BezierSpline.GetControlPoint(prevIndex + 1) - prevPointPos).normalized;
 			m_gridPlaneNormal = TrackSpline.PrevPoint.Normal;
 			m_gridPlaneOrigin = prevPointPos;
 			RefreshCamera(TrackSpline.PrevPoint);
