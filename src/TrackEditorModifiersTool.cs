@@ -258,7 +258,7 @@ public class TrackEditorModifiersTool : TrackEditorSplinePointSelectTool
             {
                 // Along-track ratio moves by 0.01 per frame. At the helper end it moves on to the
                 // paired section, so the pad can cross the join.
-                m_currentYRatio = Mathf.Min( 1.0f, m_currentYRatio + 0.01f );
+                m_currentYRatio = Mathf.Min( 1.0f, m_currentYRatio + m_yStep );
                 if( m_currentSection.LastPoint.IsHelper && m_currentYRatio == 1 )
                 {
                     m_currentSection = ( m_currentSection == m_selectedSections[ 0 ] ) ? m_selectedSections[ 1 ] : m_selectedSections[ 0 ];
@@ -268,7 +268,7 @@ public class TrackEditorModifiersTool : TrackEditorSplinePointSelectTool
             }
             case EDirection.Down:
             {
-                m_currentYRatio = Mathf.Max( 0.0f, m_currentYRatio - 0.01f );
+                m_currentYRatio = Mathf.Max( 0.0f, m_currentYRatio - m_yStep );
                 if( m_currentSection.FirstPoint.IsHelper && m_currentYRatio == 0 )
                 {
                     m_currentSection = ( m_currentSection == m_selectedSections[ 0 ] ) ? m_selectedSections[ 1 ] : m_selectedSections[ 0 ];
@@ -279,12 +279,12 @@ public class TrackEditorModifiersTool : TrackEditorSplinePointSelectTool
             case EDirection.Left:
             {
                 // Lateral ratio stays within 0.1 to 0.9, which keeps the pad off the track edges.
-                m_currentXRatio = Mathf.Max( 0.1f, m_currentXRatio - 0.01f );
+                m_currentXRatio = Mathf.Max( 0.1f, m_currentXRatio - m_xStep );
                 break;
             }
             case EDirection.Right:
             {
-                m_currentXRatio = Mathf.Min( 0.9f, m_currentXRatio + 0.01f );
+                m_currentXRatio = Mathf.Min( 0.9f, m_currentXRatio + m_xStep );
                 break;
             }
         }
