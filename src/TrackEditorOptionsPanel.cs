@@ -137,10 +137,9 @@ public class TrackEditorOptionsPanel : MenuBase
     {
         m_lastClickedButton = m_loadButton;
 
-        string[] tempLoadPaths = TrackEditor.ListTrackFiles();
         // Only bare file names are listed; LoadTrack gets the selected name back, without a folder
         // or extension.
-        string[] loadPaths = tempLoadPaths.Select(trackPath => Path.GetFileNameWithoutExtension(trackPath)).ToArray();
+        string[] loadPaths = TrackEditor.ListTrackFiles().Select(trackPath => Path.GetFileNameWithoutExtension(trackPath)).ToArray();
 
         m_itemListBox = UiManager.Instance.ShowItemListBox(
             Player, 
@@ -423,20 +422,20 @@ public class TrackEditorOptionsPanel : MenuBase
             if (currentToolGroup.AllowLoad)
             {
                 buttonNav.selectOnUp = null;
-                buttonNav.selectOnDown = currentToolGroup.AllowNew ? (Selectable) m_newButton : m_exitButton;
+                buttonNav.selectOnDown = currentToolGroup.AllowNew ? m_newButton : m_exitButton;
                 m_loadButton.navigation = buttonNav;
             }
 
             if (currentToolGroup.AllowNew)
             {
-                buttonNav.selectOnUp = currentToolGroup.AllowLoad ? (Selectable) m_loadButton : null;
+                buttonNav.selectOnUp = currentToolGroup.AllowLoad ? m_loadButton : null;
                 buttonNav.selectOnDown = m_exitButton;
                 m_newButton.navigation = buttonNav;
             }
 
             // Exit links up to the closest enabled button above it, or has no up link when it is
             // the only one.
-            buttonNav.selectOnUp = currentToolGroup.AllowNew ? (Selectable) m_newButton : (currentToolGroup.AllowLoad ? (Selectable) m_loadButton : null);
+            buttonNav.selectOnUp = currentToolGroup.AllowNew ? m_newButton : (currentToolGroup.AllowLoad ? m_loadButton : null);
             buttonNav.selectOnDown = null;
             m_exitButton.navigation = buttonNav;
 

@@ -116,14 +116,14 @@ public abstract class TrackEditorTool : MonoBehaviour
 
     protected virtual void RegisterInputs()
     {
-        RegisterButtonInput(75, InputActionEventType.AxisActive, OnRotateCamera_Horizontal);
-        RegisterButtonInput(76, InputActionEventType.AxisActive, OnRotateCamera_Vertical);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraRotateHorizontal, InputActionEventType.AxisActive, OnRotateCamera_Horizontal);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraRotateVertical, InputActionEventType.AxisActive, OnRotateCamera_Vertical);
 
-        RegisterButtonInput(80, InputActionEventType.ButtonJustPressed, OnStartRotatingCamera);
-        RegisterButtonInput(80, InputActionEventType.ButtonJustReleased, OnStopRotatingCamera);
-        RegisterButtonInput(78, InputActionEventType.AxisActive, OnZoomIn);
-        RegisterButtonInput(79, InputActionEventType.AxisActive, OnZoomOut);
-        RegisterButtonInput(81, InputActionEventType.AxisActive, OnZoomWithMouse);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraMouseRotate, InputActionEventType.ButtonJustPressed, OnStartRotatingCamera);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraMouseRotate, InputActionEventType.ButtonJustReleased, OnStopRotatingCamera);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraZoomIn, InputActionEventType.AxisActive, OnZoomIn);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraZoomOut, InputActionEventType.AxisActive, OnZoomOut);
+        RegisterButtonInput(RewiredActions.TrackEditorCameraZoomWheel, InputActionEventType.AxisActive, OnZoomWithMouse);
     }
 
     protected virtual void UnregisterInputs()
@@ -298,7 +298,7 @@ public abstract class TrackEditorTool : MonoBehaviour
         Ray ray = Camera.Camera.ScreenPointToRay(pos);
 
         RaycastHit hit;
-        if (Physics.Raycast(ray, out hit, Mathf.Infinity, (int)m_editorSelectablesLayerMask))
+        if (Physics.Raycast(ray, out hit, Mathf.Infinity, m_editorSelectablesLayerMask))
         {
             return hit.transform.gameObject.GetComponent<TrackEditorSelectable>();
         }
@@ -311,7 +311,7 @@ public abstract class TrackEditorTool : MonoBehaviour
         Ray ray = Camera.Camera.ScreenPointToRay(pos);
 
         RaycastHit hit;
-        if (Physics.Raycast(ray, out hit, Mathf.Infinity, (int)m_editorSelectablesLayerMask))
+        if (Physics.Raycast(ray, out hit, Mathf.Infinity, m_editorSelectablesLayerMask))
         {
             hitPoint = hit.point;
             return true;
@@ -331,7 +331,7 @@ public abstract class TrackEditorTool : MonoBehaviour
         Ray ray = Camera.Camera.ScreenPointToRay(pos);
         // Only hits whose object name contains "GridPlane" count. RaycastAll does not sort its
         // hits, so if several match, the last one in the array wins.
-        RaycastHit[] hits = Physics.RaycastAll(ray, Mathf.Infinity, (int)m_gridPlaneLayerMask);
+        RaycastHit[] hits = Physics.RaycastAll(ray, Mathf.Infinity, m_gridPlaneLayerMask);
 
         for (int i = 0; i < hits.Length; ++i)
         {
@@ -374,7 +374,7 @@ public abstract class TrackEditorTool : MonoBehaviour
         normal = Vector3.zero;
 
         Ray ray = Camera.Camera.ScreenPointToRay(pos);
-        RaycastHit[] hits = Physics.RaycastAll(ray, Mathf.Infinity, (int)m_gridPlaneLayerMask);
+        RaycastHit[] hits = Physics.RaycastAll(ray, Mathf.Infinity, m_gridPlaneLayerMask);
 
         for (int i = 0; i < hits.Length; ++i)
         {
