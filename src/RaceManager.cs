@@ -285,7 +285,7 @@ public class RaceManager : MonoBehaviour
     private void Results()
     {
         // The players' ships are driven by the AI now, so player 1's start button is read here.
-        if (Rewired.ReInput.players.GetPlayer(0).GetButtonDown(6))
+        if (Rewired.ReInput.players.GetPlayer(0).GetButtonDown(RewiredActions.Start))
         {
             Exit(FromEditor ? OnExitToEditor : EnableTrackSelection ? OnExitToPilotSelection : OnExitToMainMenu);
         }

@@ -30,23 +30,23 @@ public class ShipController_Player : IShipController
     }
 
     /// <summary>
-    /// The numbers are Rewired action ids; they must match the actions set up in the Rewired input
-    /// manager, and id 7 is not bound here.
+    /// The action ids must match the actions set up in the Rewired input manager; id 7 is not bound
+    /// here.
     /// </summary>
     private void SetupInputs()
     {
-        m_player.AddInputEventDelegate( Accel_Start, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed,   0 );
-        m_player.AddInputEventDelegate( Accel_Stop,  UpdateLoopType.Update, InputActionEventType.ButtonUnpressed,     0 );
-        m_player.AddInputEventDelegate( Brake_Start, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed,   1 );
-        m_player.AddInputEventDelegate( Brake_Stop,  UpdateLoopType.Update, InputActionEventType.ButtonUnpressed,     1 );
+        m_player.AddInputEventDelegate( Accel_Start, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed,   RewiredActions.Accelerate );
+        m_player.AddInputEventDelegate( Accel_Stop,  UpdateLoopType.Update, InputActionEventType.ButtonUnpressed,     RewiredActions.Accelerate );
+        m_player.AddInputEventDelegate( Brake_Start, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed,   RewiredActions.Brake );
+        m_player.AddInputEventDelegate( Brake_Stop,  UpdateLoopType.Update, InputActionEventType.ButtonUnpressed,     RewiredActions.Brake );
         // Axis actions without an event type are called on every update, passing the current axis
         // value.
-        m_player.AddInputEventDelegate( Turn_Set,    UpdateLoopType.Update, 2 );
-        m_player.AddInputEventDelegate( Slide_Set,   UpdateLoopType.Update, 3 );
-        m_player.AddInputEventDelegate( Boost_Once,  UpdateLoopType.Update, InputActionEventType.ButtonJustReleased,   4 );
-        m_player.AddInputEventDelegate( Camera_Once, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased,   5 );
-        m_player.AddInputEventDelegate( Respawn_Once,UpdateLoopType.Update, InputActionEventType.ButtonJustReleased,   8 );
-        m_player.AddInputEventDelegate( Start_Once,  UpdateLoopType.Update, InputActionEventType.ButtonJustReleased,   6 );
+        m_player.AddInputEventDelegate( Turn_Set,    UpdateLoopType.Update, RewiredActions.Turn );
+        m_player.AddInputEventDelegate( Slide_Set,   UpdateLoopType.Update, RewiredActions.Slide );
+        m_player.AddInputEventDelegate( Boost_Once,  UpdateLoopType.Update, InputActionEventType.ButtonJustReleased,   RewiredActions.Boost );
+        m_player.AddInputEventDelegate( Camera_Once, UpdateLoopType.Update, InputActionEventType.ButtonJustReleased,   RewiredActions.Camera );
+        m_player.AddInputEventDelegate( Respawn_Once,UpdateLoopType.Update, InputActionEventType.ButtonJustReleased,   RewiredActions.Respawn );
+        m_player.AddInputEventDelegate( Start_Once,  UpdateLoopType.Update, InputActionEventType.ButtonJustReleased,   RewiredActions.Start );
     }
 
     /// <summary>
