@@ -120,7 +120,7 @@ public class SceneDirector : StateBehaviour
         // reference so the next call builds a new one.
         if (m_trackEditorInstance == null)
         {
-            m_trackEditorInstance = Instantiate(m_trackEditorPrefab) as TrackEditor;
+            m_trackEditorInstance = Instantiate(m_trackEditorPrefab);
             m_trackEditorInstance.TrackManager = m_trackManager;
             m_trackEditorInstance.SceneDirector = this;
             m_trackEditorInstance.OnExit += CloseEditor;
@@ -189,7 +189,7 @@ public class SceneDirector : StateBehaviour
         }
 
         // Race manager can only be instantiated after track has been generated
-        m_raceManagerInstance = Instantiate(m_raceManagerPrefab) as RaceManager;
+        m_raceManagerInstance = Instantiate(m_raceManagerPrefab);
         m_raceManagerInstance.FromEditor = fromEditor;
         m_raceManagerInstance.TrackManager = m_trackManager;
         m_raceManagerInstance.EnableMarketingMode = m_enableMarketingMode;

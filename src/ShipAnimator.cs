@@ -314,13 +314,13 @@ public class ShipAnimator : MonoBehaviour
 			{
 				if(m_sideTransformLeft != null)
 				{	
-					m_sparksLeft = Instantiate(m_sparksParticleSystemPrefab, m_sideTransformLeft.position, m_sideTransformLeft.rotation) as ParticleSystem;
+					m_sparksLeft = Instantiate(m_sparksParticleSystemPrefab, m_sideTransformLeft.position, m_sideTransformLeft.rotation);
 					m_sparksLeft.transform.parent = m_sideTransformLeft;
 				}
 
 				if(m_sideTransformRight != null)
 				{
-					m_sparksRight = Instantiate(m_sparksParticleSystemPrefab, m_sideTransformRight.position, m_sideTransformRight.rotation) as ParticleSystem;
+					m_sparksRight = Instantiate(m_sparksParticleSystemPrefab, m_sideTransformRight.position, m_sideTransformRight.rotation);
 					m_sparksRight.transform.parent = m_sideTransformRight;
 				}
 			}
@@ -335,7 +335,7 @@ public class ShipAnimator : MonoBehaviour
 			{
 				foreach(var reactorTransform in m_reactorsTransform)
 				{
-					ShipReactor shipReactor = Instantiate(m_shipReactorPrefab, reactorTransform.position, reactorTransform.rotation) as ShipReactor;
+					ShipReactor shipReactor = Instantiate(m_shipReactorPrefab, reactorTransform.position, reactorTransform.rotation);
 					shipReactor.transform.parent = reactorTransform;
 					
 					m_reactors.Add(shipReactor);
@@ -344,7 +344,7 @@ public class ShipAnimator : MonoBehaviour
 
 			if(m_smokeParticleSystemPrefab != null && m_smokeOriginTransform != null)
 			{
-				m_smoke = Instantiate(m_smokeParticleSystemPrefab, m_smokeOriginTransform.position, m_smokeOriginTransform.rotation) as ParticleSystem;
+				m_smoke = Instantiate(m_smokeParticleSystemPrefab, m_smokeOriginTransform.position, m_smokeOriginTransform.rotation);
 				m_smoke.transform.parent = m_smokeOriginTransform;
 			}
 
