@@ -208,7 +208,7 @@ public class GymDirector : MonoBehaviour
         m_objectTracker.TrackManager = m_trackManager;
 
         // Player
-        m_ship = (ShipBehavior)Instantiate(m_shipBehaviorPrefab);
+        m_ship = Instantiate(m_shipBehaviorPrefab);
         m_ship.TrackManager = m_trackManager;
         m_ship.ObjectTracker = m_objectTracker;
         m_ship.ControllerType = m_shipControllerType;
@@ -233,7 +233,7 @@ public class GymDirector : MonoBehaviour
     private void InitCamera()
     {
         // Camera
-        CameraManager cameraManager = (CameraManager)Instantiate(m_cameraManagerPrefab);
+        CameraManager cameraManager = Instantiate(m_cameraManagerPrefab);
         cameraManager.TrackManager = m_trackManager;
         cameraManager.EnableMarketingMode = false;
         ShipBehavior[] ships = new ShipBehavior[1];
@@ -249,8 +249,8 @@ public class GymDirector : MonoBehaviour
     private void InitHUD()
     {
         // HUD
-        m_canvas = (Canvas)GameObject.Instantiate(m_hudCanvasPrefab);
-        m_HUD = (ShipHUD)GameObject.Instantiate(m_hudPrefab);
+        m_canvas = GameObject.Instantiate(m_hudCanvasPrefab);
+        m_HUD = GameObject.Instantiate(m_hudPrefab);
         m_HUD.UnlockBoost(m_ship.IsBoostUnlocked);
         m_HUD.GameObjectOverlayManager.CameraManager = m_cameraManager;
         m_HUD.GridCellWidth = 640;
