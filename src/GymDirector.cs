@@ -220,7 +220,7 @@ public class GymDirector : MonoBehaviour
         // never match before racing.
         m_ship.IsBoostUnlocked = m_unlockBoostLap <= 1;
         m_ship.EnableProjector = true;
-        m_ship.gameObject.name = string.Format("Player");
+        m_ship.gameObject.name = "Player";
 
         m_objectTracker.RegisterTrackingObject(m_ship);
 
